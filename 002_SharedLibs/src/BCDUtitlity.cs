@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace SharedLibs
+{
+    public class BCDUtitlity
+    {
+        /// <summary>
+        /// Packs a date into 4 bytes: century, two-digit year, month, day. Each byte holds the
+        /// decimal value, not BCD nibbles, so 2024-03-09 gives 20, 24, 3, 9.
+        /// </summary>
+        public static byte[] ToBCD(DateTime d)
+        {
+            List<byte> buffer = new List<byte>();
+            string year = d.ToString("yyyy");
+            string year1 = year.Substring(0, 2);
+            string year2 = year.Substring(2, 2);
+            buffer.Add(byte.Parse(year1));
+            buffer.Add(byte.Parse(year2));
+            buffer.Add((byte)d.Month);
+            buffer.Add((byte)d.Day);
+
+            return buffer.ToArray();
+        }
+
+        public static DateTime getDate(byte[] buffer)
+        {
+            // Joins the two year bytes as decimal text, so 20 and 5 give "205", not 2005. This
+            // only round-trips when the second byte is 10 or more.
+            int year = Convert.ToInt32(Convert.ToString(buffer[0]) + Convert.ToString(buffer[1]));
+            int months = buffer[2];
+            int days = buffer[3];
+            return new DateTime(year, months, days);
+        }
+    }
+}

@@ -26,9 +26,8 @@ namespace SharedLibs
 
         public static DateTime getDate(byte[] buffer)
         {
-            // Joins the two year bytes as decimal text, so 20 and 5 give "205", not 2005. This
-            // only round-trips when the second byte is 10 or more.
-            int year = Convert.ToInt32(Convert.ToString(buffer[0]) + Convert.ToString(buffer[1]));
+            // Century and two-digit year, so 20 and 5 give 2005.
+            int year = buffer[0] * 100 + buffer[1];
             int months = buffer[2];
             int days = buffer[3];
             return new DateTime(year, months, days);

@@ -265,7 +265,11 @@ namespace SharedLibs.ProductKey.Helper
         
         private static string GetRegistryValue(string path, string key)
         {
-           return string.Empty;
+            using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(path))
+            {
+                object value = registryKey == null ? null : registryKey.GetValue(key);
+                return value == null ? string.Empty : value.ToString();
+            }
         }
         
         

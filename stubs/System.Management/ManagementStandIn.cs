@@ -61,11 +61,11 @@ namespace System.Management
         }
 
         /// <summary>
-        /// Parses "Property = 'value'", "Property &lt;&gt; 'value'" or "Property like 'pattern'".
+        /// Parses "Property = 'value'" or "Property like 'pattern'" (WQL compares without case).
         /// </summary>
         private Func<ManagementBaseObject, bool> ParseCondition(string term)
         {
-            Match m = Regex.Match(term, @"^\s*(\w+)\s*(=|<>|!=|like)\s*'((?:[^'\\]|\\.)*)'\s*$", RegexOptions.IgnoreCase);
+            Match m = Regex.Match(term, @"^\s*(\w+)\s*(=|like)\s*'((?:[^'\\]|\\.)*)'\s*$", RegexOptions.IgnoreCase);
             if (!m.Success)
                 throw new ArgumentException("Invalid query: " + queryString);
 
@@ -77,8 +77,7 @@ namespace System.Management
                 var pattern = new Regex("^" + Regex.Escape(value).Replace("%", ".*").Replace("_", ".") + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
                 return o => o[property] != null && pattern.IsMatch(o[property].ToString());
             }
-            bool equal = op == "=";
-            return o => o[property] != null && string.Equals(o[property].ToString(), value, StringComparison.OrdinalIgnoreCase) == equal;
+            return o => o[property] != null && string.Equals(o[property].ToString(), value, StringComparison.OrdinalIgnoreCase);
         }
 
         public void Dispose()
@@ -96,11 +95,6 @@ namespace System.Management
         internal ManagementObjectCollection(List<ManagementObject> instances)
         {
             this.instances = instances;
-        }
-
-        public int Count
-        {
-            get { return instances.Count; }
         }
 
         public IEnumerator GetEnumerator()
@@ -306,7 +300,6 @@ namespace System.Management
                 double mhz;
 
                 instance["Manufacturer"] = vendor;
-                instance["Name"] = Field(fields, "model name");
                 if (double.TryParse(Field(fields, "cpu MHz"), NumberStyles.Float, CultureInfo.InvariantCulture, out mhz))
                     instance["CurrentClockSpeed"] = (uint)Math.Round(mhz);
                 if (Field(fields, "flags") != null)
@@ -362,8 +355,6 @@ namespace System.Management
                     continue;
                 var instance = NewInstance();
                 string serial;
-                instance["DeviceID"] = parts[1];
-                instance["FileSystem"] = parts[2];
                 instance["VolumeSerialNumber"] = uuids.TryGetValue(Path.GetFileName(parts[0]), out serial) ? serial : null;
                 result.Add(instance);
             }
@@ -402,7 +393,6 @@ namespace System.Management
                 if (!Directory.Exists(Root + sys + "/device"))
                     continue;
                 var instance = NewInstance();
-                instance["DeviceID"] = "/dev/" + disk;
                 instance["MediaType"] = ReadText(sys + "/removable") == "1" ? "Removable Media" : "Fixed hard disk media";
                 instance["SerialNumber"] = ReadText(sys + "/serial") ?? ReadText(sys + "/device/serial");
                 instance["Signature"] = MbrSignature("/dev/" + disk);
@@ -443,7 +433,6 @@ namespace System.Management
                 var instance = NewInstance();
                 string vendor = ReadText("/sys/class/drm/" + card + "/device/vendor");
                 string device = ReadText("/sys/class/drm/" + card + "/device/device");
-                instance["DeviceID"] = card;
                 instance["Caption"] = vendor == null || device == null ? null : PciName(vendor.Substring(2), device.Substring(2));
                 result.Add(instance);
             }
@@ -473,7 +462,6 @@ namespace System.Management
                     continue;
                 var instance = NewInstance();
                 string driver = ReadLink(Root + "/sys/class/net/" + name + "/device/driver");
-                instance["Description"] = name;
                 instance["MACAddress"] = address.ToUpperInvariant();
                 instance["ServiceName"] = driver == null ? null : Path.GetFileName(driver);
                 instance["GUID"] = null;

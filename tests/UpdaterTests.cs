@@ -9,6 +9,11 @@ using Xunit;
 
 namespace Tests
 {
+    [CollectionDefinition("WinForms", DisableParallelization = true)]
+    public class WinFormsCollection
+    {
+    }
+
     [Collection("WinForms")]
     public class UpdaterTests : IDisposable
     {

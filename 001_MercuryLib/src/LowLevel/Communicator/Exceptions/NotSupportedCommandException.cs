@@ -8,7 +8,7 @@ namespace Mercury.Lib.LowLevel.Communicator.Exceptions
         /// The message is a format string filled with a second library string.
         /// </summary>
         public NotSupportedCommandException()
-            : base("Error 2003", String.Format(LibString.notSupportedCommandError, LibString.dataCanServicesCorp))
+            : base("Error 2003", String.Format(LibString.notSupportedCommandError, LibString.melnoZoServicesCorp))
         {
         }
     }

@@ -1,0 +1,9 @@
+namespace Mercury.Lib.LowLevel.Command.ZigBee
+{
+    /// <summary>
+    /// Marks a command sent as a radio API frame.
+    /// </summary>
+    public interface IZBLLCommand
+    {
+    }
+}

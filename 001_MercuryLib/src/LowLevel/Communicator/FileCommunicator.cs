@@ -468,10 +468,10 @@ namespace Mercury.Lib.LowLevel.Communicator
             }
             catch
             {
-                new CommunicationException();
+                throw new CommunicationException();
             }
 
-            // When the read fails, or the request targeted FRAM/I-Flash, a header followed by
+            // When no file holds the address, or the request targeted FRAM/I-Flash, a header followed by
             // length bytes of 0xFF is returned in place of null.
             if (RETURN_EMPTY_BYTES_ON_FAILURE || EnforceBinaryReader)
             {
@@ -580,7 +580,7 @@ namespace Mercury.Lib.LowLevel.Communicator
             }
             catch
             {
-                new CommunicationException();
+                throw new CommunicationException();
             }
             return null;
         }
@@ -639,7 +639,7 @@ namespace Mercury.Lib.LowLevel.Communicator
             }
             catch
             {
-                new CommunicationException();
+                throw new CommunicationException();
             }
 
             return null;
@@ -683,7 +683,7 @@ namespace Mercury.Lib.LowLevel.Communicator
             }
             catch
             {
-                new CommunicationException();
+                throw new CommunicationException();
             }
 
             return null;
@@ -742,7 +742,7 @@ namespace Mercury.Lib.LowLevel.Communicator
             }
             catch
             {
-                new CommunicationException();
+                throw new CommunicationException();
             }
 
             return null;

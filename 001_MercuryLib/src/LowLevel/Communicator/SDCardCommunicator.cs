@@ -81,7 +81,7 @@ namespace Mercury.Lib.LowLevel.Communicator
                 this.FileName = args[0] as string;
                 this.FileStream = new FileStream(this.FileName, FileMode.Open);
                 this.BinaryReader = new BinaryReader(this.FileStream);
-                this.IsConnected = true;
+                this.IsConnected = this.GetToolIDFromBinary(new string[] { this.FileName });
             }
             catch
             {
@@ -214,7 +214,7 @@ namespace Mercury.Lib.LowLevel.Communicator
             }
             catch
             {
-                new CommunicationException();
+                throw new CommunicationException();
             }
 
             return null;

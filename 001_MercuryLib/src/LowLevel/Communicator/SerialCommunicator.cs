@@ -655,6 +655,12 @@ namespace Mercury.Lib.LowLevel.Communicator
                 // Subscribes before writing so a fast reply cannot arrive before the handler is
                 // attached.
                 Comm.DataReceived += new SerialDataReceivedEventHandler(Comm_DataReceived);
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    // Mono never raises DataReceived: poll for the first reply byte instead.
+                    SerialPort port = Comm;
+                    ThreadPool.QueueUserWorkItem(o => { try { while (port.IsOpen && port.BytesToRead == 0) Thread.Sleep(5); if (port.IsOpen) Comm_DataReceived(port, null); } catch (Exception) { } });
+                }
                 this.AsyncSentCommand = llcommand.CommandByte;
                 this.AsyncDataReceived = null;
 
@@ -926,6 +932,9 @@ namespace Mercury.Lib.LowLevel.Communicator
                                     rtnData[3] = lengthHigh;
                                     rtnData[4] = lengthLow;
                                     dataCounter = 5;
+                                    // A reply without data bytes goes on to its checksum.
+                                    if (dataCounter == length)
+                                        state++;
                                     break;
 
                                 case CommReceiveState.DATA:

@@ -1,0 +1,160 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Mercury.Lib;
+using Mercury.Lib.LowLevel.Command;
+using Mercury.Lib.LowLevel.Command.PMR;
+using Mercury.Lib.LowLevel.Communicator;
+using Mercury.Lib.LowLevel.Communicator.Exceptions;
+using ToolSimulator;
+using Xunit;
+
+namespace Tests
+{
+    public class ToolLinkTests
+    {
+        private static byte[] Pattern(int length, int seed)
+        {
+            return Enumerable.Range(0, length).Select(i => (byte)(i * 7 + seed)).ToArray();
+        }
+
+        private static byte[] Data(byte[] reply)
+        {
+            return reply.Skip(5).ToArray();
+        }
+
+        [Fact(Timeout = 60000)]
+        public async System.Threading.Tasks.Task SerialLinkIdentifiesToolReadsAndWritesMemory()
+        {
+            await System.Threading.Tasks.Task.Yield();
+            using (SimulatedTool tool = SimulatedToolHelper.Start())
+            {
+                tool.WriteMemory(0x000140, Pattern(64, 1), 0, 64);
+                tool.WriteMemory(0x01020300, Pattern(64, 2), 0, 64);
+                Array.Copy(Pattern(4096, 3), tool.Eeprom, 4096);
+                SerialCommunicator link = new SerialCommunicator(2000, 3);
+
+                Assert.True(link.Open(tool.PortPath, 'H'));
+                Assert.Equal(0x00, tool.Received[0]);
+                Assert.Equal(new byte[] { 0xFF, 0xAA, 0x40, 0x00, 0x06 }.Concat(tool.ToolId), link.Write(new LLCommand(LLCommandType.GetToolID)));
+                Assert.Equal(Pattern(64, 1), Data(link.Write(new LLReadBytesCommand(LLCommandType.Read64Bytes, 0x000140))));
+                Assert.Equal(Pattern(64, 2), Data(link.Write(new LLReadBytes4ByteAddressingCommand(LLCommandType.Read64Bytes, 0x01020300))));
+                Assert.Equal(Pattern(4096, 3), Data(link.Write(new LLReadEEPROM4096BytesCommand())));
+                Assert.Equal(new byte[] { 0xFA }, Data(link.Write(new LLWriteEEPROM32BytesCommand(0x0120, Pattern(32, 4)))));
+                Assert.Equal(Pattern(32, 4), tool.Eeprom.Skip(0x120).Take(32));
+                link.Close();
+                Assert.False(link.IsConnected);
+            }
+        }
+
+        [Fact(Timeout = 60000)]
+        public async System.Threading.Tasks.Task WriteAsyncDeliversTheReplyThroughTheEvent()
+        {
+            await System.Threading.Tasks.Task.Yield();
+            using (SimulatedTool tool = SimulatedToolHelper.Start())
+            {
+                SerialCommunicator link = new SerialCommunicator(2000, 3);
+                Assert.True(link.Open(tool.PortPath, 'M'));
+                ManualResetEvent done = new ManualResetEvent(false);
+                bool failed = true;
+                link.CommunicatorAsyncDataReceivedEvent += (sender, caughtException, exception) => { failed = caughtException; done.Set(); };
+
+                link.WriteAsync(new LLCommand(LLCommandType.GetToolID));
+
+                Assert.True(done.WaitOne(10000));
+                Assert.False(failed);
+                Assert.Equal(tool.ToolId, Data((byte[])link.AsyncDataReceived));
+                link.Close();
+            }
+        }
+
+        [Fact(Timeout = 60000)]
+        public async System.Threading.Tasks.Task RecorderLinkListsGetsFilesAndSyncsClock()
+        {
+            await System.Threading.Tasks.Task.Yield();
+            using (SimulatedTool tool = SimulatedToolHelper.Start(true))
+            {
+                tool.RecorderFiles["REC00001"] = Pattern(300, 5);
+                SerialCommunicator link = new SerialCommunicator(2000, 3);
+                Assert.True(link.Open(tool.PortPath + " PMR recorder", 'H'));
+                Assert.True(link.IsPMR);
+                Assert.Equal("recorder", link.Description);
+
+                Assert.Equal(new byte[] { 0x81 }.Concat(System.Text.Encoding.ASCII.GetBytes("REC00001\0")), link.Write(new PMRCommand(PMRCommandType.GetFileList)));
+                byte[] first = link.Write(new PMRCommand("REC00001"));
+                byte[] second = link.Write(new PMRCommand(PMRCommandType.GetNextBlock));
+                Assert.Equal(new byte[] { 0x84, 1 }, first.Take(2));
+                Assert.Equal(new byte[] { 0x84, 0 }, second.Take(2));
+                Assert.Equal(Pattern(300, 5), first.Skip(2).Concat(second.Skip(2)));
+
+                DateTime set = DateTime.Now.AddDays(-3);
+                byte[] clock = link.Write(new PMRSyncClockCommand(set));
+                Assert.Equal(0x8B, clock[0]);
+                Assert.Equal(set.Day, clock[3]);
+                Assert.InRange(Math.Abs((tool.RecorderClockOffset + TimeSpan.FromDays(3)).TotalSeconds), 0, 5);
+                link.Close();
+            }
+        }
+
+        [Fact(Timeout = 60000)]
+        public async System.Threading.Tasks.Task ReplyWithoutDataBytesIsParsed()
+        {
+            await System.Threading.Tasks.Task.Yield();
+            using (SimulatedTool tool = SimulatedToolHelper.Start())
+            {
+                SerialCommunicator link = new SerialCommunicator(2000, 3);
+                Assert.True(link.Open(tool.PortPath, 'H'));
+                Assert.Equal(new byte[] { 0xFF, 0xAA, 0x21, 0x00, 0x00 }, link.Write(new LLCommand(LLCommandType.EraseJobs), 1000, 1));
+                link.Close();
+            }
+        }
+
+        [Theory(Timeout = 60000)]
+        [InlineData(1, false)]
+        [InlineData(2, true)]
+        public async System.Threading.Tasks.Task ChecksumMismatchIsRetriedThenThrown(int corruptReplies, bool throws)
+        {
+            await System.Threading.Tasks.Task.Yield();
+            using (SimulatedTool tool = SimulatedToolHelper.Start())
+            {
+                SerialCommunicator link = new SerialCommunicator(2000, 3);
+                Assert.True(link.Open(tool.PortPath, 'H'));
+                tool.CorruptReplies = corruptReplies;
+                Func<byte[]> write = () => link.Write(new LLCommand(LLCommandType.GetToolID), 1000, 2);
+                if (throws)
+                {
+                    Assert.Throws<ChecksumMismatchException>(write);
+                }
+                else
+                {
+                    Assert.Equal(tool.ToolId, Data(write()));
+                }
+
+                Assert.Equal(Math.Min(corruptReplies + 1, 2), tool.Received.Count(c => c == 0x40));
+                link.Close();
+            }
+        }
+
+        [Fact(Timeout = 60000)]
+        public async System.Threading.Tasks.Task UnansweredCommandTimesOutAfterEveryRetry()
+        {
+            await System.Threading.Tasks.Task.Yield();
+            using (SimulatedTool tool = SimulatedToolHelper.Start())
+            {
+                SerialCommunicator link = new SerialCommunicator(2000, 3);
+                Assert.True(link.Open(tool.PortPath, 'H'));
+                LibException e = Assert.Throws<ReceiveTimeoutException>(() => link.Write(new LLCommand(LLCommandType.GetTime), 300, 3));
+                Assert.False(string.IsNullOrEmpty(e.Message));
+                Assert.Equal(3, tool.Received.Count(c => c == LLCommandType.GetTime));
+                link.Close();
+            }
+        }
+
+        [Fact]
+        public void UnopenedLinkRefusesToSend()
+        {
+            SerialCommunicator link = new SerialCommunicator();
+            Assert.Throws<ToolNotConnectedException>(() => link.WriteAsync(new LLCommand(LLCommandType.GetToolID)));
+        }
+    }
+}

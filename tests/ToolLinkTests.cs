@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Mercury.Lib;
 using Mercury.Lib.LowLevel.Command;
 using Mercury.Lib.LowLevel.Command.PMR;
@@ -23,18 +24,31 @@ namespace Tests
             return reply.Skip(5).ToArray();
         }
 
-        [Fact(Timeout = 60000)]
-        public async System.Threading.Tasks.Task SerialLinkIdentifiesToolReadsAndWritesMemory()
+        /// <summary>
+        /// Runs body against a started simulator and a SerialCommunicator opened on its port.
+        /// </summary>
+        private static async Task WithLink(Action<SimulatedTool, SerialCommunicator> body, bool recorderMode = false, string portSuffix = "")
         {
-            await System.Threading.Tasks.Task.Yield();
-            using (SimulatedTool tool = SimulatedToolHelper.Start())
+            await Task.Yield();
+            using (SimulatedTool tool = SimulatedToolHelper.Start(recorderMode))
+            {
+                SerialCommunicator link = new SerialCommunicator(2000, 3);
+                Assert.True(link.Open(tool.PortPath + portSuffix, 'H'));
+                body(tool, link);
+                link.Close();
+                Assert.False(link.IsConnected);
+            }
+        }
+
+        [Fact(Timeout = 60000)]
+        public Task SerialLinkIdentifiesToolReadsAndWritesMemory()
+        {
+            return WithLink((tool, link) =>
             {
                 tool.WriteMemory(0x000140, Pattern(64, 1), 0, 64);
                 tool.WriteMemory(0x01020300, Pattern(64, 2), 0, 64);
                 Array.Copy(Pattern(4096, 3), tool.Eeprom, 4096);
-                SerialCommunicator link = new SerialCommunicator(2000, 3);
 
-                Assert.True(link.Open(tool.PortPath, 'H'));
                 Assert.Equal(0x00, tool.Received[0]);
                 Assert.Equal(new byte[] { 0xFF, 0xAA, 0x40, 0x00, 0x06 }.Concat(tool.ToolId), link.Write(new LLCommand(LLCommandType.GetToolID)));
                 Assert.Equal(Pattern(64, 1), Data(link.Write(new LLReadBytesCommand(LLCommandType.Read64Bytes, 0x000140))));
@@ -42,19 +56,14 @@ namespace Tests
                 Assert.Equal(Pattern(4096, 3), Data(link.Write(new LLReadEEPROM4096BytesCommand())));
                 Assert.Equal(new byte[] { 0xFA }, Data(link.Write(new LLWriteEEPROM32BytesCommand(0x0120, Pattern(32, 4)))));
                 Assert.Equal(Pattern(32, 4), tool.Eeprom.Skip(0x120).Take(32));
-                link.Close();
-                Assert.False(link.IsConnected);
-            }
+            });
         }
 
         [Fact(Timeout = 60000)]
-        public async System.Threading.Tasks.Task WriteAsyncDeliversTheReplyThroughTheEvent()
+        public Task WriteAsyncDeliversTheReplyThroughTheEvent()
         {
-            await System.Threading.Tasks.Task.Yield();
-            using (SimulatedTool tool = SimulatedToolHelper.Start())
+            return WithLink((tool, link) =>
             {
-                SerialCommunicator link = new SerialCommunicator(2000, 3);
-                Assert.True(link.Open(tool.PortPath, 'M'));
                 ManualResetEvent done = new ManualResetEvent(false);
                 bool failed = true;
                 link.CommunicatorAsyncDataReceivedEvent += (sender, caughtException, exception) => { failed = caughtException; done.Set(); };
@@ -64,19 +73,15 @@ namespace Tests
                 Assert.True(done.WaitOne(10000));
                 Assert.False(failed);
                 Assert.Equal(tool.ToolId, Data((byte[])link.AsyncDataReceived));
-                link.Close();
-            }
+            });
         }
 
         [Fact(Timeout = 60000)]
-        public async System.Threading.Tasks.Task RecorderLinkListsGetsFilesAndSyncsClock()
+        public Task RecorderLinkListsGetsFilesAndSyncsClock()
         {
-            await System.Threading.Tasks.Task.Yield();
-            using (SimulatedTool tool = SimulatedToolHelper.Start(true))
+            return WithLink((tool, link) =>
             {
                 tool.RecorderFiles["REC00001"] = Pattern(300, 5);
-                SerialCommunicator link = new SerialCommunicator(2000, 3);
-                Assert.True(link.Open(tool.PortPath + " PMR recorder", 'H'));
                 Assert.True(link.IsPMR);
                 Assert.Equal("recorder", link.Description);
 
@@ -92,33 +97,25 @@ namespace Tests
                 Assert.Equal(0x8B, clock[0]);
                 Assert.Equal(set.Day, clock[3]);
                 Assert.InRange(Math.Abs((tool.RecorderClockOffset + TimeSpan.FromDays(3)).TotalSeconds), 0, 5);
-                link.Close();
-            }
+            }, true, " PMR recorder");
         }
 
         [Fact(Timeout = 60000)]
-        public async System.Threading.Tasks.Task ReplyWithoutDataBytesIsParsed()
+        public Task ReplyWithoutDataBytesIsParsed()
         {
-            await System.Threading.Tasks.Task.Yield();
-            using (SimulatedTool tool = SimulatedToolHelper.Start())
+            return WithLink((tool, link) =>
             {
-                SerialCommunicator link = new SerialCommunicator(2000, 3);
-                Assert.True(link.Open(tool.PortPath, 'H'));
                 Assert.Equal(new byte[] { 0xFF, 0xAA, 0x21, 0x00, 0x00 }, link.Write(new LLCommand(LLCommandType.EraseJobs), 1000, 1));
-                link.Close();
-            }
+            });
         }
 
         [Theory(Timeout = 60000)]
         [InlineData(1, false)]
         [InlineData(2, true)]
-        public async System.Threading.Tasks.Task ChecksumMismatchIsRetriedThenThrown(int corruptReplies, bool throws)
+        public Task ChecksumMismatchIsRetriedThenThrown(int corruptReplies, bool throws)
         {
-            await System.Threading.Tasks.Task.Yield();
-            using (SimulatedTool tool = SimulatedToolHelper.Start())
+            return WithLink((tool, link) =>
             {
-                SerialCommunicator link = new SerialCommunicator(2000, 3);
-                Assert.True(link.Open(tool.PortPath, 'H'));
                 tool.CorruptReplies = corruptReplies;
                 Func<byte[]> write = () => link.Write(new LLCommand(LLCommandType.GetToolID), 1000, 2);
                 if (throws)
@@ -131,23 +128,18 @@ namespace Tests
                 }
 
                 Assert.Equal(Math.Min(corruptReplies + 1, 2), tool.Received.Count(c => c == 0x40));
-                link.Close();
-            }
+            });
         }
 
         [Fact(Timeout = 60000)]
-        public async System.Threading.Tasks.Task UnansweredCommandTimesOutAfterEveryRetry()
+        public Task UnansweredCommandTimesOutAfterEveryRetry()
         {
-            await System.Threading.Tasks.Task.Yield();
-            using (SimulatedTool tool = SimulatedToolHelper.Start())
+            return WithLink((tool, link) =>
             {
-                SerialCommunicator link = new SerialCommunicator(2000, 3);
-                Assert.True(link.Open(tool.PortPath, 'H'));
                 LibException e = Assert.Throws<ReceiveTimeoutException>(() => link.Write(new LLCommand(LLCommandType.GetTime), 300, 3));
                 Assert.False(string.IsNullOrEmpty(e.Message));
                 Assert.Equal(3, tool.Received.Count(c => c == LLCommandType.GetTime));
-                link.Close();
-            }
+            });
         }
 
         [Fact]

@@ -659,7 +659,23 @@ namespace Mercury.Lib.LowLevel.Communicator
                 {
                     // Mono never raises DataReceived: poll for the first reply byte instead.
                     SerialPort port = Comm;
-                    ThreadPool.QueueUserWorkItem(o => { try { while (port.IsOpen && port.BytesToRead == 0) Thread.Sleep(5); if (port.IsOpen) Comm_DataReceived(port, null); } catch (Exception) { } });
+                    ThreadPool.QueueUserWorkItem(o =>
+                    {
+                        try
+                        {
+                            while (port.IsOpen && port.BytesToRead == 0)
+                            {
+                                Thread.Sleep(5);
+                            }
+                            if (port.IsOpen)
+                            {
+                                Comm_DataReceived(port, null);
+                            }
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    });
                 }
                 this.AsyncSentCommand = llcommand.CommandByte;
                 this.AsyncDataReceived = null;

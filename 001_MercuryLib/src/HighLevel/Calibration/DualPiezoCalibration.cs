@@ -2,7 +2,6 @@ using System;
 using SharedLibs;
 using Mercury.Lib.HighLevel.Calibration.Exceptions;
 using System.IO;
-using SharedLibs.Common;
 using SharedLibs.Conversions;
 using System.Text;
 

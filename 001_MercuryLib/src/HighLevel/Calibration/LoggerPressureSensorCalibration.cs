@@ -1,7 +1,7 @@
 namespace Mercury.Lib.HighLevel.Calibration
 {
     using System;
-    using Calibration.Exceptions;
+    using Exceptions;
     using SharedLibs;
 
     /// <summary>

@@ -5,7 +5,6 @@ using System.Text;
 using SharedLibs;
 
 using Mercury.Lib.HighLevel.Calibration.Exceptions;
-using Mercury.Lib.Protocol;
 
 namespace Mercury.Lib.HighLevel.Calibration
 {

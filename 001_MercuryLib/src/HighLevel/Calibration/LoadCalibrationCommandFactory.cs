@@ -164,7 +164,7 @@ namespace Mercury.Lib.HighLevel.Calibration
                         new LLReadFRAMBytesCommand(1, 0x840)
                     };
                 // Tool 28 always uses 4-byte addressing. Sub-tool 0 reads 4 blocks, 0x600 through
-                // 0x6C0; other sub-tools read 10.
+                // 0x6C0; other sub-tools read 14, enough for the 836-byte coil force image.
                 case 28:
                     if (subToolID == 0)
                     {
@@ -176,7 +176,7 @@ namespace Mercury.Lib.HighLevel.Calibration
                     }
                     else
                     {
-                        for (ushort address = 0x600; address < 0x880;
+                        for (ushort address = 0x600; address < 0x980;
                             address += 0x40)
                         {
                             tmpCommandList.Add(new LLReadBytes4ByteAddressingCommand(1, address));

@@ -20,8 +20,8 @@ namespace Mercury.Lib.HighLevel.Calibration
         public string snSensor1 { get; set; }
         public string snSensor2 { get; set; }
         public string cfSN;
-        public string cfUName;
-        public string cfUnit;
+        public string cfUName = string.Empty;
+        public string cfUnit = string.Empty;
 
         public OldCoilForceCalibration()
             : base()
@@ -142,10 +142,9 @@ namespace Mercury.Lib.HighLevel.Calibration
             int byteOffset = 0;
             SharedLibs.ByteUtilities.SetString(ref bytes, byteOffset, 20, sn);      // copy sn
             byteOffset += 20;
-            // Writes ct and cu into the slots that Read(byte[]) loads into cfUName and cfUnit.
-            SharedLibs.ByteUtilities.SetString(ref bytes, byteOffset, 20, ct);      // copy ct
+            SharedLibs.ByteUtilities.SetString(ref bytes, byteOffset, 20, cfUName);      // copy material name
             byteOffset += 20;
-            SharedLibs.ByteUtilities.SetString(ref bytes, byteOffset, 20, cu);      // copy cu
+            SharedLibs.ByteUtilities.SetString(ref bytes, byteOffset, 20, cfUnit);      // copy unit
             byteOffset += 20;
 
             // The method is truncated to 16 bits to match the UInt16 read at offset 60.
@@ -356,11 +355,9 @@ namespace Mercury.Lib.HighLevel.Calibration
 
                 ft0_2 = BitConverter.ToInt32(buffer2, cumByteCount);
                 cumByteCount += 4;
-                // These lines read buffer, not buffer2, at offsets 16 and 20, so npp and npt end
-                // up holding sensor 1's bytes.
-                npp = buffer[cumByteCount];
+                npp = buffer2[cumByteCount];
                 cumByteCount += 4;
-                npt = buffer[cumByteCount];
+                npt = buffer2[cumByteCount];
                 cumByteCount += 4;
 
                 cumByteCount += 4;

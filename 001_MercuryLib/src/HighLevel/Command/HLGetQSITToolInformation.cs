@@ -78,7 +78,7 @@ namespace Mercury.Lib.HighLevel.Command
             get
             {
                 if (toolInfoBuffer[57] > UnitConverter.TotalTimeColumns - 1)
-                    return TimeColumn.Twenty_Four_Hr;
+                    return TimeColumn.RealTime;
                 else
                     return (TimeColumn)toolInfoBuffer[57];
             }
@@ -89,7 +89,7 @@ namespace Mercury.Lib.HighLevel.Command
             get
             {
                 if (toolInfoBuffer[58] > UnitConverter.TotalTimeUnits - 1)
-                    return TimeUnit.Seconds;
+                    return TimeUnit.SECOND;
                 else
                     return (TimeUnit)toolInfoBuffer[58];
             }
@@ -100,7 +100,7 @@ namespace Mercury.Lib.HighLevel.Command
             get
             {
                 if (toolInfoBuffer[59] > UnitConverter.TotalTemperatureUnits - 1)
-                    return TemperatureUnit.Celsius;
+                    return TemperatureUnit.DEGC;
                 else
                     return (TemperatureUnit)toolInfoBuffer[59];
             }
@@ -261,12 +261,12 @@ namespace Mercury.Lib.HighLevel.Command
 
             // Generate the read block commands.
             for (int address = QSITParentToolFRAMMemoryLocations.PersistentParameters + byteOffset; address <= QSITParentToolFRAMMemoryLocations.Notes + byteOffset; address += fullBlockSize)
-                llcommands.Add(new LLReadBytesCommand(ToolPorts.ConsoleSwitch_ToolP2, address));
+                llcommands.Add(new LLReadBytesCommand(LLCommandType.Read64Bytes, address));
 
             // The Airflow limit block is appended last, so its bytes land after all the other
             // blocks. The offset 2048 used above matches it only if the loop produced 32 blocks.
             if (toolID == ToolType.AirflowTool)
-                llcommands.Add(new LLReadBytesCommand(ToolPorts.ConsoleSwitch_ToolP2, QSITParentToolFRAMMemoryLocations.ADCLimitTestParameters + byteOffset));
+                llcommands.Add(new LLReadBytesCommand(LLCommandType.Read64Bytes, QSITParentToolFRAMMemoryLocations.ADCLimitTestParameters + byteOffset));
 
             // Allocate memory for the complete byte array.
             toolInfoBuffer = new byte[llcommands.Count * fullBlockSize];

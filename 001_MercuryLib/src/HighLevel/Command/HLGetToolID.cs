@@ -76,7 +76,7 @@ namespace Mercury.Lib.HighLevel.Command
         {
             try
             {
-                byte[] outData = communicator.Write(new LLCommand(ByteCommands.GetToolID));
+                byte[] outData = communicator.Write(new LLCommand(LLCommandType.GetToolID));
 
                 // Payload starts after the 5-byte header. The first five fields are always read,
                 // so a reply shorter than 10 bytes throws.

@@ -39,7 +39,7 @@ namespace Mercury.Lib.HighLevel.Command
                 // Out-of-range or unprogrammed unit bytes fall back to a default rather than
                 // casting to an undefined enum value.
                 if (toolInfoBuffer[39] > UnitConverter.TotalPressureUnits - 1)
-                    return PressureUnit.PSI;
+                    return PressureUnit.PSIA;
                 else
                     return (PressureUnit)toolInfoBuffer[39];
             }
@@ -68,7 +68,7 @@ namespace Mercury.Lib.HighLevel.Command
             get
             {
                 if (toolInfoBuffer[57] > UnitConverter.TotalTimeColumns - 1)
-                    return TimeColumn.Twenty_Four_Hr;
+                    return TimeColumn.RealTime;
                 else
                     return (TimeColumn)toolInfoBuffer[57];
             }
@@ -79,7 +79,7 @@ namespace Mercury.Lib.HighLevel.Command
             get
             {
                 if (toolInfoBuffer[58] > UnitConverter.TotalTimeUnits - 1)
-                    return TimeUnit.Seconds;
+                    return TimeUnit.SECOND;
                 else
                     return (TimeUnit)toolInfoBuffer[58];
             }
@@ -90,7 +90,7 @@ namespace Mercury.Lib.HighLevel.Command
             get
             {
                 if (toolInfoBuffer[59] > UnitConverter.TotalTemperatureUnits - 1)
-                    return TemperatureUnit.Celsius;
+                    return TemperatureUnit.DEGC;
                 else
                     return (TemperatureUnit)toolInfoBuffer[59];
             }
@@ -297,7 +297,7 @@ namespace Mercury.Lib.HighLevel.Command
             {
                 // The monitoring tool returns the whole 2560-byte area in one reply, so a single
                 // command is used.
-                llcommands.Add(new LLReadFRAMBytesCommand(ToolPorts.ConsoleSwitch_MGMD, ToolCharacteristics.FRAM_UserDataStartAddress));
+                llcommands.Add(new LLReadFRAMBytesCommand(LLCommandType.Read8192Bytes, ToolCharacteristics.FRAM_UserDataStartAddress));
                 toolInfoBuffer = new byte[2560];
             }
             else
@@ -307,11 +307,11 @@ namespace Mercury.Lib.HighLevel.Command
                 for (int address = ToolCharacteristics.TI_SerialNumberAddress; address < ToolCharacteristics.TI_MemoryUsed; address += fullBlockSize)
                 {
                     if ((toolID == ToolType.DataLoggerTool))
-                        llcommands.Add(new LLReadFRAMBytesCommand(ToolPorts.ConsoleSwitch_ToolP2, address));
+                        llcommands.Add(new LLReadFRAMBytesCommand(LLCommandType.Read64Bytes, address));
                     else if (ToolCharacteristics.Uses4ByteAddressing(toolID, subToolID))
-                        llcommands.Add(new LLReadBytes4ByteAddressingCommand(ToolPorts.ConsoleSwitch_ToolP2, address));
+                        llcommands.Add(new LLReadBytes4ByteAddressingCommand(LLCommandType.Read64Bytes, address));
                     else
-                        llcommands.Add(new LLReadBytesCommand(ToolPorts.ConsoleSwitch_ToolP2, address));
+                        llcommands.Add(new LLReadBytesCommand(LLCommandType.Read64Bytes, address));
                 }
                 // Allocate memory for the complete byte array.
                 toolInfoBuffer = new byte[llcommands.Count * fullBlockSize];

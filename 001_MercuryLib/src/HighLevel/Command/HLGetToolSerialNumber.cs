@@ -1,5 +1,4 @@
 using System;
-using MercuryLibrary.MercuryCommand.HighLevel.IFlashCommand;
 using SharedLibs;
 using Mercury.Lib.HighLevel.Tool;
 using Mercury.Lib.LowLevel.Command;
@@ -41,7 +40,7 @@ namespace Mercury.Lib.HighLevel.Command
                 byte[] outData;
                 if (ToolCharacteristics.UsesIFlash(toolID, subToolID))
                 {
-                    HLReadTag tags = new HLReadTag((ushort)IFlashTags.SerialNumberTag);
+                    HLReadTag tags = new HLReadTag((ushort)LLTag.SerialNumber);
                     tags.Execute(communicator);
                     if (tags.TagDefined)
                         SerialNumber = ByteUtilities.GetString(tags.TagData, 0, tags.TagData.Length);
@@ -50,32 +49,32 @@ namespace Mercury.Lib.HighLevel.Command
                 }
                 else if (toolID == ToolType.QSITParentTool || toolID == ToolType.QSITChildTool || toolID == ToolType.FVTTool)
                 {
-                    outData = communicator.Write(new LLReadBytesCommand(ToolPorts.ConsoleSwitch_ToolP2, QSITParentToolFRAMMemoryLocations.SerialNumber));
+                    outData = communicator.Write(new LLReadBytesCommand(LLCommandType.Read64Bytes, QSITParentToolFRAMMemoryLocations.SerialNumber));
                     // QSIT-family serials are 20 bytes long, starting after the 5-byte header.
                     SerialNumber = ByteUtilities.GetString(outData, 5, 20);
                 }
                 else if (toolID == ToolType.FRGaugeTool)
                 {
-                    outData = communicator.Write(new LLReadBytes4ByteAddressingCommand(ToolPorts.ConsoleSwitch_ToolP2, Fuel_Rod_MemoryLocations.UserDataPage, 0x00, 0x00, 0x02));
+                    outData = communicator.Write(new LLReadBytes4ByteAddressingCommand(LLCommandType.Read64Bytes, Fuel_Rod_MemoryLocations.UserDataPage, 0x00, 0x00, 0x02));
                     // These tools store a 10-byte serial in the user data page.
                     SerialNumber = ByteUtilities.GetString(outData, 5, 10);
                 }
                 else if (toolID == ToolType.DPTTool || toolID == ToolType.GRT || toolID == ToolType.SIT)
                 {
-                    outData = communicator.Write(new LLReadBytes4ByteAddressingCommand(ToolPorts.ConsoleSwitch_ToolP2, Fuel_Rod_MemoryLocations.UserDataPage, 0x00, 0x00, 0x04));
+                    outData = communicator.Write(new LLReadBytes4ByteAddressingCommand(LLCommandType.Read64Bytes, Fuel_Rod_MemoryLocations.UserDataPage, 0x00, 0x00, 0x04));
                     SerialNumber = ByteUtilities.GetString(outData, 5, 10);
                 }
                 else if (toolID == ToolType.MonitoringTool || toolID == ToolType.DataLoggerTool)
                 {
-                    outData = communicator.Write(new LLReadFRAMBytesCommand(ToolPorts.ConsoleSwitch_ToolP2, ToolCharacteristics.FRAM_SerialNumberAddress));
+                    outData = communicator.Write(new LLReadFRAMBytesCommand(LLCommandType.Read64Bytes, ToolCharacteristics.FRAM_SerialNumberAddress));
                     SerialNumber = ByteUtilities.GetString(outData, 5, 20);
                 }
                 else
                 {
                     if (ToolCharacteristics.Uses4ByteAddressing(toolID, subToolID))
-                        outData = communicator.Write(new LLReadBytes4ByteAddressingCommand(ToolPorts.ConsoleSwitch_ToolP2, (byte)(ToolCharacteristics.TI_SerialNumberAddress >> 8), 0x00));
+                        outData = communicator.Write(new LLReadBytes4ByteAddressingCommand(LLCommandType.Read64Bytes, (byte)(ToolCharacteristics.TI_SerialNumberAddress >> 8), 0x00));
                     else
-                        outData = communicator.Write(new LLReadBytesCommand(ToolPorts.ConsoleSwitch_ToolP2, ToolCharacteristics.TI_SerialNumberAddress));
+                        outData = communicator.Write(new LLReadBytesCommand(LLCommandType.Read64Bytes, ToolCharacteristics.TI_SerialNumberAddress));
                     SerialNumber = ByteUtilities.GetString(outData, 5, 20);
                 }
             }

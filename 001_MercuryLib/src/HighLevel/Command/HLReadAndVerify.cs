@@ -74,7 +74,7 @@ namespace Mercury.Lib.HighLevel.Command
                 // lines up with the block that was compared.
                 blockToValidate -= offsetFromLastDataBlock;
 
-                var outData = communicator.Write(new LLReadBytes4ByteAddressingCommand(ToolPorts.ConsoleSwitch_ToolP2, blockToValidate));
+                var outData = communicator.Write(new LLReadBytes4ByteAddressingCommand(LLCommandType.Read64Bytes, blockToValidate));
 
                 var match = true;
                 for (int i2 = 0; i2 < 64; i2++)

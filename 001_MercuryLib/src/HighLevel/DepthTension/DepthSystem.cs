@@ -3,9 +3,7 @@ using Mercury.Lib.LowLevel.Command;
 using Mercury.Lib.LowLevel.Communicator;
 using SharedLibs;
 using System;
-using Mercury.Lib.Devices.TensionDepthDevice.ToolCommands;
 using SharedLibs.Conversions;
-using SharedLibs.Common;
 namespace Mercury.Lib.HighLevel.DepthTension
 {
     /// <summary>
@@ -605,12 +603,12 @@ namespace Mercury.Lib.HighLevel.DepthTension
         /// <summary>
         /// Date format for the DT.
         /// </summary>
-        private DateFormat dateFormat = DateFormat.ShortDate;
+        private DateFormat dateFormat = DateFormat.MMDDYYYY;
 
         /// <summary>
         /// DT acm log time format.
         /// </summary>
-        private TimeColumn timeColumn = TimeColumn.LongTime;
+        private TimeColumn timeColumn = TimeColumn.RealTime;
 
         /// <summary>
         /// Used by ACME_NG and ACME_Win for the Depth Alarm for 
@@ -1104,7 +1102,7 @@ namespace Mercury.Lib.HighLevel.DepthTension
             {
                 var cmd = new LLCommand(53);
                 // The zero command is given a 5000 ms argument, compared with 1000 for sampling.
-                reply = Communicator.Write(cmd, 5000);
+                reply = Communicator.Write(cmd, 5000, 1);
 
                 // The software zero offsets are cleared only after the zero command returns
                 // without throwing.

@@ -1,4 +1,3 @@
-using SharedLibs.Common; // for MGlobal
 using SharedLibs.Conversions; // for UnitConverter
 // Library Includes
 using Mercury.Lib.HighLevel.DepthTension.Exceptions;

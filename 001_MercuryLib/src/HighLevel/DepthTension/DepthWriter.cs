@@ -118,15 +118,15 @@ namespace Mercury.Lib.HighLevel.DepthTension
                 serialToWrite = serialNo;
             sw.WriteLine("Serial Number of Tool:\t{0}\t\t\t", serialToWrite);
             // Any other DateFormat value writes no Start Date line at all.
-            if (dFormat == DateFormat.AMERICAN)
+            if (dFormat == DateFormat.MMDDYYYY)
             {
                 sw.WriteLine("Start Date:\t{0:MM/dd/yyyy}\t(MM/dd/yyyy)\t\t", startTime);
             }
-            else if (dFormat == DateFormat.EUROPEAN)
+            else if (dFormat == DateFormat.DDMMYYYY)
             {
                 sw.WriteLine("Start Date:\t{0:dd/MM/yyyy}\t(dd/MM/yyyy)\t\t", startTime);
             }
-            else if (dFormat == DateFormat.CHINA)
+            else if (dFormat == DateFormat.YYYYMMDD)
             {
                 sw.WriteLine("Start Date:\t{0:yyyy/MM/dd}\t(yyyy/MM/dd)\t\t", startTime);
             }
@@ -136,12 +136,12 @@ namespace Mercury.Lib.HighLevel.DepthTension
             sw.WriteLine();
             // The header rows have to list the same optional columns, in the same order, as
             // WriteSampleHelper writes them, or labels and data shift out of line.
-            if ((tColumn == TimeColumn.SEPARATE_COLUMNS_DATE) | (tColumn == TimeColumn.SEPARATE_COLUMNS_BOTH))
+            if ((tColumn == TimeColumn.RealTime) | (tColumn == TimeColumn.Both))
             {
                 sw.Write(GetDelimitedString("Date"));
                 sw.Write(GetDelimitedString("Real Time"));
             }
-            if ((tColumn == TimeColumn.SEPARATE_COLUMNS_TIMER) | (tColumn == TimeColumn.SEPARATE_COLUMNS_BOTH))
+            if ((tColumn == TimeColumn.ElapsedTime) | (tColumn == TimeColumn.Both))
             {
                 sw.Write(GetDelimitedString("Elapsed Time"));
             }
@@ -151,23 +151,23 @@ namespace Mercury.Lib.HighLevel.DepthTension
             // Events is the last column, so it gets no trailing tab.
             sw.Write("Events");
             sw.Write(sw.NewLine);
-            if ((tColumn == TimeColumn.SEPARATE_COLUMNS_DATE) | (tColumn == TimeColumn.SEPARATE_COLUMNS_BOTH))
+            if ((tColumn == TimeColumn.RealTime) | (tColumn == TimeColumn.Both))
             {
-                if (dFormat == DateFormat.AMERICAN)
+                if (dFormat == DateFormat.MMDDYYYY)
                 {
                     sw.Write(GetDelimitedString("(MM/dd/yyyy)"));
                 }
-                else if (dFormat == DateFormat.EUROPEAN)
+                else if (dFormat == DateFormat.DDMMYYYY)
                 {
                     sw.Write(GetDelimitedString("(dd/MM/yyyy)"));
                 }
-                else if (dFormat == DateFormat.CHINA)
+                else if (dFormat == DateFormat.YYYYMMDD)
                 {
                     sw.Write(GetDelimitedString("(yyyy/MM/dd)"));
                 }
                 sw.Write(GetDelimitedString("(HH:mm:ss)"));
             }
-            if ((tColumn == TimeColumn.SEPARATE_COLUMNS_TIMER) | (tColumn == TimeColumn.SEPARATE_COLUMNS_BOTH))
+            if ((tColumn == TimeColumn.ElapsedTime) | (tColumn == TimeColumn.Both))
             {
                 sw.Write(GetDelimitedString(string.Format("({0})", UnitConverter.GetTimeUnitString(timeUnit))));
             }
@@ -262,13 +262,13 @@ namespace Mercury.Lib.HighLevel.DepthTension
         /// </summary>
         private void WriteSampleHelper(System.IO.StreamWriter sw, DepthSample sample)
         {
-            if ((tColumn == TimeColumn.SEPARATE_COLUMNS_DATE) || (tColumn == TimeColumn.SEPARATE_COLUMNS_BOTH))
+            if ((tColumn == TimeColumn.RealTime) || (tColumn == TimeColumn.Both))
             {
                 DateTime realTime = startTime.AddSeconds(sample.ElapsedTime);
                 sw.Write(GetDelimitedString(realTime.ToString(UnitConverter.GetDateFormat(dFormat))));
                 sw.Write(GetDelimitedString(realTime.ToString("HH:mm:ss")));
             }
-            if ((tColumn == TimeColumn.SEPARATE_COLUMNS_TIMER) || (tColumn == TimeColumn.SEPARATE_COLUMNS_BOTH))
+            if ((tColumn == TimeColumn.ElapsedTime) || (tColumn == TimeColumn.Both))
             {
                 sw.Write(GetDelimitedString(
                     UnitConverter.ConvertTimeUnit(timeUnit, sample.ElapsedTime).ToString(UnitConverter.GetTimeUnitFormat(timeUnit))));

@@ -6,6 +6,20 @@ namespace Mercury.Lib.HighLevel.Tool
     public class ToolCharacteristics
     {
         /// <summary>
+        /// The tool information area: TI_SerialNumberAddress (a 64-byte block boundary with a zero
+        /// low byte, below 0x10000) up to TI_MemoryUsed, 40 blocks of 64 bytes.
+        /// </summary>
+        public const int TI_SerialNumberAddress = 0x8000;
+        public const int TI_MemoryUsed = TI_SerialNumberAddress + 40 * 64;
+
+        /// <summary>
+        /// FRAM (16-bit) addresses: the serial number sits 2560 bytes after the user data start,
+        /// where the monitoring tool's information block is copied from.
+        /// </summary>
+        public const int FRAM_SerialNumberAddress = TI_SerialNumberAddress;
+        public const int FRAM_UserDataStartAddress = FRAM_SerialNumberAddress - 2560;
+
+        /// <summary>
         /// True only for the models listed. SampleCapacity uses this to decide whether one sector
         /// per memory is held back.
         /// </summary>

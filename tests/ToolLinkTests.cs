@@ -27,7 +27,7 @@ namespace Tests
         /// <summary>
         /// Runs body against a started simulator and a SerialCommunicator opened on its port.
         /// </summary>
-        private static async Task WithLink(Action<SimulatedTool, SerialCommunicator> body, bool recorderMode = false, string portSuffix = "")
+        internal static async Task WithLink(Action<SimulatedTool, SerialCommunicator> body, bool recorderMode = false, string portSuffix = "")
         {
             await Task.Yield();
             using (SimulatedTool tool = SimulatedToolHelper.Start(recorderMode))

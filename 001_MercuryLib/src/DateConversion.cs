@@ -177,11 +177,9 @@ namespace Mercury.Lib
             byte Mo3;
             Yl = Convert.ToByte(rawByte[11] & 0x0F);
             Yh = Convert.ToByte((rawByte[11] >> 4) & 0x0F);
-            // The century bit is taken from bit 7 of byte 11, which also holds the top bit of the
-            // tens digit.
-            Mo3 = Convert.ToByte((rawByte[11] >> 7) & 0x01);
-            // 0x24 decodes as 2024; with bit 7 set, 0x84 decodes as 2184, since the tens nibble is
-            // then 8.
+            // The century bit is bit 7 of byte 10, the month byte, where setYears puts it.
+            Mo3 = Convert.ToByte((rawByte[10] >> 7) & 0x01);
+            // 0x24 decodes as 2024, or 2124 with the century bit set.
             return Convert.ToUInt32(Yh) * 10 + Convert.ToUInt32(Yl) + 2000 + Convert.ToUInt32(Mo3) * 100;
         }
 

@@ -72,6 +72,35 @@ namespace ToolSimulator
         public int CorruptReplies;
 
         /// <summary>
+        /// Fault injection: this many next EEPROM writes (0x13) are acknowledged but not stored.
+        /// </summary>
+        public int DropEepromWrites;
+
+        /// <summary>
+        /// Fault injection: this many next 64-byte reads (0x01) return erased (0xFF) data.
+        /// </summary>
+        public int EraseNextBlockReads;
+
+        /// <summary>
+        /// Tags the tool refuses to write (0x9A replies 55).
+        /// </summary>
+        public HashSet<ushort> ReadOnlyTags = new HashSet<ushort>();
+
+        /// <summary>
+        /// Depth/tension box inputs: 24-bit counts of input 2 and tension input 1 (0x30), and the
+        /// 32-bit depth encoder counts of both channels (0x34), which 0x35 sets to zero.
+        /// </summary>
+        public int Input2Counts;
+        public int Tension1Counts;
+        public int Depth1Counts;
+        public int Depth2Counts;
+
+        /// <summary>
+        /// Network settings by adaptor: dhcp (1 = on), ip[4], cidr, gw[4].
+        /// </summary>
+        public Dictionary<byte, byte[]> NetworkSettings = new Dictionary<byte, byte[]>();
+
+        /// <summary>
         /// Every command byte received, in order.
         /// </summary>
         public List<byte> Received = new List<byte>();
@@ -228,6 +257,18 @@ namespace ToolSimulator
                 case 0x40: // tool ID
                     return (byte[])ToolId.Clone();
                 case 0x01: // read 64
+                    if (EraseNextBlockReads > 0)
+                    {
+                        EraseNextBlockReads--;
+                        byte[] erased = new byte[0x40];
+                        for (int i = 0; i < erased.Length; i++)
+                        {
+                            erased[i] = 0xFF;
+                        }
+
+                        return erased;
+                    }
+
                     return Read(payload, 0x40);
                 case 0x04: // read 8192
                     return Read(payload, 0x2000);
@@ -246,6 +287,12 @@ namespace ToolSimulator
                 case 0x1A: // write 4
                     return Write(payload, 4);
                 case 0x13: // EEPROM write: aHi aLo + 32 bytes
+                    if (DropEepromWrites > 0)
+                    {
+                        DropEepromWrites--;
+                        return new byte[] { 0xFA };
+                    }
+
                     Array.Copy(payload, 2, Eeprom, (payload[0] << 8) | payload[1], 32);
                     return new byte[] { 0xFA };
                 case 0x21: // erase jobs: memory reads erased again; the reply has no data
@@ -253,8 +300,29 @@ namespace ToolSimulator
                     return new byte[0];
                 case 0x99: // tag read: tag(2) -> tag(2) len(2) data
                     return ReadTag((ushort)((payload[0] << 8) | payload[1]));
-                case 0x9A: // tag write: tag(2) len(2) data -> AA
-                    return WriteTag(payload);
+                case 0x9A: // tag write: tag(2) len(2) data -> AA, or 55 for a read-only tag
+                    return ReadOnlyTags.Contains((ushort)((payload[0] << 8) | payload[1])) ? new byte[] { 0x55 } : WriteTag(payload);
+                case 0x30: // depth/tension box tension sample: input2[3] tension1[3], big-endian
+                    return new byte[] { (byte)(Input2Counts >> 16), (byte)(Input2Counts >> 8), (byte)Input2Counts, (byte)(Tension1Counts >> 16), (byte)(Tension1Counts >> 8), (byte)Tension1Counts };
+                case 0x34: // depth/tension box depth sample: depth1[4] depth2[4], big-endian
+                    return new byte[] { (byte)(Depth1Counts >> 24), (byte)(Depth1Counts >> 16), (byte)(Depth1Counts >> 8), (byte)Depth1Counts, (byte)(Depth2Counts >> 24), (byte)(Depth2Counts >> 16), (byte)(Depth2Counts >> 8), (byte)Depth2Counts };
+                case 0x35: // depth/tension box zero depth
+                    Depth1Counts = Depth2Counts = 0;
+                    return new byte[] { 0xFA };
+                case 0x9C: // network settings: adaptor -> adaptor dhcp ip[4] cidr gw[4]
+                    byte[] settings;
+                    if (!NetworkSettings.TryGetValue(payload[0], out settings))
+                    {
+                        settings = new byte[10];
+                        settings[0] = 1;
+                    }
+
+                    return Concat(payload[0], settings);
+                case 0x9D: // set network settings: adaptor 1 | adaptor 0 ip[4] cidr gw[4] -> adaptor 1
+                    byte[] stored = new byte[10];
+                    Array.Copy(payload, 1, stored, 0, Math.Min(10, payload.Length - 1));
+                    NetworkSettings[payload[0]] = stored;
+                    return new byte[] { payload[0], 0x01 };
                 default:
                     return null;
             }

@@ -62,7 +62,7 @@ namespace Mercury.Lib.HighLevel.Command
 
                 // Less than one block, must be a TP record (symbols)
                 int offsetFromLastDataBlock = 0;
-                for (int i2 = 0; i2 < ((InDataArray.Length - 5) / 64); i2++)
+                for (int i2 = 1; i2 <= ((InDataArray.Length - 5) / 64); i2++)
                 {
                     if (!ByteUtilities.Is0xFFBytes(InDataArray, InDataArray.Length - (64 * i2), 64))
                     {

@@ -80,9 +80,9 @@ namespace Mercury.Lib.HighLevel.Export
             // LASTimeUnit, and its name is written as the unit of STRT, STOP and STEP.
             if (!IsTimeBased)
             {
-                DepthUtilities.ConvertTo((DepthUnit)wellInfo.Unit, wellInfo.Start);
-                DepthUtilities.ConvertTo((DepthUnit)wellInfo.Unit, wellInfo.Stop);
-                DepthUtilities.ConvertTo((DepthUnit)wellInfo.Unit, wellInfo.Step);
+                start = DepthUtilities.ConvertTo((DepthUnit)wellInfo.Unit, wellInfo.Start);
+                stop = DepthUtilities.ConvertTo((DepthUnit)wellInfo.Unit, wellInfo.Stop);
+                step = DepthUtilities.ConvertTo((DepthUnit)wellInfo.Unit, wellInfo.Step);
                 unit = ((DepthUnit)wellInfo.Unit).ToString();
             }
             else
@@ -94,16 +94,16 @@ namespace Mercury.Lib.HighLevel.Export
             // gives "#0.000", so 1234.5 prints as "1234.500". Output uses the current culture's
             // decimal separator.
             cont_formTest = cont_formTest.PadRight(3 + DecimalPoints, '0');
-            string wellLine = $" STRT .{unit,-4}{getDelimitedString,-8}{wellInfo.Start.ToString(cont_formTest),-19}{getDelimitedString,-6} :First Index Value";
+            string wellLine = $" STRT .{unit,-4}{getDelimitedString,-8}{start.ToString(cont_formTest),-19}{getDelimitedString,-6} :First Index Value";
 
             writer.WriteLine(wellLine);
 
-            wellLine = $" STOP .{unit,-4}{getDelimitedString,-8}{wellInfo.Stop.ToString(cont_formTest),-19}{getDelimitedString,-6} :Last Index Value";
+            wellLine = $" STOP .{unit,-4}{getDelimitedString,-8}{stop.ToString(cont_formTest),-19}{getDelimitedString,-6} :Last Index Value";
 
             wellLine = string.Format(wellLine, wellInfo.Stop);
             writer.WriteLine(wellLine);
 
-            wellLine = $" STEP .{unit,-4}{getDelimitedString,-8}{wellInfo.Step.ToString(cont_formTest),-19}{getDelimitedString,-6} :Step";
+            wellLine = $" STEP .{unit,-4}{getDelimitedString,-8}{step.ToString(cont_formTest),-19}{getDelimitedString,-6} :Step";
             wellLine = string.Format(wellLine, wellInfo.Step);
             writer.WriteLine(wellLine);
             writer.WriteLine($" {"NULL".PadRight(5),4}.{getDelimitedString,-12}{wellInfo.NullValue,-19}{getDelimitedString,-6} :Null Value");
@@ -138,14 +138,14 @@ namespace Mercury.Lib.HighLevel.Export
             {
                 writer.WriteLine($" LATI .{getDelimitedString,-12}{wellInfo.Lattitude,-19}{getDelimitedString,-6} :Latitude");
                 writer.WriteLine($" LONG .{getDelimitedString,-12}{wellInfo.Longitude,-19}{getDelimitedString,-6} :Longitude");
-                writer.WriteLine($" GDAT .{getDelimitedString,-12}{wellInfo.GDAT,-19}{getDelimitedString,-6} :Longitude");
+                writer.WriteLine($" GDAT .{getDelimitedString,-12}{wellInfo.GDAT,-19}{getDelimitedString,-6} :Geodetic Datum");
             }
             else
             {
-                writer.WriteLine($" X    .{getDelimitedString,-12}{wellInfo.XCord,-19}{getDelimitedString,-6} :Latitude");
-                writer.WriteLine($" Y    .{getDelimitedString,-12}{wellInfo.YCord,-19}{getDelimitedString,-6} :Longitude");
-                writer.WriteLine($" GDAT .{getDelimitedString,-12}{wellInfo.GDAT,-19}{getDelimitedString,-6} :Latitude");
-                writer.WriteLine($" HZCS .{getDelimitedString,-12}{wellInfo.HZcsCord,-19}{getDelimitedString,-6} :Latitude");
+                writer.WriteLine($" X    .{getDelimitedString,-12}{wellInfo.XCord,-19}{getDelimitedString,-6} :X or East-West coordinate");
+                writer.WriteLine($" Y    .{getDelimitedString,-12}{wellInfo.YCord,-19}{getDelimitedString,-6} :Y or North South coordinate");
+                writer.WriteLine($" GDAT .{getDelimitedString,-12}{wellInfo.GDAT,-19}{getDelimitedString,-6} :Geodetic Datum");
+                writer.WriteLine($" HZCS .{getDelimitedString,-12}{wellInfo.HZcsCord,-19}{getDelimitedString,-6} :Horizontal Co-ordinate System");
             }
 
             writeCurveInformation();

@@ -146,6 +146,12 @@ namespace Mercury.Lib.LowLevel.Communicator
 				// The receive handler is added on each successful open, and CloseSerialPort
 				// removes it again.
 				Comm.DataReceived += new SerialDataReceivedEventHandler(Comm_DataReceived);
+				if (Type.GetType("Mono.Runtime") != null)
+				{
+					// Mono never raises DataReceived: poll for received bytes while the port is open.
+					SerialPort port = Comm;
+					new Thread(() => { try { while (port.IsOpen) { lock (port) { if (port.BytesToRead > 0) Comm_DataReceived(port, null); } Thread.Sleep(5); } } catch (Exception) { } }) { IsBackground = true }.Start();
+				}
 			}
 			catch
 			{ return false; }
@@ -330,10 +336,14 @@ namespace Mercury.Lib.LowLevel.Communicator
 		/// <summary>
 		/// Sends one AT command and blocks the caller until its matching reply arrives. The port
 		/// must be open. ND is refused here because its replies come back through
-		/// ZigBeeNodeJoinedEvent instead.
+		/// ZigBeeNodeJoinedEvent instead. LLZB* requests are handed over to WriteRequest.
 		/// </summary>
 		public byte[] Write(ILLCommand llcommand)
 		{
+			byte[] handedOver;
+			if (WriteRequest(llcommand, out handedOver))
+			{ return handedOver; }
+
 			if (!(llcommand is ZBLLATCommand))
 			{ throw new ArgumentException("Only ZBLLATCommand type is allowed in synchronous write."); }
 
@@ -396,6 +406,55 @@ namespace Mercury.Lib.LowLevel.Communicator
 			{ throw ex; }
 			catch (Exception ex)
 			{ throw ex; }
+		}
+		/// <summary>
+		/// Does what an LLZB* request names through the methods above and returns true; false for
+		/// any other command. The port found is returned as ASCII bytes (none when no port answers),
+		/// the module setup read is stored in the request, and a setup that fails to be read or
+		/// written throws CommunicationException.
+		/// </summary>
+		private bool WriteRequest(ILLCommand llcommand, out byte[] reply)
+		{
+			reply = null;
+			Dictionary<string, object> settings;
+			if (llcommand is LLZBFindWirelessPortName)
+			{ reply = System.Text.Encoding.ASCII.GetBytes(FindZigBeeComPortName(string.Empty)); }
+			else if (llcommand is LLZBGetModuleSetup)
+			{
+				LLZBGetModuleSetup setup = llcommand as LLZBGetModuleSetup;
+				if (!Open(setup.PortName) || !GetZigBeeSettings(out settings))
+				{ throw new CommunicationException(); }
+				setup.PanID = settings[PAN_ID_KEY] as byte[];
+				setup.ScanChannels = settings[SCAN_CHANNELS_KEY] as byte[];
+				setup.ScanDuration = settings[SCAN_DURATION_KEY] as byte[];
+			}
+			else if (llcommand is LLZBSetModuleSetup)
+			{
+				LLZBSetModuleSetup setup = llcommand as LLZBSetModuleSetup;
+				settings = new Dictionary<string, object>();
+				settings.Add(SCAN_CHANNELS_KEY, setup.ScanChannels);
+				settings.Add(SCAN_DURATION_KEY, setup.ScanDuration);
+				settings.Add(PAN_ID_KEY, setup.PanID);
+				settings.Add(ENCRYPTION_KEY_HIGH_KEY, setup.EncryptionKeyHi);
+				settings.Add(ENCRYPTION_KEY_LOW_KEY, setup.EncryptionKeyLo);
+				if (!Open(setup.PortName) || !SetZigBeeSettings(settings))
+				{ throw new CommunicationException(); }
+			}
+			else if (llcommand is LLZBStartSamplingCommand)
+			{
+				LLZBStartSamplingCommand start = llcommand as LLZBStartSamplingCommand;
+				WriteAsync(new ZBLLStartContinuousSamplingWithRate(start.LoggerNode, (byte)start.SampleRate));
+			}
+			else if (llcommand is LLZBStopSamplingCommand)
+			{ WriteAsync(new ZBLLCommand((llcommand as LLZBStopSamplingCommand).LoggerNode, ZBLLCommandType.StopContinousSampling)); }
+			else if (llcommand is LLZBChangeSampleRateCommand)
+			{
+				LLZBChangeSampleRateCommand change = llcommand as LLZBChangeSampleRateCommand;
+				WriteAsync(new ZBLLUpdateRate(change.LoggerNode, (byte)change.NewSampleRate));
+			}
+			else
+			{ return false; }
+			return true;
 		}
 		#endregion
 
@@ -469,128 +528,128 @@ namespace Mercury.Lib.LowLevel.Communicator
 
 				switch (resp.ReceivedCommand)
 				{
-					case ZigBeeCommandType.AlwaysOnMode:
+					case ZBLLCommandType.AlwaysOnMode:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBAlwaysOnModeReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeAlwaysOnModeReceivedEvent);
 						break;
-					case ZigBeeCommandType.Bootload:
+					case ZBLLCommandType.Bootload:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBBootloadReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeBootloadReceivedEvent);
 						break;
-					case ZigBeeCommandType.CyclicSleepMode:
+					case ZBLLCommandType.CyclicSleepMode:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBCyclicSleepModeReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeCyclicSleepModeReceivedEvent);
 						break;
-					case ZigBeeCommandType.EraseSector0:
+					case ZBLLCommandType.EraseSector:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBEraseSector0ReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeEraseSector0ReceivedEvent);
 						break;
-					case ZigBeeCommandType.GetSampleRealStd:
-					case ZigBeeCommandType.GetSampleRealExt:
+					case ZBLLCommandType.GetRealSample:
+					case ZBLLCommandType.GetRealSampleWithRate:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBGetSampleRealReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeGetSampleRealReceivedEvent);
 						break;
-					case ZigBeeCommandType.GetSampleCounts:
+					case ZBLLCommandType.GetSampleCounts:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBGetSampleCountsReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeGetSampleCountsReceivedEvent);
 						break;
-					case ZigBeeCommandType.GetToolID:
+					case ZBLLCommandType.GetToolID:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBGetToolIDReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeGetToolIDReceivedEvent);
 						break;
-					case ZigBeeCommandType.Null:
+					case ZBLLCommandType.NullResponse:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBNullResponseReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeNullResponseReceivedEvent);
 						break;
-					case ZigBeeCommandType.ReadMemory:
+					case ZBLLCommandType.Read128Bytes:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBReadMemoryReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeReadMemoryReceivedEvent);
 						break;
-					case ZigBeeCommandType.ReadEEPROM:
+					case ZBLLCommandType.ReadEEPROM:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBReadEEPROMReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeReadEEPROMReceivedEvent);
 						break;
-					case ZigBeeCommandType.ReadSerialNumber:
+					case ZBLLCommandType.ReadSerialNumber:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBReadSerialNumberReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeReadSerialNumberReceivedEvent);
 						break;
-					case ZigBeeCommandType.SampleStd:
+					case ZBLLCommandType.StartContinousSamplingWithRate:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBSampleReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeSampleReceivedEvent);
 						break;
-					case ZigBeeCommandType.SampleReal:
+					case ZBLLCommandType.StartContinousSampling:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBGetSampleRealReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeGetSampleRealReceivedEvent);
 						break;
-					case ZigBeeCommandType.SampleContinousStop:
+					case ZBLLCommandType.StopContinousSampling:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBStopContinousSamplingReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeStopContinousSamplingReceivedEvent);
 						break;
-					case ZigBeeCommandType.UpdateEncryptionKey:
+					case ZBLLCommandType.UpdateEndDeviceEncryptionKey:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBUpdateEncryptionKeyReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeUpdateEncryptionKeyReceivedEvent);
 						break;
-					case ZigBeeCommandType.UpdatePanID:
+					case ZBLLCommandType.UpdateEndDevicePanID:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBUpdatePanIDReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeUpdatePanIDReceivedEvent);
 						break;
-					case ZigBeeCommandType.UpdatePanIDEncryptionKey:
+					case ZBLLCommandType.UpdateEndDevicePanIDEncryptionKey:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBUpdatePanIDEncryptionKeyReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeUpdatePanIDEncryptionKeyReceivedEvent);
 						break;
-					case ZigBeeCommandType.UpdateRate:
+					case ZBLLCommandType.UpdateRate:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBUpdateRateReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeUpdateRateReceivedEvent);
 						break;
-					case ZigBeeCommandType.WriteMemory:
+					case ZBLLCommandType.Write128Bytes:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBWriteMemoryReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeWriteMemoryReceivedEvent);
 						break;
-					case ZigBeeCommandType.WriteEEPROM:
+					case ZBLLCommandType.WriteEEPROM:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBWriteEEPROMReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
 							zbc.ZigBeeWriteEEPROMReceivedEvent);
 						break;
-					case ZigBeeCommandType.WriteSerialNumber:
+					case ZBLLCommandType.WriteSerialNumber:
 						eventInfo.Add(EVENT_ARGS_KEY,
 							new ZBWriteSerialNumberReceivedEventArgs(resp));
 						eventInfo.Add(EVENT_KEY,
@@ -666,16 +725,16 @@ namespace Mercury.Lib.LowLevel.Communicator
 				// handle api_buffer
 				switch (extractedData[0])
 				{
-					case (byte)ZBAPIFrameType.AT_COMMAND_RESPONSE:
+					case ZBFrameType.AT_COMMAND_RESPONSE:
 						// AT command response
 						HandleATCommandResponse(extractedData);
 						break;
-					case (byte)ZBNodeIdentifierIndicatorFrame.ID:
+					case ZBFrameType.NODE_IDENTIFIER_INDICATOR:
 						// node identifier indicator
 						// Aysnchronously sent by ZigBee Radio with Node Information
 						HandleNodeIdentifierIndicatorResponse(extractedData);
 						break;
-					case (byte)ZBAPIFrameType.RECEIVE_PACKET:
+					case ZBFrameType.RECEIVE_PACKET:
 						// receive packet
 						HandleReceivePacketResponse(extractedData);
 						break;
@@ -721,9 +780,9 @@ namespace Mercury.Lib.LowLevel.Communicator
 
 			// Replies with a non-OK status or a different frame ID are dropped without setting the
 			// handle, so the waiting Write ends with a timeout rather than an error.
-			if (resp.CommandStatus != (byte)ZBATCommandStatus.OK)
+			if (resp.CommandStatus != ZBATCommandResponseFrame.Status.OK)
 			{ return; }
-			if (this.SentATCommand.FrameID != resp.FrameID)
+			if (this.SentATCommand != null && this.SentATCommand.FrameID != resp.FrameID)
 			{ return; }
 
 			// Node Discovery

@@ -29,10 +29,10 @@ namespace Mercury.Lib.LowLevel.ZigBee.Events {
                ZBSampleData sample = new ZBSampleData();
 
                sample.ToolID = resp.ReceivedData[i];
-               // Serial number is read from ten bytes after the tool ID, label from twelve bytes
-               // starting nine bytes after it.
+               // Serial number is read from ten bytes after the tool ID, label from the twelve bytes
+               // after the serial number.
                sample.SerialNumber = ByteUtilities.GetString(resp.ReceivedData, i + 1, 10);
-               sample.Label = ByteUtilities.GetString(resp.ReceivedData, i + 10, 12);
+               sample.Label = ByteUtilities.GetString(resp.ReceivedData, i + 11, 12);
 
                switch (sample.ToolID) {
                   // This record is 31 bytes: 23 header bytes, then pressure and temperature as

@@ -243,5 +243,115 @@ namespace Tests
                 Assert.Throws<ArgumentException>(() => zb.Write(new LLZBStartSamplingCommand(node, 61, 0)));
             });
         }
+
+        private static byte[] Hex(string hex)
+        {
+            hex = hex.Replace(" ", "");
+            return Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).ToArray();
+        }
+
+        private static string HexOf(byte[] bytes)
+        {
+            return BitConverter.ToString(bytes).Replace("-", "");
+        }
+
+        [Theory]
+        [InlineData("VR", "", "7E 0004 0852 5652 FD")]
+        [InlineData("ID", "0102030405060708", "7E 000C 0852 4944 0102030405060708 F4")]
+        public void AtCommandFrameCarriesItsChecksum(string command, string args, string frame)
+        {
+            Assert.Equal(Hex(frame), new ZBLLATCommand(command, Hex(args)).CommandBuffer);
+        }
+
+        [Fact]
+        public void TransmitRequestCarriesItsChecksum()
+        {
+            ZBLoggerNode node = new ZBLoggerNode(Hex("0013A20040000001"), Hex("1001"), "N1");
+            // 10 01 dst64 dst16 00 00 0A 00 01 80: the byte sum is 0x1A3, so the checksum is 0xFF - 0xA3 = 0x5C.
+            Assert.Equal(Hex("7E 0012 1001 0013A20040000001 1001 0000 0A000180 5C"), new ZBLLRead128BytesCommand(node, 0x01, 0x80).CommandBuffer);
+        }
+
+        [Fact(Timeout = 30000)]
+        public Task ReceivedFrameWithAWrongChecksumIsDropped()
+        {
+            return WithRawLine((pty, events) =>
+            {
+                byte[] frame = SimulatedRadio.Frame(Hex("90 0013A20040000001 1001 01 40 0C0100190A"));
+                frame[frame.Length - 1] ^= 0x01;
+                pty.Write(frame);
+                EventArgs e;
+                Assert.False(events.TryTake(out e, 300));
+            });
+        }
+
+        /// <summary>
+        /// Each received frame type read into its event: node identification (name from index 22),
+        /// node discovery replies (PAN ID, address, name; none unless the status is OK), and receive
+        /// packets of sample records (23-byte header, 31-byte P/T and 27-byte T-only records).
+        /// </summary>
+        [Theory(Timeout = 30000)]
+        [InlineData("95 0013A20040000007 1007 02 1007 0013A20040000007 4E37 00 FFFE 02 01 C105 101E", "joined 0013A20040000007 1007 N7")]
+        [InlineData("88 52 4E44 00 2001 0013A20040000009 4E39 00", "joined 0013A20040000009 2001 N9")]
+        [InlineData("88 52 4E44 01 2001 0013A20040000009 4E39 00", "")]
+        [InlineData("90 0013A20040000001 1001 01 80 02 084142434445464748494A57454C4C2D410000000000003F80000040000000 094B4C4D4E4F505152535457454C4C2D4200000000000040400000", "sample ABCDEFGHIJ WELL-A 1 2 | KLMNOPQRST WELL-B NaN 3")]
+        public Task ReceivedFramesAreReadIntoTheirEvents(string frameData, string expected)
+        {
+            return WithRawLine((pty, events) =>
+            {
+                pty.Write(SimulatedRadio.Frame(Hex(frameData)));
+                EventArgs e;
+                if (!events.TryTake(out e, expected == "" ? 300 : 5000))
+                {
+                    Assert.Empty(expected);
+                    return;
+                }
+
+                ZBNodeJoinedEventArgs joined = e as ZBNodeJoinedEventArgs;
+                ZBSampleReceivedEventArgs sample = e as ZBSampleReceivedEventArgs;
+                Assert.Equal(expected, joined != null
+                    ? string.Join(" ", "joined", HexOf(joined.Address64), HexOf(joined.Address16), joined.NodeIdentifier)
+                    : "sample " + string.Join(" | ", sample.Samples.Select(x => string.Join(" ", x.SerialNumber, x.Label, x.Pressure, x.Temperature))));
+            });
+        }
+
+        /// <summary>
+        /// A receive packet goes to the event of its command byte; an unknown byte is reported as an
+        /// error.
+        /// </summary>
+        [Theory(Timeout = 30000)]
+        [InlineData(0x00, "NullResponse")]
+        [InlineData(0x0A, "ReadMemory")]
+        [InlineData(0x1A, "WriteMemory")]
+        [InlineData(0x20, "EraseSector0")]
+        [InlineData(0x30, "GetSampleCounts")]
+        [InlineData(0x40, "GetToolID")]
+        [InlineData(0x67, "Bootload")]
+        [InlineData(0x80, "Sample")]
+        [InlineData(0x81, "GetSampleReal")]
+        [InlineData(0x82, "StopContinousSampling")]
+        [InlineData(0x83, "UpdateRate")]
+        [InlineData(0x90, "ReadEEPROM")]
+        [InlineData(0x91, "WriteEEPROM")]
+        [InlineData(0x92, "ReadSerialNumber")]
+        [InlineData(0x93, "WriteSerialNumber")]
+        [InlineData(0xA0, "GetSampleReal")]
+        [InlineData(0xA1, "GetSampleReal")]
+        [InlineData(0xB0, "UpdatePanID")]
+        [InlineData(0xB1, "UpdateEncryptionKey")]
+        [InlineData(0xB2, "AlwaysOnMode")]
+        [InlineData(0xB3, "CyclicSleepMode")]
+        [InlineData(0xB4, "UpdatePanIDEncryptionKey")]
+        [InlineData(0x55, "Error")]
+        public Task ReceivePacketIsDispatchedByItsCommandByte(byte command, string eventName)
+        {
+            return WithRawLine((pty, events) =>
+            {
+                pty.Write(SimulatedRadio.Frame(Hex("90 0013A20040000001 1001 01 " + command.ToString("X2") + " 0102030405060708")));
+                EventArgs e;
+                Assert.True(events.TryTake(out e, 5000));
+                Assert.Equal("ZB" + eventName + "ReceivedEventArgs", e.GetType().Name);
+                Assert.Equal(Hex("0013A20040000001"), ((ZBReceivedPacketEventArgs)e).Address64);
+            });
+        }
     }
 }

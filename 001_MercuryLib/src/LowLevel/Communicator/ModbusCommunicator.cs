@@ -443,7 +443,7 @@ namespace Mercury.Lib.LowLevel.Communicator
             data1[1] = 0xAA;
             data1[2] = lLCommand.CommandByte;
             data1[3] = 0x00;
-            data1[4] = 0x2;
+            data1[4] = 0x1;
             if (isPaused)
             {
                 data1[5] = 0x55;
@@ -524,7 +524,7 @@ namespace Mercury.Lib.LowLevel.Communicator
             data1[1] = 0xAA;
             data1[2] = lLCommand.CommandByte;
             data1[3] = 0x00;
-            data1[4] = 0x2;
+            data1[4] = 0x1;
             if ((isLogging) && (!isPaused))
             {
                 data1[5] = 0xAA;
@@ -598,7 +598,7 @@ namespace Mercury.Lib.LowLevel.Communicator
             dataRead[1] = 0xAA;
             dataRead[2] = llCommand.CommandByte;
             dataRead[3] = 0x00;
-            dataRead[4] = 0x2;
+            dataRead[4] = 0x1;
             dataRead[5] = 0x00;
             return dataRead;
         }
@@ -627,7 +627,7 @@ namespace Mercury.Lib.LowLevel.Communicator
                 buffer[4] = ByteUtilities.GetSingleByteFromInt32(length, 1);
 
                 // Length is assumed to be a multiple of 64; otherwise the last Array.Copy overruns
-                // the buffer, is caught, and the method returns null.
+                // the buffer, is caught, and ends in CommunicationException.
                 for (int i = address; i < address + length; i += 64)
                 {
                     byte[] arr = requestModbusBytes(i);
@@ -650,7 +650,7 @@ namespace Mercury.Lib.LowLevel.Communicator
             }
             catch
             {
-                new CommunicationException();
+                throw new CommunicationException();
             }
 
             return null;
@@ -658,8 +658,8 @@ namespace Mercury.Lib.LowLevel.Communicator
 
         /// <summary>
         /// Requests one 64-byte block: writes 0x167B plus the 32-bit address at 0xFFDC, then reads
-        /// 32 registers from 0xFFDF. The bytes are returned big-endian per register, or null on any
-        /// failure.
+        /// 32 registers from 0xFFDF. The bytes are returned big-endian per register, null on a short
+        /// reply; a failed transaction throws CommunicationException.
         /// </summary>
         private byte[] requestModbusBytes(int address)
         {
@@ -695,7 +695,7 @@ namespace Mercury.Lib.LowLevel.Communicator
             }
             catch
             {
-                new CommunicationException();
+                throw new CommunicationException();
             }
 
             return null;

@@ -81,7 +81,10 @@ namespace ModbusGauge
         /// </summary>
         public List<int> WindowRequests = new List<int>();
         private int windowAddress;
-        private readonly ushort[] commandWords = new ushort[3];
+        /// <summary>
+        /// The last accepted words at 0xFFDC-0xFFDE.
+        /// </summary>
+        public readonly ushort[] CommandWords = new ushort[3];
 
         public SimulatedGauge()
         {
@@ -327,7 +330,7 @@ namespace ModbusGauge
 
             if (register >= CommandRegister && register < WindowRegister)
             {
-                return commandWords[register - CommandRegister];
+                return CommandWords[register - CommandRegister];
             }
 
             if (register >= WindowRegister && register < StatusRegister)
@@ -422,7 +425,7 @@ namespace ModbusGauge
                 return 3;
             }
 
-            Array.Copy(values, commandWords, 3);
+            Array.Copy(values, CommandWords, 3);
             return 0;
         }
         #endregion

@@ -22,11 +22,6 @@ namespace Tests
     /// </summary>
     public class ModbusTests
     {
-        private static byte[] Pattern(int length, int seed)
-        {
-            return Enumerable.Range(0, length).Select(i => (byte)(i * 5 + seed)).ToArray();
-        }
-
         /// <summary>
         /// Runs body against a gauge and a ModbusCommunicator opened on it (TCP, or RTU on its pty).
         /// </summary>
@@ -61,11 +56,11 @@ namespace Tests
         {
             return WithGauge(rtu, (gauge, link) =>
             {
-                Array.Copy(Pattern(64, 3), 0, gauge.Memory, 0x140, 64);
+                Array.Copy(ToolLinkTests.Pattern(64, 3), 0, gauge.Memory, 0x140, 64);
 
                 Assert.Equal(new byte[] { 0xFF, 0xAA, 0x40, 0x00, 0x06, 0xC5, 0x01, 0xBA, 26, 10, 0x02 }, link.Write(new LLCommand(LLCommandType.GetToolID)));
-                Assert.Equal(new byte[] { 0xFF, 0xAA, 0x01, 0x00, 0x40 }.Concat(Pattern(64, 3)), link.Write(new LLReadBytesCommand(LLCommandType.Read64Bytes, 0x000140)));
-                Assert.Equal(Pattern(64, 3), link.DataRecieved);
+                Assert.Equal(new byte[] { 0xFF, 0xAA, 0x01, 0x00, 0x40 }.Concat(ToolLinkTests.Pattern(64, 3)), link.Write(new LLReadBytesCommand(LLCommandType.Read64Bytes, 0x000140)));
+                Assert.Equal(ToolLinkTests.Pattern(64, 3), link.DataRecieved);
                 // The acknowledgements carry one data byte, and their length field says so.
                 Assert.Equal(new byte[] { 0xFF, 0xAA, 0xF3, 0x00, 0x01, 0xAA }, link.Write(new LLCommand(LLCommandType.CheckLoggerLoggingStatus)));
                 Assert.Equal(new byte[] { 0xFF, 0xAA, 0xD2, 0x00, 0x01, 0x00 }, link.Write(new LLModbusPassThroughCommand(0xD2, new byte[] { 1, 2, 5, 0 })));
@@ -98,7 +93,7 @@ namespace Tests
             return WithGauge(false, (gauge, link) =>
             {
                 const int address = 0x012340;
-                byte[] image = Pattern(1024, 9);
+                byte[] image = ToolLinkTests.Pattern(1024, 9);
                 Array.Clear(image, 128, 64);
                 Array.Copy(image, 0, gauge.Memory, address, image.Length);
 

@@ -14,7 +14,7 @@ namespace Tests
 {
     public class ToolLinkTests
     {
-        private static byte[] Pattern(int length, int seed)
+        internal static byte[] Pattern(int length, int seed)
         {
             return Enumerable.Range(0, length).Select(i => (byte)(i * 7 + seed)).ToArray();
         }

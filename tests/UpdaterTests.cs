@@ -9,12 +9,6 @@ using Xunit;
 
 namespace Tests
 {
-    [CollectionDefinition("WinForms", DisableParallelization = true)]
-    public class WinFormsCollection
-    {
-    }
-
-    [Collection("WinForms")]
     public class UpdaterTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "updater-" + Guid.NewGuid().ToString("N"));
@@ -66,48 +60,60 @@ namespace Tests
         [Fact]
         public void Update_RunsTheInstallerAndOffersRestart()
         {
-            var log = Path.Combine(_dir, "msi.log");
-            Environment.SetEnvironmentVariable("MSI_STUB_LOG", log);
-            using (var form = RunUpdate("Update.msi"))
+            UiThread.Run(() =>
             {
-                Assert.Equal(Resource("UpdateCompleteMessage"), Field(form, "UpdateLabel").Text);
-                Assert.True(Field(form, "RestartNowButton").Visible);
-                Assert.False(Field(form, "TryAgainButton").Visible);
-                Assert.Equal("100 %", Field(form, "PercentageLabel").Text);
-            }
-            Assert.Contains("/qb REINSTALLMODE=amus", File.ReadAllText(log));
+                var log = Path.Combine(_dir, "msi.log");
+                Environment.SetEnvironmentVariable("MSI_STUB_LOG", log);
+                using (var form = RunUpdate("Update.msi"))
+                {
+                    Assert.Equal(Resource("UpdateCompleteMessage"), Field(form, "UpdateLabel").Text);
+                    Assert.True(Field(form, "RestartNowButton").Visible);
+                    Assert.False(Field(form, "TryAgainButton").Visible);
+                    Assert.Equal("100 %", Field(form, "PercentageLabel").Text);
+                }
+                Assert.Contains("/qb REINSTALLMODE=amus", File.ReadAllText(log));
+            });
         }
 
         [Fact]
         public void Update_FailedInstallerOffersTryAgain()
         {
-            Environment.SetEnvironmentVariable("MSI_STUB_EXIT_CODE", "3");
-            using (var form = RunUpdate("Update.msi"))
+            UiThread.Run(() =>
             {
-                Assert.Equal(string.Format(Resource("UpdateFailedMessage"), 3), Field(form, "UpdateLabel").Text);
-                Assert.True(Field(form, "TryAgainButton").Visible);
-                Assert.False(Field(form, "RestartNowButton").Visible);
-            }
+                Environment.SetEnvironmentVariable("MSI_STUB_EXIT_CODE", "3");
+                using (var form = RunUpdate("Update.msi"))
+                {
+                    Assert.Equal(string.Format(Resource("UpdateFailedMessage"), 3), Field(form, "UpdateLabel").Text);
+                    Assert.True(Field(form, "TryAgainButton").Visible);
+                    Assert.False(Field(form, "RestartNowButton").Visible);
+                }
+            });
         }
 
         [Fact]
         public void Update_ZipWithoutInstallerShowsTheLink()
         {
-            using (var form = RunUpdate("readme.txt"))
+            UiThread.Run(() =>
             {
-                Assert.Equal(Resource("CantFindMSIFileMessage"), Field(form, "UpdateLabel").Text);
-                Assert.True(Field(form, "UpdateDownloadLinkLabel").Visible);
-            }
+                using (var form = RunUpdate("readme.txt"))
+                {
+                    Assert.Equal(Resource("CantFindMSIFileMessage"), Field(form, "UpdateLabel").Text);
+                    Assert.True(Field(form, "UpdateDownloadLinkLabel").Visible);
+                }
+            });
         }
 
         [Fact]
         public void Update_FailedDownloadOffersTryAgain()
         {
-            using (var form = RunUpdate("Update.msi", new Uri(Path.Combine(_dir, "missing.zip")).ToString()))
+            UiThread.Run(() =>
             {
-                Assert.Equal(Resource("DownloadFailureMessage"), Field(form, "UpdateLabel").Text);
-                Assert.True(Field(form, "TryAgainButton").Visible);
-            }
+                using (var form = RunUpdate("Update.msi", new Uri(Path.Combine(_dir, "missing.zip")).ToString()))
+                {
+                    Assert.Equal(Resource("DownloadFailureMessage"), Field(form, "UpdateLabel").Text);
+                    Assert.True(Field(form, "TryAgainButton").Visible);
+                }
+            });
         }
 
         [Theory]
@@ -116,8 +122,11 @@ namespace Tests
         [InlineData("-lnot a url")]
         public void Main_WithoutAnUpdateLocationShowsNoWindow(string arg)
         {
-            Program.Main(new[] { arg });
-            Assert.Empty(Application.OpenForms);
+            UiThread.Run(() =>
+            {
+                Program.Main(new[] { arg });
+                Assert.Empty(Application.OpenForms);
+            });
         }
     }
 }

@@ -150,7 +150,23 @@ namespace Mercury.Lib.LowLevel.Communicator
 				{
 					// Mono never raises DataReceived: poll for received bytes while the port is open.
 					SerialPort port = Comm;
-					new Thread(() => { try { while (port.IsOpen) { lock (port) { if (port.BytesToRead > 0) Comm_DataReceived(port, null); } Thread.Sleep(5); } } catch (Exception) { } }) { IsBackground = true }.Start();
+					new Thread(() =>
+					{
+						try
+						{
+							while (port.IsOpen)
+							{
+								lock (port)
+								{
+									if (port.BytesToRead > 0)
+									{ Comm_DataReceived(port, null); }
+								}
+								Thread.Sleep(5);
+							}
+						}
+						catch (Exception)
+						{ }
+					}) { IsBackground = true }.Start();
 				}
 			}
 			catch

@@ -1,7 +1,5 @@
 using Mercury.Lib.HighLevel.Calibration;
-using Mercury.Lib.LowLevel.IO;
 using SharedLibs;
-using SharedLibs.Common;
 using SharedLibs.Conversions;
 using System;
 using System.Collections.Generic;
@@ -89,11 +87,11 @@ namespace Mercury.Lib.HighLevel.Conversion
                     int padding = 0;
                     saveFilestream.Write("Serial Number of Tool:\t{0}\t\t\t",
                         UI.serialNumberText);
-                    if (qsitTimeColumnUnit == TimeColumn.Real)
+                    if (qsitTimeColumnUnit == TimeColumn.RealTime)
                     {
                         padding = 8;
                     }
-                    else if (qsitTimeColumnUnit == TimeColumn.Elapsed)
+                    else if (qsitTimeColumnUnit == TimeColumn.ElapsedTime)
                     {
                         padding = 7;
                     }
@@ -110,17 +108,17 @@ namespace Mercury.Lib.HighLevel.Conversion
 
                     // This test uses the class field dateFormatUnit. The data rows use the
                     // qsitDateFormatUnit parameter, so the two can differ.
-                    if (dateFormatUnit == DateFormat.MMddyyyy)
+                    if (dateFormatUnit == DateFormat.MMDDYYYY)
                     {
                         saveFilestream.Write("Start Date:\t{0:MM/dd/yyyy}\t(MM/dd/yyyy)\t\t",
                             dv);
                     }
-                    else if (dateFormatUnit == DateFormat.ddMMyyyy)
+                    else if (dateFormatUnit == DateFormat.DDMMYYYY)
                     {
                         saveFilestream.Write("Start Date:\t{0:dd/MM/yyyy}\t(dd/MM/yyyy)\t\t",
                             dv);
                     }
-                    else if (dateFormatUnit == DateFormat.yyyyMMdd)
+                    else if (dateFormatUnit == DateFormat.YYYYMMDD)
                     {
                         saveFilestream.Write("Start Date:\t{0:yyyy/MM/dd}\t(yyyy/MM/dd)\t\t",
                             dv);
@@ -136,13 +134,13 @@ namespace Mercury.Lib.HighLevel.Conversion
 
                     // The bitwise | on bools evaluates both sides. Here it gives the same result
                     // as ||.
-                    if (qsitTimeColumnUnit == TimeColumn.Real |
+                    if (qsitTimeColumnUnit == TimeColumn.RealTime |
                         qsitTimeColumnUnit == TimeColumn.Both)
                     {
                         saveFilestream.Write("Date\tReal Time\t");
                     }
 
-                    if (qsitTimeColumnUnit == TimeColumn.Elapsed |
+                    if (qsitTimeColumnUnit == TimeColumn.ElapsedTime |
                         qsitTimeColumnUnit == TimeColumn.Both)
                     {
                         saveFilestream.Write("Elapsed Time\t");
@@ -151,24 +149,24 @@ namespace Mercury.Lib.HighLevel.Conversion
                     saveFilestream.Write("Program Step\tValve Status\tCurrent\tTemperature\tRetry Number\tComment\t");
                     saveFilestream.Write(saveFilestream.NewLine);
 
-                    if (qsitTimeColumnUnit == TimeColumn.Real |
+                    if (qsitTimeColumnUnit == TimeColumn.RealTime |
                         qsitTimeColumnUnit == TimeColumn.Both)
                     {
-                        if (qsitDateFormatUnit == DateFormat.MMddyyyy)
+                        if (qsitDateFormatUnit == DateFormat.MMDDYYYY)
                         {
                             saveFilestream.Write("(MM/dd/yyyy)\t(hh:mm:ss)\t");
                         }
-                        else if (qsitDateFormatUnit == DateFormat.ddMMyyyy)
+                        else if (qsitDateFormatUnit == DateFormat.DDMMYYYY)
                         {
                             saveFilestream.Write("(dd/MM/yyyy)\t(hh:mm:ss)\t");
                         }
-                        else if (qsitDateFormatUnit == DateFormat.yyyyMMdd)
+                        else if (qsitDateFormatUnit == DateFormat.YYYYMMDD)
                         {
                             saveFilestream.Write("(yyyy/MM/dd)\t(hh:mm:ss)\t");
                         }
                     }
 
-                    if (qsitTimeColumnUnit == TimeColumn.Elapsed |
+                    if (qsitTimeColumnUnit == TimeColumn.ElapsedTime |
                         qsitTimeColumnUnit == TimeColumn.Both)
                     {
                         saveFilestream.Write("("
@@ -399,10 +397,10 @@ namespace Mercury.Lib.HighLevel.Conversion
                                             timeSpent = Convert.ToDouble(usec1m);
                                             timeSpent = timeSpent / 10;
 
-                                            if (qsitTimeColumnUnit == TimeColumn.Real |
+                                            if (qsitTimeColumnUnit == TimeColumn.RealTime |
                                                 qsitTimeColumnUnit == TimeColumn.Both)
                                             {
-                                                if (qsitDateFormatUnit == DateFormat.MMddyyyy)
+                                                if (qsitDateFormatUnit == DateFormat.MMDDYYYY)
                                                 {
                                                     // Date and clock are both offset by the same
                                                     // timeSpent. dv supplies the date and tv supplies
@@ -410,11 +408,11 @@ namespace Mercury.Lib.HighLevel.Conversion
                                                     // of step across midnight.
                                                     saveFilestream.Write(dv.AddSeconds(timeSpent).ToString("MM/dd/yyyy") + "\t");
                                                 }
-                                                else if (qsitDateFormatUnit == DateFormat.ddMMyyyy)
+                                                else if (qsitDateFormatUnit == DateFormat.DDMMYYYY)
                                                 {
                                                     saveFilestream.Write(dv.AddSeconds(timeSpent).ToString("dd/MM/yyyy") + "\t");
                                                 }
-                                                else if (qsitDateFormatUnit == DateFormat.yyyyMMdd)
+                                                else if (qsitDateFormatUnit == DateFormat.YYYYMMDD)
                                                 {
                                                     saveFilestream.Write(dv.AddSeconds(timeSpent).ToString("yyyy/MM/dd") + "\t");
                                                 }
@@ -422,14 +420,14 @@ namespace Mercury.Lib.HighLevel.Conversion
                                                 saveFilestream.Write(tv.AddSeconds(timeSpent).ToString("HH:mm:ss"));
                                                 saveFilestream.Write("\t");
                                             }
-                                            if (qsitTimeColumnUnit == TimeColumn.Elapsed |
+                                            if (qsitTimeColumnUnit == TimeColumn.ElapsedTime |
                                                 qsitTimeColumnUnit == TimeColumn.Both)
                                             {
-                                                if (qsitTimeUnit == TimeUnit.Secs)
+                                                if (qsitTimeUnit == TimeUnit.SECOND)
                                                 {
                                                     saveFilestream.Write(timeSpent.ToString("#0.0"));
                                                 }
-                                                else if (qsitTimeUnit == TimeUnit.Mins)
+                                                else if (qsitTimeUnit == TimeUnit.MINUTE)
                                                 {
                                                     // 60.0F is a float literal. It is promoted to
                                                     // double, so the division is done in double
@@ -437,12 +435,12 @@ namespace Mercury.Lib.HighLevel.Conversion
                                                     saveFilestream.Write((timeSpent / 60.0F)
                                                         .ToString("#0.0000"));
                                                 }
-                                                else if (qsitTimeUnit == TimeUnit.Hrs)
+                                                else if (qsitTimeUnit == TimeUnit.HOUR)
                                                 {
                                                     saveFilestream.Write((timeSpent / 3600.0F)
                                                         .ToString("#0.000000"));
                                                 }
-                                                else if (qsitTimeUnit == TimeUnit.Days)
+                                                else if (qsitTimeUnit == TimeUnit.DAY)
                                                 {
                                                     saveFilestream.Write((timeSpent / 86400.0F)
                                                         .ToString("#0.00000000"));
@@ -720,20 +718,20 @@ namespace Mercury.Lib.HighLevel.Conversion
                                     timeSpent = timeSpent / 10;
 
 
-                                    if (qsitTimeColumnUnit == TimeColumn.Real |
+                                    if (qsitTimeColumnUnit == TimeColumn.RealTime |
                                                 qsitTimeColumnUnit == TimeColumn.Both)
                                     {
-                                        if (qsitDateFormatUnit == DateFormat.MMddyyyy)
+                                        if (qsitDateFormatUnit == DateFormat.MMDDYYYY)
                                         {
                                             saveFilestream.Write(dv.AddSeconds(timeSpent)
                                                 .ToString("MM/dd/yyyy") + "\t");
                                         }
-                                        else if (qsitDateFormatUnit == DateFormat.ddMMyyyy)
+                                        else if (qsitDateFormatUnit == DateFormat.DDMMYYYY)
                                         {
                                             saveFilestream.Write(dv.AddSeconds(timeSpent)
                                                 .ToString("dd/MM/yyyy") + "\t");
                                         }
-                                        else if (qsitDateFormatUnit == DateFormat.yyyyMMdd)
+                                        else if (qsitDateFormatUnit == DateFormat.YYYYMMDD)
                                         {
                                             saveFilestream.Write(dv.AddSeconds(timeSpent)
                                                 .ToString("yyyy/MM/dd") + "\t");
@@ -743,24 +741,24 @@ namespace Mercury.Lib.HighLevel.Conversion
                                             .ToString("HH:mm:ss"));
                                         saveFilestream.Write("\t");
                                     }
-                                    if (qsitTimeColumnUnit == TimeColumn.Elapsed |
+                                    if (qsitTimeColumnUnit == TimeColumn.ElapsedTime |
                                         qsitTimeColumnUnit == TimeColumn.Both)
                                     {
-                                        if (qsitTimeUnit == TimeUnit.Secs)
+                                        if (qsitTimeUnit == TimeUnit.SECOND)
                                         {
                                             saveFilestream.Write(timeSpent.ToString("#0.0"));
                                         }
-                                        else if (qsitTimeUnit == TimeUnit.Mins)
+                                        else if (qsitTimeUnit == TimeUnit.MINUTE)
                                         {
                                             saveFilestream.Write((timeSpent / 60.0F)
                                                 .ToString("#0.0000"));
                                         }
-                                        else if (qsitTimeUnit == TimeUnit.Hrs)
+                                        else if (qsitTimeUnit == TimeUnit.HOUR)
                                         {
                                             saveFilestream.Write((timeSpent / 3600.0F)
                                                 .ToString("#0.000000"));
                                         }
-                                        else if (qsitTimeUnit == TimeUnit.Days)
+                                        else if (qsitTimeUnit == TimeUnit.DAY)
                                         {
                                             saveFilestream.Write((timeSpent / 86400.0F)
                                                 .ToString("#0.00000000"));
@@ -1260,27 +1258,27 @@ namespace Mercury.Lib.HighLevel.Conversion
             if (!isTenthOfSecond)
                 checkTenthOfSecond(dSampleTime);
 
-            if (timeColumnUnit == TimeColumn.Real || timeColumnUnit == TimeColumn.Both)
+            if (timeColumnUnit == TimeColumn.RealTime || timeColumnUnit == TimeColumn.Both)
             {
-                if (dateFormatUnit == DateFormat.MMddyyyy)
+                if (dateFormatUnit == DateFormat.MMDDYYYY)
                     tw.Write(GetDelimitedString(dv.AddSeconds(dSampleTime).ToString("MM/dd/yyyy")));
-                else if (dateFormatUnit == DateFormat.ddMMyyyy)
+                else if (dateFormatUnit == DateFormat.DDMMYYYY)
                     tw.Write(GetDelimitedString(dv.AddSeconds(dSampleTime).ToString("dd/MM/yyyy")));
-                else if (dateFormatUnit == DateFormat.yyyyMMdd)
+                else if (dateFormatUnit == DateFormat.YYYYMMDD)
                     tw.Write(GetDelimitedString(dv.AddSeconds(dSampleTime).ToString("yyyy/MM/dd")));
 
                 tw.Write(GetDelimitedString(tv.AddSeconds(dSampleTime).ToString(RealTimeColumnFormat)));
             }
 
-            if (timeColumnUnit == TimeColumn.Elapsed || timeColumnUnit == TimeColumn.Both)
+            if (timeColumnUnit == TimeColumn.ElapsedTime || timeColumnUnit == TimeColumn.Both)
             {
-                if (timeUnit == TimeUnit.Secs)
+                if (timeUnit == TimeUnit.SECOND)
                     tw.Write(GetDelimitedString(dSampleTime.ToString("#0.0")));
-                else if (timeUnit == TimeUnit.Mins)
+                else if (timeUnit == TimeUnit.MINUTE)
                     tw.Write(GetDelimitedString((dSampleTime / 60).ToString("#0.0000")));
-                else if (timeUnit == TimeUnit.Hrs)
+                else if (timeUnit == TimeUnit.HOUR)
                     tw.Write(GetDelimitedString((dSampleTime / 3600).ToString("#0.000000")));
-                else if (timeUnit == TimeUnit.Days)
+                else if (timeUnit == TimeUnit.DAY)
                     tw.Write(GetDelimitedString((dSampleTime / 86400).ToString("#0.00000000")));
             }
         }

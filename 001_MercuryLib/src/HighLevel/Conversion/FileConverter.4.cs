@@ -4,7 +4,6 @@ using System.Text;
 using System.Management;
 using System.Collections.Generic;
 using SharedLibs;
-using SharedLibs.Common;
 using SharedLibs.Conversions;
 
 
@@ -26,15 +25,15 @@ namespace Mercury.Lib.HighLevel.Conversion
             // still written. That leaves the row one column short compared with the header.
             if (timeColumnUnit == TimeColumn.RealTime || timeColumnUnit == TimeColumn.Both)
             {
-                if (dateFormatUnit == DateFormat.MonthDayYear)
+                if (dateFormatUnit == DateFormat.MMDDYYYY)
                 {
                     tw.Write(GetDelimitedString(dv.AddSeconds(dSampleTime).ToString("MM/dd/yyyy")));
                 }
-                else if (dateFormatUnit == DateFormat.DayMonthYear)
+                else if (dateFormatUnit == DateFormat.DDMMYYYY)
                 {
                     tw.Write(GetDelimitedString(dv.AddSeconds(dSampleTime).ToString("dd/MM/yyyy")));
                 }
-                else if (dateFormatUnit == DateFormat.YearMonthDay)
+                else if (dateFormatUnit == DateFormat.YYYYMMDD)
                 {
                     tw.Write(GetDelimitedString(dv.AddSeconds(dSampleTime).ToString("yyyy/MM/dd")));
                 }
@@ -45,21 +44,21 @@ namespace Mercury.Lib.HighLevel.Conversion
             }
             if (timeColumnUnit == TimeColumn.ElapsedTime || timeColumnUnit == TimeColumn.Both)
             {
-                if (timeUnit == TimeUnit.Seconds)
+                if (timeUnit == TimeUnit.SECOND)
                 {
                     tw.Write(GetDelimitedString(dSampleTime.ToString(GetElapsedTimeColumnFormat(numDecimals, timeUnit))));
                 }
-                else if (timeUnit == TimeUnit.Minutes)
+                else if (timeUnit == TimeUnit.MINUTE)
                 {
                     // Elapsed time is always held in seconds and is divided here into the chosen
                     // unit. For example, 5400 s prints as 90 minutes, 1.5 hours or 0.0625 days.
                     tw.Write(GetDelimitedString((dSampleTime / (double)60).ToString(GetElapsedTimeColumnFormat(numDecimals, timeUnit))));
                 }
-                else if (timeUnit == TimeUnit.Hours)
+                else if (timeUnit == TimeUnit.HOUR)
                 {
                     tw.Write(GetDelimitedString((dSampleTime / (double)3600).ToString(GetElapsedTimeColumnFormat(numDecimals, timeUnit))));
                 }
-                else if (timeUnit == TimeUnit.Days)
+                else if (timeUnit == TimeUnit.DAY)
                 {
                     tw.Write(GetDelimitedString((dSampleTime / (double)86400).ToString(GetElapsedTimeColumnFormat(numDecimals, timeUnit))));
                 }
@@ -84,15 +83,15 @@ namespace Mercury.Lib.HighLevel.Conversion
 
             if (timeColumnUnit == TimeColumn.RealTime || timeColumnUnit == TimeColumn.Both)
             {
-                if (dateFormatUnit == DateFormat.MonthDayYear)
+                if (dateFormatUnit == DateFormat.MMDDYYYY)
                 {
                     tw.Write(GetDelimitedString(dv.AddSeconds(dSampleTime).ToString("MM/dd/yyyy")));
                 }
-                else if (dateFormatUnit == DateFormat.DayMonthYear)
+                else if (dateFormatUnit == DateFormat.DDMMYYYY)
                 {
                     tw.Write(GetDelimitedString(dv.AddSeconds(dSampleTime).ToString("dd/MM/yyyy")));
                 }
-                else if (dateFormatUnit == DateFormat.YearMonthDay)
+                else if (dateFormatUnit == DateFormat.YYYYMMDD)
                 {
                     tw.Write(GetDelimitedString(dv.AddSeconds(dSampleTime).ToString("yyyy/MM/dd")));
                 }
@@ -101,21 +100,21 @@ namespace Mercury.Lib.HighLevel.Conversion
             }
             if (timeColumnUnit == TimeColumn.ElapsedTime || timeColumnUnit == TimeColumn.Both)
             {
-                if (timeUnit == TimeUnit.Seconds)
+                if (timeUnit == TimeUnit.SECOND)
                 {
                     // The fixed decimal counts grow with the unit so a sub-second step still shows
                     // up. For example, 0.1 s is 0.00002778 hours, which needs the extra places.
                     tw.Write(GetDelimitedString(dSampleTime.ToString("#0.00000000")));
                 }
-                else if (timeUnit == TimeUnit.Minutes)
+                else if (timeUnit == TimeUnit.MINUTE)
                 {
                     tw.Write(GetDelimitedString((dSampleTime / (double)60).ToString("#0.0000000000")));
                 }
-                else if (timeUnit == TimeUnit.Hours)
+                else if (timeUnit == TimeUnit.HOUR)
                 {
                     tw.Write(GetDelimitedString((dSampleTime / (double)3600).ToString("#0.000000000000")));
                 }
-                else if (timeUnit == TimeUnit.Days)
+                else if (timeUnit == TimeUnit.DAY)
                 {
                     tw.Write(GetDelimitedString((dSampleTime / (double)86400).ToString("#0.00000000000000")));
                 }
@@ -163,22 +162,22 @@ namespace Mercury.Lib.HighLevel.Conversion
             }
             if (timeColumnUnit == TimeColumn.ElapsedTime || timeColumnUnit == TimeColumn.Both)
             {
-                if (timeUnit == TimeUnit.Seconds)
+                if (timeUnit == TimeUnit.SECOND)
                 {
                     // Matching here uses one decimal for seconds, four for minutes, six for hours
                     // and eight for days. A line written with a different number of decimals will
                     // not match, and the text is then left unchanged.
                     strRetVal.Replace(GetDelimitedString(rcCurTime.ToString("#0.0")), GetDelimitedString(rcCurTimePrevRate.ToString("#0.0")));
                 }
-                else if (timeUnit == TimeUnit.Minutes)
+                else if (timeUnit == TimeUnit.MINUTE)
                 {
                     strRetVal.Replace(GetDelimitedString((rcCurTime / (double)60).ToString("#0.0000")), GetDelimitedString((rcCurTimePrevRate / (double)60).ToString("#0.0000")));
                 }
-                else if (timeUnit == TimeUnit.Hours)
+                else if (timeUnit == TimeUnit.HOUR)
                 {
                     strRetVal.Replace(GetDelimitedString((rcCurTime / (double)3600).ToString("#0.000000")), GetDelimitedString((rcCurTimePrevRate / (double)3600).ToString("#0.000000")));
                 }
-                else if (timeUnit == TimeUnit.Days)
+                else if (timeUnit == TimeUnit.DAY)
                 {
                     strRetVal.Replace(GetDelimitedString((rcCurTime / (double)86400).ToString("#0.00000000")), GetDelimitedString((rcCurTimePrevRate / (double)86400).ToString("#0.00000000")));
                 }

@@ -7,8 +7,6 @@ namespace Mercury.Lib.HighLevel.Conversion
 {
     public partial class FileConverter
     {
-        private static readonly Random getrandom = new Random();
-        private static readonly object syncLock = new object();
         private static readonly int[] LM94021_LookupTable = new int[]{
 			3277, 3266, 3254, 3243, 3232, 3221, 3210, 3199, 3186, 3173, 3160, 3147, 3134,
 			3121, 3108, 3095, 3082, 3069, 3056, 3043, 3030, 3017, 3004, 2991, 2978, 2965,

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using Mercury.Lib.HighLevel.Calibration;
 using Mercury.Lib.HighLevel.Conversion.Telemetry;
 using Mercury.Lib.HighLevel.Tool;
-using SharedLibs.Extensions;
-using SharedLibs.Common;
 using System.Threading;
 using SharedLibs.Conversions;
 
@@ -23,7 +21,7 @@ namespace Mercury.Lib.HighLevel.Conversion
         private bool loggerCalMode = false;
         private bool piezoBurstMode=false;
         private bool isTenthOfSecond = false;
-        private TimeUnit timeUnit = TimeUnit.Hours;
+        private TimeUnit timeUnit = TimeUnit.HOUR;
         private TimeColumn timeColumnUnit = TimeColumn.ElapsedTime;
         private DateTime pdv;
         private double dLastSampleRate=0;
@@ -39,11 +37,11 @@ namespace Mercury.Lib.HighLevel.Conversion
         double maximumCalibrationPressure;
         double maximumCalibrationTemperature;
         double c101PreviousElapsedTime = 0;
-        DateFormat dateFormatUnit = DateFormat.YearFirst;
+        DateFormat dateFormatUnit = DateFormat.YYYYMMDD;
         PressureUnit pressureUnit = PressureUnit.PSIA;
-        TemperatureUnit temperatureUnit = TemperatureUnit.Fahrenheit;
-        VibrationUnit vibrationUnit = VibrationUnit.g;
-        TensionUnit tensionUnit = TensionUnit.lb;
+        TemperatureUnit temperatureUnit = TemperatureUnit.DEGF;
+        VibrationUnit vibrationUnit = VibrationUnit.G;
+        TensionUnit tensionUnit = TensionUnit.LBS;
         List<StreamWriter> C3FileSW = new List<StreamWriter>();
         List<string> C3Filenames = new List<string>();
         private byte logPacketFormat;
@@ -233,133 +231,133 @@ namespace Mercury.Lib.HighLevel.Conversion
         {            
             if (numDecimals <= 1)
             {
-                if (timeUnit == TimeUnit.Seconds)
+                if (timeUnit == TimeUnit.SECOND)
                 {
                     return "#0.0";
                 }
-                else if (timeUnit == TimeUnit.Minutes)
+                else if (timeUnit == TimeUnit.MINUTE)
                 {
                     return "#0.0000";
                 }
-                else if (timeUnit == TimeUnit.Hours)
+                else if (timeUnit == TimeUnit.HOUR)
                 {
                     return "#0.000000";
                 }
-                else if (timeUnit == TimeUnit.Days)
+                else if (timeUnit == TimeUnit.DAY)
                 {
                     return "#0.00000000";
                 }
             }
             else if (numDecimals == 2)
             {
-                if (timeUnit == TimeUnit.Seconds)
+                if (timeUnit == TimeUnit.SECOND)
                 {
                     return "#0.00";
                 }
-                else if (timeUnit == TimeUnit.Minutes)
+                else if (timeUnit == TimeUnit.MINUTE)
                 {
                     return "#0.00000";
                 }
-                else if (timeUnit == TimeUnit.Hours)
+                else if (timeUnit == TimeUnit.HOUR)
                 {
                     return "#0.0000000";
                 }
-                else if (timeUnit == TimeUnit.Days)
+                else if (timeUnit == TimeUnit.DAY)
                 {
                     return "#0.000000000";
                 }
             }
             else if (numDecimals == 3)
             {
-                if (timeUnit == TimeUnit.Seconds)
+                if (timeUnit == TimeUnit.SECOND)
                 {
                     return "#0.000";
                 }
-                else if (timeUnit == TimeUnit.Minutes)
+                else if (timeUnit == TimeUnit.MINUTE)
                 {
                     return "#0.000000";
                 }
-                else if (timeUnit == TimeUnit.Hours)
+                else if (timeUnit == TimeUnit.HOUR)
                 {
                     return "#0.00000000";
                 }
-                else if (timeUnit == TimeUnit.Days)
+                else if (timeUnit == TimeUnit.DAY)
                 {
                     return "#0.0000000000";
                 }
             }
             else if (numDecimals == 4)
             {
-                if (timeUnit == TimeUnit.Seconds)
+                if (timeUnit == TimeUnit.SECOND)
                 {
                     return "#0.0000";
                 }
-                else if (timeUnit == TimeUnit.Minutes)
+                else if (timeUnit == TimeUnit.MINUTE)
                 {
                     return "#0.0000000";
                 }
-                else if (timeUnit == TimeUnit.Hours)
+                else if (timeUnit == TimeUnit.HOUR)
                 {
                     return "#0.000000000";
                 }
-                else if (timeUnit == TimeUnit.Days)
+                else if (timeUnit == TimeUnit.DAY)
                 {
                     return "#0.00000000000";
                 }
             }
             else if (numDecimals == 5)
             {
-                if (timeUnit == TimeUnit.Seconds)
+                if (timeUnit == TimeUnit.SECOND)
                 {
                     return "#0.00000";
                 }
-                else if (timeUnit == TimeUnit.Minutes)
+                else if (timeUnit == TimeUnit.MINUTE)
                 {
                     return "#0.00000000";
                 }
-                else if (timeUnit == TimeUnit.Hours)
+                else if (timeUnit == TimeUnit.HOUR)
                 {
                     return "#0.0000000000";
                 }
-                else if (timeUnit == TimeUnit.Days)
+                else if (timeUnit == TimeUnit.DAY)
                 {
                     return "#0.000000000000";
                 }
             }
             else if (numDecimals == 6)
             {
-                if (timeUnit == TimeUnit.Seconds)
+                if (timeUnit == TimeUnit.SECOND)
                 {
                     return "#0.000000";
                 }
-                else if (timeUnit == TimeUnit.Minutes)
+                else if (timeUnit == TimeUnit.MINUTE)
                 {
                     return "#0.000000000";
                 }
-                else if (timeUnit == TimeUnit.Hours)
+                else if (timeUnit == TimeUnit.HOUR)
                 {
                     return "#0.00000000000";
                 }
-                else if (timeUnit == TimeUnit.Days)
+                else if (timeUnit == TimeUnit.DAY)
                 {
                     return "#0.0000000000000";
                 }
             }
             else if (numDecimals == 8)
             {
-                if (timeUnit == TimeUnit.Seconds)
+                if (timeUnit == TimeUnit.SECOND)
                 {
                     return "#0.00000000";
                 }
-                else if (timeUnit == TimeUnit.Minutes)
+                else if (timeUnit == TimeUnit.MINUTE)
                 {
                     return "#0.0000000000";
                 }
-                else if (timeUnit == TimeUnit.Hours)
+                else if (timeUnit == TimeUnit.HOUR)
                 {
                     return "#0.000000000000";
                 }
-                else if (timeUnit == TimeUnit.Days)
+                else if (timeUnit == TimeUnit.DAY)
                 {
                     return "#0.00000000000000";
                 }
@@ -374,19 +372,19 @@ namespace Mercury.Lib.HighLevel.Conversion
             {
                 s += "0";
             }
-            if (timeUnit == TimeUnit.Seconds)
+            if (timeUnit == TimeUnit.SECOND)
             {
                 return s;
             }
-            else if (timeUnit == TimeUnit.Minutes)
+            else if (timeUnit == TimeUnit.MINUTE)
             {
                 return s + "00";
             }
-            else if (timeUnit == TimeUnit.Hours)
+            else if (timeUnit == TimeUnit.HOUR)
             {
                 return s + "0000";
             }
-            else if (timeUnit == TimeUnit.Days)
+            else if (timeUnit == TimeUnit.DAY)
             {
                 return s + "000000";
             }

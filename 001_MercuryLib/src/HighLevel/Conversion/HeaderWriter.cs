@@ -2,7 +2,6 @@ namespace Mercury.Lib.HighLevel.Conversion
 {
     using System;
     using System.IO;
-    using Mercury.Lib.HighLevel.File;
     using SharedLibs.Conversions;
     /// <summary>
     /// Writes the header of an exported gauge file. The output is a block of tab-separated property
@@ -119,15 +118,15 @@ namespace Mercury.Lib.HighLevel.Conversion
                 sw.WriteLine("Serial Number of Tool:\t{0}\t\t\t", serialNumber);
 
             // Adjust for different date formats
-            if (dateFormat == (int) HeaderDateFormat.MM_slash_dd_slash_yyyy)
+            if (dateFormat == (int) DateFormat.MMDDYYYY)
             {
                 sw.WriteLine("Start Date:\t{0:MM/dd/yyyy}\t(MM/dd/yyyy)\t\t", dv);
             }
-            else if (dateFormat == (int) HeaderDateFormat.dd_slash_MM_slash_yyyy)
+            else if (dateFormat == (int) DateFormat.DDMMYYYY)
             {
                 sw.WriteLine("Start Date:\t{0:dd/MM/yyyy}\t(dd/MM/yyyy)\t\t", dv);
             }
-            else if (dateFormat == (int) HeaderDateFormat.yyyy_slash_MM_slash_dd)
+            else if (dateFormat == (int) DateFormat.YYYYMMDD)
             {
                 sw.WriteLine("Start Date:\t{0:yyyy/MM/dd}\t(yyyy/MM/dd)\t\t", dv);
             }
@@ -136,15 +135,15 @@ namespace Mercury.Lib.HighLevel.Conversion
             sw.WriteLine("Start Time:\t{0:HH:mm:ss}\t(HH:mm:ss 24-hour)\t\t", tv);
 
             // Adjust for different date formats
-            if (dateFormat == (int) HeaderDateFormat.MM_slash_dd_slash_yyyy)
+            if (dateFormat == (int) DateFormat.MMDDYYYY)
             {
                 sw.WriteLine("Calibration Date:\t{0:MM/dd/yyyy}\t(MM/dd/yyyy)\t\t", calDT);
             }
-            else if (dateFormat == (int) HeaderDateFormat.dd_slash_MM_slash_yyyy)
+            else if (dateFormat == (int) DateFormat.DDMMYYYY)
             {
                 sw.WriteLine("Calibration Date:\t{0:dd/MM/yyyy}\t(dd/MM/yyyy)\t\t", calDT);
             }
-            else if (dateFormat == (int) HeaderDateFormat.yyyy_slash_MM_slash_dd)
+            else if (dateFormat == (int) DateFormat.YYYYMMDD)
             {
                 sw.WriteLine("Calibration Date:\t{0:yyyy/MM/dd}\t(yyyy/MM/dd)\t\t", calDT);
             }
@@ -460,15 +459,15 @@ namespace Mercury.Lib.HighLevel.Conversion
             if ((timeColumns == 0) | (timeColumns == 2))
             {
                 // Adjust for different date formats
-                if (dateFormat == (int) HeaderDateFormat.MM_slash_dd_slash_yyyy)
+                if (dateFormat == (int) DateFormat.MMDDYYYY)
                 {
                     sw.Write(GetDelimitedString("(MM/dd/yyyy)"));
                 }
-                else if (dateFormat == (int) HeaderDateFormat.dd_slash_MM_slash_yyyy)
+                else if (dateFormat == (int) DateFormat.DDMMYYYY)
                 {
                     sw.Write(GetDelimitedString("(dd/MM/yyyy)"));
                 }
-                else if (dateFormat == (int) HeaderDateFormat.yyyy_slash_MM_slash_dd)
+                else if (dateFormat == (int) DateFormat.YYYYMMDD)
                 {
                     sw.Write(GetDelimitedString("(yyyy/MM/dd)"));
                 }

@@ -34,9 +34,9 @@ namespace Mercury.Lib.HighLevel.Conversion
         public static DateTime InvalidTime { get; set; } = new DateTime(2000, 2, 1);
 
         private IDelimiter _delimiter = new TabDelimiter();
-        private DateFormat _dateFormat = DateFormat.DayMonthYear;
+        private DateFormat _dateFormat = DateFormat.DDMMYYYY;
         private TimeColumn _timeColumn = TimeColumn.ElapsedTime;
-        private TimeUnit _elapsedTimeUnit = TimeUnit.Seconds;
+        private TimeUnit _elapsedTimeUnit = TimeUnit.SECOND;
 
         /// <summary>
         /// Starts as the same object held by DefaultUnits, not a fresh one.
@@ -192,15 +192,15 @@ namespace Mercury.Lib.HighLevel.Conversion
                 // column-name and unit rows go through _delimiter.
                 sw.WriteLine("Serial Number of Tool:\t{0}\t\t\t", sn);
                 // A date format other than these three leaves the Start Date line out.
-                if (_dateFormat == DateFormat.MonthDayYear)
+                if (_dateFormat == DateFormat.MMDDYYYY)
                 {
                     sw.WriteLine("Start Date:\t{0:MM/dd/yyyy}\t(MM/dd/yyyy)\t\t", dv);
                 }
-                else if (_dateFormat == DateFormat.DayMonthYear)
+                else if (_dateFormat == DateFormat.DDMMYYYY)
                 {
                     sw.WriteLine("Start Date:\t{0:dd/MM/yyyy}\t(dd/MM/yyyy)\t\t", dv);
                 }
-                else if (_dateFormat == DateFormat.YearMonthDay)
+                else if (_dateFormat == DateFormat.YYYYMMDD)
                 {
                     sw.WriteLine("Start Date:\t{0:yyyy/MM/dd}\t(yyyy/MM/dd)\t\t", dv);
                 }
@@ -236,15 +236,15 @@ namespace Mercury.Lib.HighLevel.Conversion
 
                 if (_timeColumn == TimeColumn.Both || _timeColumn == TimeColumn.RealTime)
                 {
-                    if (_dateFormat == DateFormat.MonthDayYear)
+                    if (_dateFormat == DateFormat.MMDDYYYY)
                     {
                         sw.Write(_delimiter.GetDelimitedString("(MM/dd/yyyy)"));
                     }
-                    else if (_dateFormat == DateFormat.DayMonthYear)
+                    else if (_dateFormat == DateFormat.DDMMYYYY)
                     {
                         sw.Write(_delimiter.GetDelimitedString("(dd/MM/yyyy)"));
                     }
-                    else if (_dateFormat == DateFormat.YearMonthDay)
+                    else if (_dateFormat == DateFormat.YYYYMMDD)
                     {
                         sw.Write(_delimiter.GetDelimitedString("(yyyy/MM/dd)"));
                     }

@@ -1,4 +1,3 @@
-using DataCan.Serial.Modbus;
 using SharedLibs.Conversions;
 using System;
 using System.Collections.Generic;
@@ -26,7 +25,7 @@ namespace Mercury.Lib.HighLevel.Conversion
         public class Units
         {
             private bool _isMeters = true;
-            private SpeedUnit _speedUnit = SpeedUnit.MPerMinute;
+            private SpeedUnit _speedUnit = SpeedUnit.PERMINUTE;
 
             private TensionUnit _tensionUnit;
             private PressureUnit _pressureUnit;
@@ -896,13 +895,13 @@ namespace Mercury.Lib.HighLevel.Conversion
                     channel.ConversionMultiplier = 1.0;
                 }
 
-                if (units.Speed == SpeedUnit.FtPerMinute)
+                if (units.Speed == SpeedUnit.PERHOUR)
                 {
                     // The source value times 60 for feet per minute and divided by 60 for meters
                     // per second. With no feet conversion for MPerSecond, a value of 120 gives 2.
                     channel.ConversionMultiplier *= 60;
                 }
-                else if (units.Speed == SpeedUnit.MPerSecond)
+                else if (units.Speed == SpeedUnit.PERSECOND)
                 {
                     channel.ConversionMultiplier /= 60;
                 }
@@ -916,19 +915,19 @@ namespace Mercury.Lib.HighLevel.Conversion
                 // recorded value through.
                 switch (units.Tension)
                 {
-                    case TensionUnit.Lbs:
+                    case TensionUnit.LBS:
                         channel.ConversionMultiplier = 0.2248089431;
                         break;
-                    case TensionUnit.Kg:
+                    case TensionUnit.KG:
                         channel.ConversionMultiplier = 0.1019716213;
                         break;
-                    case TensionUnit.DaN:
+                    case TensionUnit.daN:
                         channel.ConversionMultiplier = 0.1;
                         break;
-                    case TensionUnit.PoundsX1000:
+                    case TensionUnit.kN:
                         channel.ConversionMultiplier = 0.001;
                         break;
-                    case TensionUnit.KgsX1000:
+                    case TensionUnit.MN:
                         channel.ConversionMultiplier = 0.000001;
                         break;
                 }
@@ -940,7 +939,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                 channel.ConversionMultiplier = 1;
                 switch (units.Pressure)
                 {
-                    case PressureUnit.KPaG:
+                    case PressureUnit.KPAG:
                         // Gauge units subtract the atmospheric offset after scaling; here the
                         // offset is scaled from psi to kPa.
                         channel.ConversionShift = -UnitConverter.ATM_Offset * 6.8947572932;
@@ -952,24 +951,24 @@ namespace Mercury.Lib.HighLevel.Conversion
                         channel.ConversionMultiplier = 0.1450377377;
                         channel.ConversionShift = -UnitConverter.ATM_Offset;
                         break;
-                    case PressureUnit.Atm:
+                    case PressureUnit.ATM:
                         channel.ConversionMultiplier = 0.0098692327;
                         break;
-                    case PressureUnit.Bar:
+                    case PressureUnit.BARA:
                         channel.ConversionMultiplier = 0.01;
                         break;
-                    case PressureUnit.BarG:
+                    case PressureUnit.BARG:
                         channel.ConversionMultiplier = 0.01;
                         channel.ConversionShift = -UnitConverter.ATM_Offset * 0.068947572932;
                         break;
-                    case PressureUnit.MPa:
+                    case PressureUnit.MPAA:
                         channel.ConversionMultiplier = 0.001;
                         break;
-                    case PressureUnit.MPaG:
+                    case PressureUnit.MPAG:
                         channel.ConversionMultiplier = 0.001;
                         channel.ConversionShift = -UnitConverter.ATM_Offset * 0.0068947572932;
                         break;
-                    case PressureUnit.KgPerCm:
+                    case PressureUnit.KGFCM2:
                         channel.ConversionMultiplier = 0.0101971621;
                         break;
                 }
@@ -980,7 +979,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                 channel.BufferIndex = 2;
                 channel.ConversionMultiplier = 1;
                 // Celsius to Fahrenheit: 100 * 1.8 + 32 = 212.
-                if (units.Temperature == TemperatureUnit.F)
+                if (units.Temperature == TemperatureUnit.DEGF)
                 {
                     channel.ConversionMultiplier = 1.8;
                     channel.ConversionShift = 32;

@@ -1,4 +1,3 @@
-using DataCan.Serial.Modbus;
 using SharedLibs.Conversions;
 using System;
 using System.Collections.Generic;
@@ -533,11 +532,11 @@ namespace Mercury.Lib.HighLevel.Conversion
                     channel.ConversionMultiplier = 1.0;
                 }
 
-                if (units.Speed == SpeedUnit.FtPerMinute)
+                if (units.Speed == SpeedUnit.PERHOUR)
                 {
                     channel.ConversionMultiplier *= 60;
                 }
-                else if (units.Speed == SpeedUnit.MPerSecond)
+                else if (units.Speed == SpeedUnit.PERSECOND)
                 {
                     channel.ConversionMultiplier /= 60;
                 }
@@ -549,19 +548,19 @@ namespace Mercury.Lib.HighLevel.Conversion
                 channel.ConversionMultiplier = 1;
                 switch (units.Tension)
                 {
-                    case TensionUnit.Nw:
+                    case TensionUnit.N:
                         channel.ConversionMultiplier = 4.4482216153;
                         break;
-                    case TensionUnit.Kg:
+                    case TensionUnit.KG:
                         channel.ConversionMultiplier = 0.45359237;
                         break;
-                    case TensionUnit.DaN:
+                    case TensionUnit.daN:
                         channel.ConversionMultiplier = 0.44482216153;
                         break;
-                    case TensionUnit.PoundsX1000:
+                    case TensionUnit.kN:
                         channel.ConversionMultiplier = 0.0044482216153;
                         break;
-                    case TensionUnit.KgsX1000:
+                    case TensionUnit.MN:
                         channel.ConversionMultiplier = 0.0000044482216153;
                         break;
                 }
@@ -573,34 +572,34 @@ namespace Mercury.Lib.HighLevel.Conversion
                 channel.ConversionMultiplier = 1;
                 switch (units.Pressure)
                 {
-                    case PressureUnit.KPa:
+                    case PressureUnit.KPAA:
                         channel.ConversionMultiplier = 6.8947572932;
                         break;
-                    case PressureUnit.KPaG:
+                    case PressureUnit.KPAG:
                         channel.ConversionMultiplier = 6.8947572932;
                         channel.ConversionShift = -UnitConverter.ATM_Offset * 6.8947572932;
                         break;
                     case PressureUnit.PSIG:
                         channel.ConversionShift = -UnitConverter.ATM_Offset;
                         break;
-                    case PressureUnit.Atm:
+                    case PressureUnit.ATM:
                         channel.ConversionMultiplier = 0.0680459639;
                         break;
-                    case PressureUnit.Bar:
+                    case PressureUnit.BARA:
                         channel.ConversionMultiplier = 0.068947572932;
                         break;
-                    case PressureUnit.BarG:
+                    case PressureUnit.BARG:
                         channel.ConversionMultiplier = 0.068947572932;
                         channel.ConversionShift = -UnitConverter.ATM_Offset * 0.068947572932;
                         break;
-                    case PressureUnit.MPa:
+                    case PressureUnit.MPAA:
                         channel.ConversionMultiplier = 0.0068947572932;
                         break;
-                    case PressureUnit.MPaG:
+                    case PressureUnit.MPAG:
                         channel.ConversionMultiplier = 0.0068947572932;
                         channel.ConversionShift = -UnitConverter.ATM_Offset * 0.0068947572932;
                         break;
-                    case PressureUnit.KgPerCm:
+                    case PressureUnit.KGFCM2:
                         channel.ConversionMultiplier = 0.070306958;
                         break;
                 }
@@ -608,7 +607,7 @@ namespace Mercury.Lib.HighLevel.Conversion
             private static void SetupTemperatureUnit(InternalChannel channel, Units units)
             {
                 channel.ConversionMultiplier = 1;
-                if (units.Temperature == TemperatureUnit.F)
+                if (units.Temperature == TemperatureUnit.DEGF)
                 {
                     channel.ConversionMultiplier = 1.8;
                     channel.ConversionShift = 32;

@@ -64,11 +64,11 @@ namespace Mercury.Lib.HighLevel.Conversion
 
             // The date is written only for the three known formats. Any other dateFormat value
             // writes no Start Date line at all.
-            if (dateFormat == (int)TelemetryDateFormatUnit.MM_DD_YYYY)
+            if (dateFormat == (int)DateFormat.MMDDYYYY)
                 sw1.WriteLine("Start Date:\t{0:MM/dd/yyyy}\t(MM/dd/yyyy)\t\t", dv);
-            else if (dateFormat == (int)TelemetryDateFormatUnit.DD_MM_YYYY)
+            else if (dateFormat == (int)DateFormat.DDMMYYYY)
                 sw1.WriteLine("Start Date:\t{0:dd/MM/yyyy}\t(dd/MM/yyyy)\t\t", dv);
-            else if (dateFormat == (int)TelemetryDateFormatUnit.YYYY_MM_DD)
+            else if (dateFormat == (int)DateFormat.YYYYMMDD)
                 sw1.WriteLine("Start Date:\t{0:yyyy/MM/dd}\t(yyyy/MM/dd)\t\t", dv);
             // The HH pattern gives 24-hour time, as the label in this line states.
             sw1.WriteLine("Start Time:\t{0:HH:mm:ss}\t(HH:mm:ss 24-hour)\t\t", tv);
@@ -111,11 +111,11 @@ namespace Mercury.Lib.HighLevel.Conversion
             {
                 // The date-unit cell follows the same three formats. With an unknown dateFormat no
                 // cell is written here, while the time-unit cell still is.
-                if (dateFormat == (int)TelemetryDateFormatUnit.MM_DD_YYYY)
+                if (dateFormat == (int)DateFormat.MMDDYYYY)
                     sw1.Write(GetDelimitedString("(MM/dd/yyyy)"));
-                else if (dateFormat == (int)TelemetryDateFormatUnit.DD_MM_YYYY)
+                else if (dateFormat == (int)DateFormat.DDMMYYYY)
                     sw1.Write(GetDelimitedString("(dd/MM/yyyy)"));
-                else if (dateFormat == (int)TelemetryDateFormatUnit.YYYY_MM_DD)
+                else if (dateFormat == (int)DateFormat.YYYYMMDD)
                     sw1.Write(GetDelimitedString("(yyyy/MM/dd)"));
                 sw1.Write(GetDelimitedString("(hh:mm:ss)"));
             }
@@ -237,11 +237,11 @@ namespace Mercury.Lib.HighLevel.Conversion
             // This line holds only the serial number of the requested gauge.
             sw1.WriteLine("Serial Number of Tool:\t{0}\t\t\t", tc.GaugeSerialNumbers[GaugeAddress]);
 
-            if (dateFormat == (int)TelemetryDateFormatUnit.MM_DD_YYYY)
+            if (dateFormat == (int)DateFormat.MMDDYYYY)
                 sw1.WriteLine("Start Date:\t{0:MM/dd/yyyy}\t(MM/dd/yyyy)\t\t", dv);
-            else if (dateFormat == (int)TelemetryDateFormatUnit.DD_MM_YYYY)
+            else if (dateFormat == (int)DateFormat.DDMMYYYY)
                 sw1.WriteLine("Start Date:\t{0:dd/MM/yyyy}\t(dd/MM/yyyy)\t\t", dv);
-            else if (dateFormat == (int)TelemetryDateFormatUnit.YYYY_MM_DD)
+            else if (dateFormat == (int)DateFormat.YYYYMMDD)
                 sw1.WriteLine("Start Date:\t{0:yyyy/MM/dd}\t(yyyy/MM/dd)\t\t", dv);
             sw1.WriteLine("Start Time:\t{0:HH:mm:ss}\t(HH:mm:ss 24-hour)\t\t", tv);
 
@@ -290,7 +290,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                     case SBToolType.FOURTO20MA_CARD_INPUT:
                         break;
                     case SBToolType.QUARTZ_PRESSURE_TRANSMITTER:
-                    case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_DATACAN:
+                    case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_MELNOZO:
                     case SBToolType.PIEZO_PRESSURE_TRANSMITTER:
                     case SBToolType.PIEZO_PRESSURE_TRANSMITTER_BUBBLE_TUBE:
                     case SBToolType.PIEZO_PRESSURE_TRANSMITTER_V1:
@@ -336,11 +336,11 @@ namespace Mercury.Lib.HighLevel.Conversion
 
             if (timeColumns == 0 | timeColumns == 2)
             {
-                if (dateFormat == (int)TelemetryDateFormatUnit.MM_DD_YYYY)
+                if (dateFormat == (int)DateFormat.MMDDYYYY)
                     sw1.Write(GetDelimitedString("(MM/dd/yyyy)"));
-                else if (dateFormat == (int)TelemetryDateFormatUnit.DD_MM_YYYY)
+                else if (dateFormat == (int)DateFormat.DDMMYYYY)
                     sw1.Write(GetDelimitedString("(dd/MM/yyyy)"));
-                else if (dateFormat == (int)TelemetryDateFormatUnit.YYYY_MM_DD)
+                else if (dateFormat == (int)DateFormat.YYYYMMDD)
                     sw1.Write(GetDelimitedString("(yyyy/MM/dd)"));
                 sw1.Write(GetDelimitedString("(hh:mm:ss)"));
             }
@@ -459,11 +459,11 @@ namespace Mercury.Lib.HighLevel.Conversion
 
             sw1.WriteLine("Serial Number of Tool:\t{0}\t\t\t", tc.GaugeSerialNumbers[GaugeAddress]);
 
-            if (dateFormat == (int)TelemetryDateFormatUnit.MM_DD_YYYY)
+            if (dateFormat == (int)DateFormat.MMDDYYYY)
                 sw1.WriteLine("Start Date:\t{0:MM/dd/yyyy}\t(MM/dd/yyyy)\t\t", dv);
-            else if (dateFormat == (int)TelemetryDateFormatUnit.DD_MM_YYYY)
+            else if (dateFormat == (int)DateFormat.DDMMYYYY)
                 sw1.WriteLine("Start Date:\t{0:dd/MM/yyyy}\t(dd/MM/yyyy)\t\t", dv);
-            else if (dateFormat == (int)TelemetryDateFormatUnit.YYYY_MM_DD)
+            else if (dateFormat == (int)DateFormat.YYYYMMDD)
                 sw1.WriteLine("Start Date:\t{0:yyyy/MM/dd}\t(yyyy/MM/dd)\t\t", dv);
             sw1.WriteLine("Start Time:\t{0:HH:mm:ss}\t(HH:mm:ss 24-hour)\t\t", tv);
 
@@ -504,7 +504,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                     case SBToolType.FOURTO20MA_CARD_INPUT:
                         break;
                     case SBToolType.QUARTZ_PRESSURE_TRANSMITTER:
-                    case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_DATACAN:
+                    case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_MELNOZO:
                     case SBToolType.PIEZO_PRESSURE_TRANSMITTER:
                     case SBToolType.PIEZO_PRESSURE_TRANSMITTER_BUBBLE_TUBE:
                     case SBToolType.PIEZO_PRESSURE_TRANSMITTER_V1:
@@ -577,11 +577,11 @@ namespace Mercury.Lib.HighLevel.Conversion
 
             if (timeColumns == 0 | timeColumns == 2)
             {
-                if (dateFormat == (int)TelemetryDateFormatUnit.MM_DD_YYYY)
+                if (dateFormat == (int)DateFormat.MMDDYYYY)
                     sw1.Write(GetDelimitedString("(MM/dd/yyyy)"));
-                else if (dateFormat == (int)TelemetryDateFormatUnit.DD_MM_YYYY)
+                else if (dateFormat == (int)DateFormat.DDMMYYYY)
                     sw1.Write(GetDelimitedString("(dd/MM/yyyy)"));
-                else if (dateFormat == (int)TelemetryDateFormatUnit.YYYY_MM_DD)
+                else if (dateFormat == (int)DateFormat.YYYYMMDD)
                     sw1.Write(GetDelimitedString("(yyyy/MM/dd)"));
                 sw1.Write(GetDelimitedString("(hh:mm:ss)"));
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 
-using SharedLibs.Common;
 
 namespace Mercury.Lib.HighLevel.Conversion.Telemetry
 {

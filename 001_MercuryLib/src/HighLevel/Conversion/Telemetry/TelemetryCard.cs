@@ -82,7 +82,7 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
                     case SBToolType.PIEZO_PRESSURE_TRANSMITTER_BUBBLE_TUBE:
                     case SBToolType.PIEZO_PRESSURE_TRANSMITTER_V1:
                     case SBToolType.QUARTZ_PRESSURE_TRANSMITTER:
-                    case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_DATACAN:
+                    case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_MELNOZO:
                     case SBToolType.TEMPERATURE_CARD:
                     case SBToolType.FOURTO20MA_CARD_OUTPUT:
                     case SBToolType.FOURTO20MA_CARD_INPUT:
@@ -235,7 +235,7 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
                 case SBToolType.PIEZO_PRESSURE_TRANSMITTER_BUBBLE_TUBE:
                 case SBToolType.PIEZO_PRESSURE_TRANSMITTER_V1:
                 case SBToolType.QUARTZ_PRESSURE_TRANSMITTER:
-                case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_DATACAN:
+                case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_MELNOZO:
                 case SBToolType.TEMPERATURE_CARD:
                 case SBToolType.FOURTO20MA_CARD_OUTPUT:
                 case SBToolType.FOURTO20MA_CARD_INPUT:
@@ -333,7 +333,7 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
                     case SBToolType.PIEZO_PRESSURE_TRANSMITTER_BUBBLE_TUBE:
                     case SBToolType.PIEZO_PRESSURE_TRANSMITTER_V1:
                     case SBToolType.QUARTZ_PRESSURE_TRANSMITTER:
-                    case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_DATACAN:
+                    case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_MELNOZO:
                             // Transmitter tools index Labels by gauge number instead of by running
                             // position.
                             if (Parent.ToolID == 0xc5 && !string.IsNullOrEmpty(Labels[item.Key]))

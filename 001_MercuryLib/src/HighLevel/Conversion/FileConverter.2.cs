@@ -360,7 +360,7 @@ namespace Mercury.Lib.HighLevel.Conversion
 
                                     //initialize d_actualbasesamplenumber
                                     //this is the sample time of the first sample in dataarray, in microsend
-                                    double d_actualbasesamplenumber = ((((settings[9] << 16)) + (settings[10] << 16) +
+                                    double d_actualbasesamplenumber = ((((long)settings[9] << 32) + ((long)settings[10] << 24) +
                                         (settings[11] << 16) + ((settings[12] << 8))) + settings[13]) / 10.0;
 
                                     //the base sample time, which we will build off of as we convert, in microseconds

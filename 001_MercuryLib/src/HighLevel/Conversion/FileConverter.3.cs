@@ -170,7 +170,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                         qsitTimeColumnUnit == TimeColumn.Both)
                     {
                         saveFilestream.Write("("
-                            + UnitConverter.GetTimeColumnString(qsitTimeColumnUnit) + ")\t");
+                            + UnitConverter.GetTimeUnitString(qsitTimeUnit) + ")\t");
                     }
 
                     // Two empty cells under Program Step and Valve Status, then the current unit.
@@ -1105,17 +1105,17 @@ namespace Mercury.Lib.HighLevel.Conversion
                             return false;
 
                         // Burst mode needs the burst-frequency tool ID at byte 5, sub-type 5 or 6
-                        // at byte 6, and an erased byte 14. The matching sub-type is stored in the
-                        // subToolID field, not in the subToolId parameter.
+                        // at byte 6, and an erased byte 14. The matching sub-type is returned in
+                        // the subToolId parameter.
                         if (dataByte[5] == (byte)ToolID.ToolEProPressureBurstFreq && dataByte[6] == (byte)PressureSubToolType.ToolEProPressureSubToolType5 && dataByte[14] == 0xff)
                         {
-                            subToolID = (byte)PressureSubToolType.ToolEProPressureSubToolType5;
+                            subToolId = (byte)PressureSubToolType.ToolEProPressureSubToolType5;
                             return true;
                         }
 
                         if (dataByte[5] == (byte)ToolID.ToolEProPressureBurstFreq && dataByte[6] == (byte)PressureSubToolType.ToolEProPressureSubToolType6 && dataByte[14] == 0xff)
                         {
-                            subToolID = (byte)PressureSubToolType.ToolEProPressureSubToolType6;
+                            subToolId = (byte)PressureSubToolType.ToolEProPressureSubToolType6;
                             return true;
                         }
 

@@ -163,12 +163,10 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
             if (teleBytes[78] == 0xff) PressureUnit = SBPressureUnits.PSIA;
             else PressureUnit = (SBPressureUnits)teleBytes[78];
 
-            // Here the check reads byte 81 but the value comes from byte 80, and the next block
-            // does the reverse.
-            if (teleBytes[81] == 0xff) VoltsUnit = SBVoltUnits.VOLTS;
+            if (teleBytes[80] == 0xff) VoltsUnit = SBVoltUnits.VOLTS;
             else VoltsUnit = (SBVoltUnits)teleBytes[80];
 
-            if (teleBytes[80] == 0xff) CurrentUnit = SBCurrentUnits.MILLI_AMPS;
+            if (teleBytes[81] == 0xff) CurrentUnit = SBCurrentUnits.MILLI_AMPS;
             else CurrentUnit = (SBCurrentUnits)teleBytes[81];
 
             if (teleBytes[82] == 0xff) AccelerationUnit = SBAccelerationUnits.G;

@@ -262,5 +262,272 @@ namespace Tests
         }
 
         #endregion
+
+        #region Valve tool
+
+        /// <summary>
+        /// QSIT dump: a job header (time 1200 tenths, temperature count 512), one record of four samples
+        /// (opening 625 mA twice, then stopped twice), then eight FF bytes.
+        /// </summary>
+        [Fact]
+        public void ValveToolDumpConvertsToJobLog()
+        {
+            string input = Write("qsit.bin", Hex("A5 00 00 00 04 B0 02 00 40 80 40 80 00 00 00 00 FF FF FF FF FF FF FF FF"));
+            string error = "", number = "";
+            DateTime start = new DateTime(2026, 12, 14, 10, 0, 0);
+
+            double seconds = Converter(Tool.QSIT, 0, TimeColumn.Both).qsit_convertBinaryAndSaveFile(input, start, start, true,
+                DateFormat.YYYYMMDD, TimeUnit.SECOND, TimeColumn.Both, TemperatureUnit.DEGC, 3, 1000, 100,
+                new List<string> { "Open\t0\t1\t0" }, ref error, ref number, out int movements);
+
+            string[] lines = File.ReadAllLines(Path.Combine(dir, "qsit.txt"));
+            Assert.Equal(124.0, seconds);
+            Assert.Equal(1, movements);
+            Assert.Equal("", error);
+            Assert.Equal("(yyyy/MM/dd)\t(hh:mm:ss)\t(seconds)\t\t\t(mA)\t(degC)\t\t\t", lines[lines.Length - 5]);
+            Assert.Equal(new[]
+            {
+                "2026/12/14\t10:02:01\t121.0\t1\tOpening\t625\t10\t0\tStart of program step 1. \t",
+                "2026/12/14\t10:02:02\t122.0\t1\tOpening\t625\t10\t0\t\t",
+                "2026/12/14\t10:02:03\t123.0\t1\tStopped\t0\t10\t0\tValve stopped. \t",
+                "2026/12/14\t10:02:04\t124.0\t1\tStopped\t0\t10\t0\t\t"
+            }, lines.Skip(lines.Length - 4));
+        }
+
+        #endregion
+
+        #region Dump detection and header probes
+
+        [Theory]
+        [InlineData("x.lwm", "", 225, 0, true)]
+        [InlineData("x.LWR", "", 225, 0, true)]
+        [InlineData("vib.bin", "99 00 00 00 00 06 01 01 14 0A", 6, 1, true)]
+        [InlineData("qsit.bin", "99 00 00 00 00 00 00 80 01 27 14 0A FF FF FF FF", 128, 255, true)]
+        [InlineData("16ch.bin", "99 00 00 00 00 FF FF FF FF FF FF FF FF FF FF FF", 12, 255, true)]
+        [InlineData("ptt.bin", "99 00 00 00 00 00 00 00 07 01", 7, 1, true)]
+        [InlineData("12k.bin", "99 43 02 14 0A 00 00 43 01", 67, 1, true)]
+        [InlineData("pggk.bin", "99 D0 03 14 0A", 208, 3, true)]
+        [InlineData("qgr.bin", "99 00 FF 02 D0 14 0A 00", 208, 2, true)]
+        [InlineData("qgr193.bin", "99 00 FF 05 C1 14 0A 01", 193, 5, true)]
+        [InlineData("bad.bin", "99 00 FF 05 C1 14 3C 01", 255, 255, false)]
+        [InlineData("none.bin", "00 43 02 14 0A 00 00 43 01", 255, 255, false)]
+        public void DumpToolIsDetectedByExtensionOrHeader(string name, string header, byte tool, byte sub, bool found)
+        {
+            string path = Path.Combine(dir, name);
+            if (header != "")
+            {
+                byte[] file = new byte[8192];
+                Put(file, 0, Hex(header));
+                path = Write(name, file);
+            }
+
+            Assert.Equal(found, FileConverter.DetectToolID(path, out byte t, out byte s));
+            Assert.Equal(tool, t);
+            Assert.Equal(sub, s);
+        }
+
+        [Fact]
+        public void HeaderProbesReadBurstVibrationInclinometerAndBottleModes()
+        {
+            byte[] header = new byte[192];
+            header[5] = (byte)ToolID.ToolEProPressureBurstFreq;
+            header[6] = (byte)PressureSubToolType.ToolEProPressureSubToolType5;
+            header[14] = 0xFF;
+            header[61] = (byte)CommStates.InclinometerCalibrationMode;
+            header[1] = (byte)ToolID.BottleFaceID;
+            header[2] = (byte)BottleFaceSubToolType.BottleFaceTubeSubToolType1;
+            string path = Write("probe.bin", header);
+            FileConverter fc = Converter(18, 0, TimeColumn.ElapsedTime);
+
+            byte sub = 0;
+            Assert.True(fc.LookAheadForMemoryBurstMode(path, ref sub));
+            Assert.Equal((byte)PressureSubToolType.ToolEProPressureSubToolType5, sub);
+            Assert.True(fc.LookAheadForMemoryInclMode(path));
+            Assert.Equal(2, fc.LookAheadForBLTSubTool(path));
+            Assert.True(fc.LookAheadForMemoryVibMode(path));
+
+            header[(byte)CommStates.IfmSampleMode] = 0xFF;
+            header[6] = 0;
+            Assert.False(fc.LookAheadForMemoryVibMode(Write("probe.bin", header)));
+            Assert.False(fc.LookAheadForMemoryBurstMode(path, ref sub));
+        }
+
+        #endregion
+
+        #region Calibration check of dumps
+
+        /// <summary>
+        /// A tool 18 sub 14 dump holds its calibration image at byte 320 of the first 1024 bytes.
+        /// </summary>
+        private string CalibratedDump(string name, int npp, bool blank = false, int length = 1024)
+        {
+            CalibrationBase cal = CalibrationFactory.GetCalibration(18, 14);
+            cal.npp = npp; cal.ntp = 2; cal.npt = 2; cal.ntt = 2;
+            cal.ap[0] = 10;
+            byte[] file = Enumerable.Repeat((byte)0xFF, 1024).ToArray();
+            if (!blank)
+            {
+                byte[] image = cal.GetBytes();
+                Array.Copy(image, 0, file, 320, Math.Min(704, image.Length));
+            }
+
+            return Write(name, file.Take(length).ToArray());
+        }
+
+        [Fact]
+        public void DumpCalibrationsAreReadAndCompared()
+        {
+            string good = CalibratedDump("good.bin", 2);
+            Assert.True(FileConverter.HasGoodCalibration(good, 18, 14, out CalibrationBase cal));
+            Assert.Equal(10, cal.ap[0]);
+            Assert.True(FileConverter.FilesHaveGoodCalibrations(new[] { good, good }, 18, 14));
+            Assert.False(FileConverter.FilesHaveGoodCalibrations(new[] { good, CalibratedDump("blank.bin", 2, true) }, 18, 14));
+        }
+
+        [Theory]
+        [InlineData(11, false, 1024, 18)]
+        [InlineData(2, true, 1024, 18)]
+        [InlineData(2, false, 1000, 18)]
+        [InlineData(2, false, 1024, 99)]
+        public void BadDumpCalibrationsAreRejected(int npp, bool blank, int length, byte tool)
+        {
+            Assert.False(FileConverter.HasGoodCalibration(CalibratedDump("bad.bin", npp, blank, length), tool, 14, out _));
+        }
+
+        [Theory]
+        [InlineData(14.0, true)]
+        [InlineData(14.5, false)]
+        public void CoefficientsWithinFourAreNearlyEqual(double ap0, bool equal)
+        {
+            CalibrationBase a = CalibrationFactory.GetCalibration(18, 14);
+            CalibrationBase b = CalibrationFactory.GetCalibration(18, 14);
+            a.ap[0] = 10;
+            b.ap[0] = ap0;
+            Assert.Equal(equal, FileConverter.CoefficentsNearlyEqual(a, b));
+        }
+
+        #endregion
+
+        #region Telemetry
+
+        /// <summary>
+        /// A telemetry card's 640-byte map: tool 0xC201, serial, units (pressure psig, temperature degF,
+        /// volts unset, current amps, acceleration unset), two readings on gauge 1 and its serial.
+        /// </summary>
+        private static byte[] CardMap()
+        {
+            byte[] map = new byte[640];
+            Put(map, 0, 0xC2, 0x01);
+            Put(map, 2, System.Text.Encoding.ASCII.GetBytes("CARD100001"));
+            Put(map, 78, 1, 1, 0xFF, 0, 0xFF);
+            Put(map, 16, 2, 0);
+            Put(map, 120, 5, 0);
+            Put(map, 128, 1, (byte)SBSensorType.SINGLE_GAUGE_PIEZO_PERMANENT_PRESSURE, 1, (byte)SBSensorType.SINGLE_GAUGE_PIEZO_PERMANENT_TEMPERATURE);
+            Put(map, 512, System.Text.Encoding.ASCII.GetBytes("G100000001"));
+            return map;
+        }
+
+        [Fact]
+        public void TelemetryLoggerMapParsesAndWritesItsHeader()
+        {
+            Logger log = new Logger();
+            log.parseModBusMap(Logger.CreateModbusLoggerMap(CardMap()).ToArray());
+            TelemetryCard card = Assert.Single(log.TelemetryList);
+            string path = Path.Combine(dir, "telem.txt");
+            using (StreamWriter sw = new StreamWriter(path))
+            {
+                DateTime start = new DateTime(2026, 12, 14, 10, 0, 0);
+                new TelemHeaderWriter(log.ToolID, new TabDelimiter(), sw, 0, 2, start, start, card, log, 1).WriteHeader();
+            }
+
+            Assert.Equal(0xC2, log.ToolID);
+            Assert.Equal(5, log.LoggingSamplePeriod);
+            Assert.Equal(SBToolType.PERMANENT_TELEMETRY_CARD, (SBToolType)card.ToolID);
+            Assert.Equal(new[]
+            {
+                "Serial Number of Tool:\tCARD100001\tG100000001\t\t",
+                "Start Date:\t2026/12/14\t(yyyy/MM/dd)\t\t",
+                "Start Time:\t10:00:00\t(HH:mm:ss 24-hour)\t\t",
+                "",
+                "Elapsed Time\tPressure\tTemperature\t",
+                "(seconds)\t(psig)\t(degF)\t"
+            }, File.ReadAllLines(path));
+        }
+
+        [Fact]
+        public void TelemetryCardReadsVoltsFromByte80AndCurrentFromByte81()
+        {
+            TelemetryCard card = new TelemetryCard();
+            card.parseModBusMap(CardMap());
+            Assert.Equal(SBVoltUnits.VOLTS, card.VoltsUnit);
+            Assert.Equal(SBCurrentUnits.AMPS, card.CurrentUnit);
+            Assert.Equal(SBPressureUnits.PSIG, card.PressureUnit);
+            Assert.Equal(SBAccelerationUnits.G, card.AccelerationUnit);
+            Assert.Equal(new byte[] { 1 }, card.Gauges.Keys);
+        }
+
+        #endregion
+
+        #region Header writers
+
+        private string[] Written(Action<StreamWriter> write)
+        {
+            string path = Path.Combine(dir, "header.txt");
+            using (StreamWriter sw = new StreamWriter(path))
+            {
+                write(sw);
+            }
+
+            return File.ReadAllLines(path);
+        }
+
+        [Fact]
+        public void HeaderWritersWriteTheirColumnRows()
+        {
+            DateTime start = new DateTime(2026, 12, 14, 10, 0, 0);
+            FileConverter fc = Converter(3, 0, TimeColumn.ElapsedTime);
+            string[] gauge = Written(sw => new HeaderWriter(3, 0, new TabDelimiter(), sw, "SN7", 0, 2, start, start, 1,
+                PressureUnit.PSIA, TemperatureUnit.DEGC, true, 0, 0, 0, 0, 0, 0, "seconds", false, false, false, start,
+                "10000", "150", "", VibrationUnit.G, false, false, TensionUnit.LBS).WriteHeader());
+            string[] sro = Written(sw => new SROHeaderWriter(193, 7, new TabDelimiter(), 0, new string[0], new string[0], sw,
+                new[] { "SN7" }, 0, 2, start, start, 1, "psia", "degC", true, 0, 0, 0, 0, 0, "seconds", false, "g", true, false,
+                false, start, "10000", "150", new[] { "" }, "", "", false, false, "", "").WriteHeader());
+            string[] burst = Written(sw => fc.WriteBurstHeader(sw, "SN7", 0, 2, start, start, 1, PressureUnit.PSIA, true, "seconds"));
+            string[] summary = Written(sw => fc.WriteSummaryHeader(ref sw, "SN7", 0, 2, start, start, 1, "seconds"));
+            string[] fft = Written(sw => fc.WriteFFTHeader(ref sw, "SN7", 0, 2, start, start, 1, "seconds"));
+
+            Assert.Equal(new[] { "Elapsed Time\tPressure\tTemperature", "(seconds)\t(psia)\t(degC)" }, gauge.Skip(7));
+            Assert.Equal("Serial Number of Tool:\tSN7\tSN7\t\t\t\t", sro[0]);
+            Assert.Equal(new[] { "Elapsed Time\tPressure\tTemperature\tPressure\tTemperature", "(seconds)\t(psia)\t(degC)\t(psia)\t(degC)" }, sro.Skip(7));
+            Assert.Equal(new[] { "Max Cal Temp:\t\t\t\t", "", "Elapsed Time\tPressure", "(seconds)\t(psia)" }, burst.Skip(5));
+            Assert.Equal(new[] { "", "Elapsed Time\tMagnitude\tFrequency\t", "(seconds)\t(kPaa/HZ)\t(HZ)\t" }, summary.Skip(4));
+            Assert.Equal(new[] { "", "Elapsed Time\tPressure\t", "(seconds)\t(kPaa)\t" }, fft.Skip(4));
+        }
+
+        [Fact]
+        public void SroJobHeaderAndEndingHeaderDecode()
+        {
+            SROJobDetails job = new SROJobDetails();
+            job.parseHeader(Hex("C1 14 0A 00 07 01 00 30 09 01 14 12 26 F4 01"));
+            EndingHeader end = new EndingHeader(Hex("00 00 00 0A 00 00 00 00 00 00 14 00 00 00"), 21);
+
+            Assert.Equal(0xC1, job.ToolID);
+            Assert.Equal(500, job.CurrentSampleRate);
+            Assert.Equal(new DateTime(2026, 12, 14, 9, 30, 0), job.C1DateTime);
+            Assert.Equal(10.0, end.CalcStartTime - 32.0 * (0 - 0x1F00) / EndingHeader.DIVISOR, 6);
+            Assert.Equal(20, end.EndTime);
+        }
+
+        [Theory]
+        [InlineData("tab", "5\t")]
+        [InlineData("comma", "5,")]
+        [InlineData("space", "5                   ")]
+        public void DelimitersEndEachField(string kind, string expected)
+        {
+            IDelimiter d = kind == "tab" ? new TabDelimiter() : kind == "comma" ? (IDelimiter)new CommaDelimiter() : new SpaceDelimiter();
+            Assert.Equal(expected, d.GetDelimitedString("5"));
+        }
+
+        #endregion
     }
 }

@@ -82,7 +82,7 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
                     case SBToolType.PIEZO_PRESSURE_TRANSMITTER_BUBBLE_TUBE:
                     case SBToolType.PIEZO_PRESSURE_TRANSMITTER_V1:
                     case SBToolType.QUARTZ_PRESSURE_TRANSMITTER:
-                    case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_DATACAN:
+                    case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_MELNOZO:
                     case SBToolType.TEMPERATURE_CARD:
                     case SBToolType.FOURTO20MA_CARD_OUTPUT:
                     case SBToolType.FOURTO20MA_CARD_INPUT:
@@ -163,12 +163,10 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
             if (teleBytes[78] == 0xff) PressureUnit = SBPressureUnits.PSIA;
             else PressureUnit = (SBPressureUnits)teleBytes[78];
 
-            // Here the check reads byte 81 but the value comes from byte 80, and the next block
-            // does the reverse.
-            if (teleBytes[81] == 0xff) VoltsUnit = SBVoltUnits.VOLTS;
+            if (teleBytes[80] == 0xff) VoltsUnit = SBVoltUnits.VOLTS;
             else VoltsUnit = (SBVoltUnits)teleBytes[80];
 
-            if (teleBytes[80] == 0xff) CurrentUnit = SBCurrentUnits.MILLI_AMPS;
+            if (teleBytes[81] == 0xff) CurrentUnit = SBCurrentUnits.MILLI_AMPS;
             else CurrentUnit = (SBCurrentUnits)teleBytes[81];
 
             if (teleBytes[82] == 0xff) AccelerationUnit = SBAccelerationUnits.G;
@@ -235,7 +233,7 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
                 case SBToolType.PIEZO_PRESSURE_TRANSMITTER_BUBBLE_TUBE:
                 case SBToolType.PIEZO_PRESSURE_TRANSMITTER_V1:
                 case SBToolType.QUARTZ_PRESSURE_TRANSMITTER:
-                case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_DATACAN:
+                case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_MELNOZO:
                 case SBToolType.TEMPERATURE_CARD:
                 case SBToolType.FOURTO20MA_CARD_OUTPUT:
                 case SBToolType.FOURTO20MA_CARD_INPUT:
@@ -333,7 +331,7 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
                     case SBToolType.PIEZO_PRESSURE_TRANSMITTER_BUBBLE_TUBE:
                     case SBToolType.PIEZO_PRESSURE_TRANSMITTER_V1:
                     case SBToolType.QUARTZ_PRESSURE_TRANSMITTER:
-                    case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_DATACAN:
+                    case SBToolType.QUARTZ_PRESSURE_TRANSMITTER_MELNOZO:
                             // Transmitter tools index Labels by gauge number instead of by running
                             // position.
                             if (Parent.ToolID == 0xc5 && !string.IsNullOrEmpty(Labels[item.Key]))

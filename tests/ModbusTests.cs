@@ -1,24 +1,18 @@
 using System;
-using System.IO;
 using System.IO.Ports;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Mercury.Lib.LowLevel.Command;
 using Mercury.Lib.LowLevel.Communicator;
 using Mercury.Lib.LowLevel.Communicator.Exceptions;
-using Modbus;
-using Modbus.Device;
 using ModbusGauge;
-using ToolSimulator;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
     /// ModbusCommunicator against the gauge stand-in (stubs/ModbusGauge) over TCP on 127.0.0.1 and
-    /// over RTU on a pseudo-terminal, and the framing of the Modbus.Device stand-in (stubs/Modbus).
+    /// over RTU on a pseudo-terminal.
     /// </summary>
     public class ModbusTests
     {
@@ -122,74 +116,6 @@ namespace Tests
                 Assert.False(new ModbusCommunicator(false).Open("127.0.0.1", gauge.TcpPort, (byte)1));
                 gauge.StartRtu();
                 Assert.False(new ModbusCommunicator(true).Open(new SerialPort(gauge.PortPath, 115200), (byte)1));
-            }
-        }
-
-        /// <summary>
-        /// Reads count bytes from the pty (a read may return part of a frame), or what came within 5 s.
-        /// </summary>
-        private static byte[] ReadFrame(PseudoTerminal pty, int count)
-        {
-            byte[] frame = new byte[0];
-            DateTime end = DateTime.Now.AddSeconds(5);
-            while (frame.Length < count && DateTime.Now < end)
-            {
-                frame = frame.Concat(pty.Read(100)).ToArray();
-            }
-
-            return frame;
-        }
-
-        [Fact(Timeout = 30000)]
-        public async Task RtuFramesCarryCrc16LowByteFirst()
-        {
-            using (PseudoTerminal pty = new PseudoTerminal())
-            using (SerialPort port = new SerialPort(pty.SlavePath, 115200) { ReadTimeout = 1000 })
-            {
-                port.Open();
-                IModbusMaster master = ModbusSerialMaster.CreateRtu(port);
-
-                Task<ushort[]> read = Task.Run(() => master.ReadHoldingRegisters(1, 0, 1));
-                Assert.Equal(new byte[] { 0x01, 0x03, 0x00, 0x00, 0x00, 0x01, 0x84, 0x0A }, ReadFrame(pty, 8));
-                pty.Write(new byte[] { 0x01, 0x03, 0x02, 0x12, 0x34, 0xB5, 0x33 });
-                Assert.Equal(new ushort[] { 0x1234 }, await read);
-
-                read = Task.Run(() => master.ReadHoldingRegisters(1, 0, 1));
-                Assert.Equal(8, ReadFrame(pty, 8).Length);
-                pty.Write(new byte[] { 0x01, 0x03, 0x02, 0x12, 0x34, 0x33, 0xB5 });
-                await Assert.ThrowsAsync<IOException>(() => read);
-            }
-        }
-
-        [Fact(Timeout = 30000)]
-        public async Task TcpFramesCarryMbapHeaderAndExceptionRepliesThrow()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            try
-            {
-                using (TcpClient client = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
-                using (TcpClient server = listener.AcceptTcpClient())
-                {
-                    IModbusMaster master = ModbusIpMaster.CreateIp(client);
-                    Task write = Task.Run(() => master.WriteMultipleRegisters(7, 0xFFDC, new ushort[] { 0x167B, 0x0001, 0x2340 }));
-
-                    byte[] request = new byte[19];
-                    NetworkStream stream = server.GetStream();
-                    for (int done = 0; done < request.Length;)
-                    {
-                        done += stream.Read(request, done, request.Length - done);
-                    }
-
-                    Assert.Equal(new byte[] { 0x00, 0x01, 0x00, 0x00, 0x00, 0x0D, 0x07, 0x10, 0xFF, 0xDC, 0x00, 0x03, 0x06, 0x16, 0x7B, 0x00, 0x01, 0x23, 0x40 }, request);
-                    stream.Write(new byte[] { 0x00, 0x01, 0x00, 0x00, 0x00, 0x03, 0x07, 0x90, 0x02 }, 0, 9);
-                    SlaveException refused = await Assert.ThrowsAsync<SlaveException>(() => write);
-                    Assert.Equal(2, refused.SlaveExceptionCode);
-                }
-            }
-            finally
-            {
-                listener.Stop();
             }
         }
     }

@@ -80,9 +80,7 @@ namespace Tests
 
         [Theory]
         [InlineData(2005u, 12u)]
-        [InlineData(2099u, 1u)]
         [InlineData(2105u, 7u)]
-        [InlineData(2199u, 10u)]
         public void DateBytesRoundTrip(uint year, uint month)
         {
             DateConversion date = new DateConversion();

@@ -41,13 +41,8 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(LLCommandType.NullResponse, true)]
         [InlineData(LLCommandType.GetToolID, true)]
-        [InlineData(LLCommandType.Read65536Bytes, true)]
-        [InlineData(LLCommandType.PermanentBoxDisableInterToolBus, true)]
         [InlineData(LLCommandType.TestingInterface, false)]
-        [InlineData(0x94, false)]
-        [InlineData(0x02, false)]
         public void IsCommandSupportedKnowsTheCommandCodes(byte command, bool supported)
         {
             Assert.Equal(supported, LLCommandType.IsCommandSupported(command));

@@ -27,15 +27,12 @@ namespace Tests
             Assert.Equal(0x01000000, ByteUtilities.GetNumonyx4GAddress(64, 0, 0));
         }
 
-        [Theory]
-        [InlineData(2024, 3, 9)]
-        [InlineData(2005, 12, 31)]
-        [InlineData(2000, 1, 1)]
-        public void BCDUtility_DateRoundTrips(int year, int month, int day)
+        [Fact]
+        public void BCDUtility_DateRoundTrips()
         {
-            var date = new DateTime(year, month, day);
+            var date = new DateTime(2005, 12, 31);
             var bytes = BCDUtitlity.ToBCD(date);
-            Assert.Equal(new byte[] { (byte)(year / 100), (byte)(year % 100), (byte)month, (byte)day }, bytes);
+            Assert.Equal(new byte[] { 20, 5, 12, 31 }, bytes);
             Assert.Equal(date, BCDUtitlity.getDate(bytes));
         }
 

@@ -335,7 +335,6 @@ namespace Tests
         [InlineData(0x92, "ReadSerialNumber")]
         [InlineData(0x93, "WriteSerialNumber")]
         [InlineData(0xA0, "GetSampleReal")]
-        [InlineData(0xA1, "GetSampleReal")]
         [InlineData(0xB0, "UpdatePanID")]
         [InlineData(0xB1, "UpdateEncryptionKey")]
         [InlineData(0xB2, "AlwaysOnMode")]

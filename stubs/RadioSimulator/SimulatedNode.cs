@@ -57,7 +57,6 @@ namespace RadioSimulator
         public byte SamplingCommand;
         public int SampleRate = 1;
         public DateTime NextSample;
-        public int SamplesSent;
 
         public SimulatedNode(int number, byte toolId)
         {
@@ -169,7 +168,6 @@ namespace RadioSimulator
         /// </summary>
         public byte[] NextSampleData()
         {
-            SamplesSent++;
             NextSample = NextSample.AddSeconds(SampleRate);
             if (SamplingCommand == 0x81)
             {

@@ -49,11 +49,6 @@ namespace RadioSimulator
         public int ReplyDelayMs = 10;
         public int FrameGapMs = 20;
 
-        /// <summary>
-        /// The data of every well-formed frame received, in order.
-        /// </summary>
-        public List<byte[]> Received = new List<byte[]>();
-
         public SimulatedRadio(int numberOfNodes)
         {
             for (int i = 1; i <= numberOfNodes; i++)
@@ -126,7 +121,6 @@ namespace RadioSimulator
                     byte[] data;
                     while ((data = NextFrame()) != null)
                     {
-                        Received.Add(data);
                         Handle(data);
                     }
 

@@ -39,6 +39,9 @@ namespace Mercury.Lib.HighLevel.Conversion
         BottleFaceID = 0xC7
     }
 
+    /// <summary>
+    /// Sub-tool IDs of pressure tools.
+    /// </summary>
     public enum PressureSubToolType : byte
     {
         ToolEProPressureSubToolType1VAR = 0,
@@ -49,6 +52,9 @@ namespace Mercury.Lib.HighLevel.Conversion
         ToolEProPressureSubToolType6 = 6
     }
 
+    /// <summary>
+    /// Sub-tool IDs of ToolID.BottleFaceID.
+    /// </summary>
     public enum BottleFaceSubToolType : byte
     {
         BottleFaceSubToolType0 = 0,

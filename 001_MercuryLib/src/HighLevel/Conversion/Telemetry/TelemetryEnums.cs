@@ -124,20 +124,85 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
         HSP = 197
     }
 
-    // Unit codes as the device stores them in bytes 78 to 82 of its map; 0xFF means unset.
-    public enum SBPressureUnits { PSIA, PSIG, KPAA, KPAG, ATM, BARA, BARG, KGCM2 }
+    /// <summary>
+    /// Pressure unit code, map byte 78; 0xFF means unset.
+    /// </summary>
+    public enum SBPressureUnits
+    {
+        PSIA,
+        PSIG,
+        KPAA,
+        KPAG,
+        ATM,
+        BARA,
+        BARG,
+        KGCM2
+    }
 
-    public enum SBTemperatureUnits { C, F, K }
+    /// <summary>
+    /// Temperature unit code, map byte 79; 0xFF means unset.
+    /// </summary>
+    public enum SBTemperatureUnits
+    {
+        C,
+        F,
+        K
+    }
 
-    public enum SBVoltUnits { VOLTS }
+    /// <summary>
+    /// Voltage unit code, map byte 80; 0xFF means unset.
+    /// </summary>
+    public enum SBVoltUnits
+    {
+        VOLTS
+    }
 
-    public enum SBCurrentUnits { AMPS, MILLI_AMPS }
+    /// <summary>
+    /// Current unit code, map byte 81; 0xFF means unset.
+    /// </summary>
+    public enum SBCurrentUnits
+    {
+        AMPS,
+        MILLI_AMPS
+    }
 
-    public enum SBAccelerationUnits { MS2, FTS2, G }
+    /// <summary>
+    /// Acceleration unit code, map byte 82; 0xFF means unset.
+    /// </summary>
+    public enum SBAccelerationUnits
+    {
+        MS2,
+        FTS2,
+        G
+    }
 
-    public enum SBFlowUnits { RAW, M3S, BBLD, M3D }
+    /// <summary>
+    /// Flow unit code.
+    /// </summary>
+    public enum SBFlowUnits
+    {
+        RAW,
+        M3S,
+        BBLD,
+        M3D
+    }
 
-    public enum SBCommParity { NO_PARITY, EVEN_PARITY, ODD_PARITY }
+    /// <summary>
+    /// Parity of a telemetry serial link.
+    /// </summary>
+    public enum SBCommParity
+    {
+        NO_PARITY,
+        EVEN_PARITY,
+        ODD_PARITY
+    }
 
-    public enum SBCommStopBits { ONE_STOP_BIT, TWO_STOP_BITS }
+    /// <summary>
+    /// Stop bits of a telemetry serial link.
+    /// </summary>
+    public enum SBCommStopBits
+    {
+        ONE_STOP_BIT,
+        TWO_STOP_BITS
+    }
 }

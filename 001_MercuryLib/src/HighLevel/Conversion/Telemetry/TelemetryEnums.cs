@@ -10,7 +10,7 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
     public enum SBSensorType : byte
     {
         NONE = 0x00,
-        FOUR_TWENTY_INPUT_VALUE = 0x01,
+        FOUR_TWENTY_INPUT_VALUE = 0x02,
         SURFACE_BOX_INPUT_VOLTAGE = 0x04,
         SURFACE_BOX_TOOL_CURRENT = 0x05,
         FRAM_ADDRESS_420MA_OUTPUT = 0x06,

@@ -14,20 +14,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class CalibrationTests : IDisposable
+    public class CalibrationTests : TempFolderTests
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "cal-" + Guid.NewGuid().ToString("N"));
-
-        public CalibrationTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
         /// <summary>
         /// Each calibration class, made the way the program makes it: by tool ID, sub-tool and gauge type.
         /// </summary>

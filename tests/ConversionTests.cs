@@ -16,21 +16,15 @@ namespace Tests
     /// Data-file conversion (HighLevel/Conversion) on small dumps built here: depth-box files, burst and
     /// valve-tool dumps, dump detection, calibration checks, telemetry maps and the header writers.
     /// </summary>
-    public class ConversionTests : IDisposable
+    public class ConversionTests : TempFolderTests
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "conv" + Guid.NewGuid().ToString("N"));
         private readonly List<int> progress = new List<int>();
 
-        public ConversionTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             LineWiseConverter.DefaultPmrChannels = LineWiseConverter.PmrChannels.DepthSpeed;
             LineWiseConverter.DefaultUnits.Setup(true, SpeedUnit.PERMINUTE);
-            Directory.Delete(dir, true);
+            base.Dispose();
         }
 
         private FileConverter Converter(byte tool, byte sub, TimeColumn column, TensionUnit tension = TensionUnit.N,

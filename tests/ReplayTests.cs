@@ -11,20 +11,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class ReplayTests : IDisposable
+    public class ReplayTests : TempFolderTests
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "replay-" + Guid.NewGuid().ToString("N"));
-
-        public ReplayTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
         private static byte[] Pattern(int length, int seed)
         {
             return Enumerable.Range(0, length).Select(i => (byte)(i * 13 + seed)).ToArray();

@@ -9,20 +9,13 @@ using Xunit;
 
 namespace Tests
 {
-    public class UpdaterTests : IDisposable
+    public class UpdaterTests : TempFolderTests
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "updater-" + Guid.NewGuid().ToString("N"));
-
-        public UpdaterTests()
-        {
-            Directory.CreateDirectory(_dir);
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             Environment.SetEnvironmentVariable("MSI_STUB_EXIT_CODE", null);
             Environment.SetEnvironmentVariable("MSI_STUB_LOG", null);
-            Directory.Delete(_dir, true);
+            base.Dispose();
         }
 
         private static string Resource(string name)
@@ -40,7 +33,7 @@ namespace Tests
         /// until its label leaves the download texts.</summary>
         private Form RunUpdate(string entryName, string url = null)
         {
-            var zip = Path.Combine(_dir, "update.zip");
+            var zip = Path.Combine(dir, "update.zip");
             using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
             {
                 archive.CreateEntryFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MsiInstaller.exe"), entryName);
@@ -62,7 +55,7 @@ namespace Tests
         {
             UiThread.Run(() =>
             {
-                var log = Path.Combine(_dir, "msi.log");
+                var log = Path.Combine(dir, "msi.log");
                 Environment.SetEnvironmentVariable("MSI_STUB_LOG", log);
                 using (var form = RunUpdate("Update.msi"))
                 {
@@ -108,7 +101,7 @@ namespace Tests
         {
             UiThread.Run(() =>
             {
-                using (var form = RunUpdate("Update.msi", new Uri(Path.Combine(_dir, "missing.zip")).ToString()))
+                using (var form = RunUpdate("Update.msi", new Uri(Path.Combine(dir, "missing.zip")).ToString()))
                 {
                     Assert.Equal(Resource("DownloadFailureMessage"), Field(form, "UpdateLabel").Text);
                     Assert.True(Field(form, "TryAgainButton").Visible);

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.IO;
+using System.Globalization;
 using Mercury.Lib.HighLevel.Calibration.Exceptions;
 using SharedLibs;
 
@@ -522,8 +523,8 @@ namespace Mercury.Lib.HighLevel.Calibration
                             if (line.Length < 2)
                                 break;
 
-                            this.burstarray[i].bpr = Convert.ToSingle(bpxdata[0].Trim());
-                            this.burstarray[i].bpx = Convert.ToUInt32(bpxdata[1].Trim());
+                            this.burstarray[i].bpr = Convert.ToSingle(bpxdata[0].Trim(), CultureInfo.InvariantCulture);
+                            this.burstarray[i].bpx = Convert.ToUInt32(bpxdata[1].Trim(), CultureInfo.InvariantCulture);
                             this.len++;
                         }
                         SortBDAT();
@@ -598,7 +599,7 @@ namespace Mercury.Lib.HighLevel.Calibration
                         sw.WriteLine("\"TRUE\",\"PPCH_Internal pressure reference: {0} psi a\"", this.pmax);
                         for (int i = 0; i < this.len && i < this.burstarray.Length; i++)
                         {
-                            sw.WriteLine("{0},{1}", burstarray[i].bpr, burstarray[i].bpx);
+                            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1}", burstarray[i].bpr, burstarray[i].bpx));
                         }
                         sw.Flush();
                     }

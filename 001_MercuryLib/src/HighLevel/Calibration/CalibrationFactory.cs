@@ -111,7 +111,7 @@ namespace Mercury.Lib.HighLevel.Calibration
 
             // FileMode.Open throws if the file is missing, and any line that fails numeric
             // conversion throws out of this method.
-            using (FileStream fs = new FileStream(filename, FileMode.Open))
+            using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 using (StreamReader sr = new StreamReader(fs))
                 {

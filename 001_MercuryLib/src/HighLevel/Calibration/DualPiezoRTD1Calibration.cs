@@ -45,6 +45,8 @@ namespace Mercury.Lib.HighLevel.Calibration
         public DualPiezoRTD1Calibration(DualPiezoRTD1Calibration rhs) : base(rhs)
         {
             this.rtd1Cal = new RTD1Calibration(rhs.rtd1Cal);
+            this.DualCalLoaded = rhs.DualCalLoaded;
+            this.RtdLoaded = rhs.RtdLoaded;
         }//DualPiezoRTD1Calibration
 
         #endregion //Constructor

@@ -122,8 +122,8 @@ namespace Mercury.Lib.HighLevel.Calibration
         }
 
         /// <summary>
-        /// On any exception the partly filled buffer is returned with no error, because the catch
-        /// is empty.
+        /// Any exception during serialization is passed on to the caller; no partly filled buffer
+        /// is returned.
         /// </summary>
         public override byte[] GetBytes()
         {
@@ -229,7 +229,7 @@ namespace Mercury.Lib.HighLevel.Calibration
             }
             catch
             {
-
+                throw;
             }
 
             return bytes;

@@ -250,7 +250,7 @@ namespace Mercury.Lib.HighLevel.Calibration
       try {
         // Numbers go through Convert with the current culture, so a file written under a culture
         // that uses a decimal comma will not parse under a culture that uses a point.
-        using (FileStream fs = new FileStream(filename, FileMode.Open))
+        using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
         using (StreamReader sr = new StreamReader(fs)) {
           sr.ReadLine(); // skip sn
           sr.ReadLine(); // skip "Temperature"

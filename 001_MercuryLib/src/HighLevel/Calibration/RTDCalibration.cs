@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -227,7 +228,7 @@ namespace Mercury.Lib.HighLevel.Calibration
     /// </summary>
     protected virtual void ReadFromRTDFile(string filename) {
       try {
-        using (FileStream fs = new FileStream(filename, FileMode.Open))
+        using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
         using (StreamReader sr = new StreamReader(fs)) {
           sr.ReadLine(); // skip sn
           sr.ReadLine(); // skip date
@@ -245,17 +246,17 @@ namespace Mercury.Lib.HighLevel.Calibration
             if (line.Length < 2)
               break;
             if (index > 0) {
-              if (Math.Abs(Convert.ToSingle(strs[0].Trim()) - rtdarray[index - 1].rtdr) < 1.0f) {
+              if (Math.Abs(Convert.ToSingle(strs[0].Trim(), CultureInfo.InvariantCulture) - rtdarray[index - 1].rtdr) < 1.0f) {
                 index--;
                 len--;
               }
               else {
-                rtdarray[index].rtdr = Convert.ToSingle(strs[0].Trim());
+                rtdarray[index].rtdr = Convert.ToSingle(strs[0].Trim(), CultureInfo.InvariantCulture);
                 rtdarray[index].rtdx = Convert.ToUInt32(strs[1].Trim());
               }
             }
             else {
-              rtdarray[index].rtdr = Convert.ToSingle(strs[0].Trim());
+              rtdarray[index].rtdr = Convert.ToSingle(strs[0].Trim(), CultureInfo.InvariantCulture);
               rtdarray[index].rtdx = Convert.ToUInt32(strs[1].Trim());
             }
             index++;
@@ -283,7 +284,7 @@ namespace Mercury.Lib.HighLevel.Calibration
           sw.WriteLine("DegC,(Counts)");
           sw.WriteLine("TRUE,EC127");
           for (int i = 0; i < len && i < rtdarray.Length; i++) {
-            sw.WriteLine("{0:#0.000},{1:#0}", rtdarray[i].rtdr, rtdarray[i].rtdx);
+            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:#0.000},{1:#0}", rtdarray[i].rtdr, rtdarray[i].rtdx));
           }
         }
       }

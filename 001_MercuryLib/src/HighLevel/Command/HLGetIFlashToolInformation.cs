@@ -152,10 +152,9 @@ namespace Mercury.Lib.HighLevel.Command
                     if ((month > 12) || (month < 1))
                         month = 1;
 
-                    // The day is only limited to 1..31. A day that doesn't exist in the month,
-                    // such as 31 in April, makes the DateTime constructor throw, and that
-                    // exception is not a LibException.
-                    if ((day > 31) || (day < 1))
+                    // The day is limited to the length of the month; a day outside it, such as
+                    // 31 in April, falls back to 1.
+                    if ((day > DateTime.DaysInMonth(year, month)) || (day < 1))
                         day = 1;
 
                     CalibrationDate = new DateTime(year, month, day);
@@ -194,7 +193,7 @@ namespace Mercury.Lib.HighLevel.Command
                     if ((month > 12) || (month < 1))
                         month = 1;
 
-                    if ((day > 31) || (day < 1))
+                    if ((day > DateTime.DaysInMonth(year, month)) || (day < 1))
                         day = 1;
 
                     ProgrammedDate = new DateTime(year, month, day);

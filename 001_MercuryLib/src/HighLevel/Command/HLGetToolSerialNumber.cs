@@ -47,9 +47,10 @@ namespace Mercury.Lib.HighLevel.Command
                     else
                         SerialNumber = "";
                 }
-                else if (toolID == ToolType.QSITParentTool || toolID == ToolType.QSITChildTool || toolID == ToolType.FVTTool)
+                else if (toolID == ToolType.QSITParentTool || toolID == ToolType.QSITChildTool || toolID == ToolType.FVTTool || toolID == ToolType.AirflowTool)
                 {
-                    outData = communicator.Write(new LLReadBytesCommand(LLCommandType.Read64Bytes, QSITParentToolFRAMMemoryLocations.SerialNumber));
+                    outData = communicator.Write(new LLReadBytesCommand(LLCommandType.Read64Bytes, QSITParentToolFRAMMemoryLocations.SerialNumber
+                        + (toolID == ToolType.AirflowTool ? QSITParentToolFRAMMemoryLocations.EAParameters : 0)));
                     // QSIT-family serials are 20 bytes long, starting after the 5-byte header.
                     SerialNumber = ByteUtilities.GetString(outData, 5, 20);
                 }

@@ -818,10 +818,10 @@ namespace Mercury.Lib.HighLevel.Conversion
                             }
                             else if (dataBytes[0] == 0x99 && ByteUtilities.Is0x00Bytes(dataBytes, 1, 4))
                             {
-                                // A small file with non-0xFF bytes at 9..16 is flagged as 128 but
+                                // A small file with non-0xFF bytes at 9..15 is flagged as 128 but
                                 // still returns false. The caller must read toolID even when
                                 // detection fails.
-                                if (dataLength <= 8096 && !ByteUtilities.Is0xFFBytes(dataBytes, 9, 8))
+                                if (dataLength <= 8096 && !ByteUtilities.Is0xFFBytes(dataBytes, 9, 7))
                                 {
                                     toolID = 128;
                                     return false;

@@ -224,9 +224,9 @@ namespace Mercury.Lib.HighLevel.Conversion
                 if (calTemperatureMode)
                 {
                     sw.Write(GetDelimitedString("Temperature"));
-                    // In calibration temperature mode only one column is written, but
-                    // temperatureColumn is set one past curColumn.
-                    temperatureColumn = curColumn + 1;
+                    // In calibration temperature mode only one column is written, and
+                    // temperatureColumn is set to curColumn.
+                    temperatureColumn = curColumn;
                     curColumn += 1;
                 }
                 else
@@ -241,7 +241,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                 if (calTemperatureMode)
                 {
                     sw.Write(GetDelimitedString("Temperature"));
-                    temperatureColumn = curColumn + 1;
+                    temperatureColumn = curColumn;
                     curColumn += 1;
                 }
                 else if (countsRealFlag)

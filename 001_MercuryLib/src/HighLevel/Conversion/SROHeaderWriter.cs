@@ -420,6 +420,11 @@ namespace Mercury.Lib.HighLevel.Conversion
 				else
 				{
 					sw.Write(GetDelimitedString("(pCounts)"));
+					if (isDualQuartz || isDualPiezo)
+					{
+						sw.Write(GetDelimitedString("(tCounts)"));
+						sw.Write(GetDelimitedString("(pCounts)"));
+					}
 					if (surfaceNum > 0 || isVibrationEnabeld)
 					{
 						sw.Write(GetDelimitedString("(tCounts)"));

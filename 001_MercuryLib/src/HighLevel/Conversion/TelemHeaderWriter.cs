@@ -130,6 +130,8 @@ namespace Mercury.Lib.HighLevel.Conversion
             foreach (KeyValuePair<byte, ReadingInfo> v in tc.ReadingInfos)
             {
                 sensType = v.Value.SensorType;
+                if (sensType == 0 || (sensType > SBSensorType.TWENTY_MA_ASSOCIATED_VALUE && sensType <= SBSensorType.SINGLE_GAUGE_QUARTZ_PERMANENT_PRESSURE))
+                    continue;
                 switch (sensType)
                 {
                     // The units row walks tc.ReadingInfos in the same order as the name row above.
@@ -352,6 +354,8 @@ namespace Mercury.Lib.HighLevel.Conversion
 
             foreach (SBSensorType v in tc.Gauges[GaugeAddress])
             {
+                if (v == 0 || (v > SBSensorType.TWENTY_MA_ASSOCIATED_VALUE && v <= SBSensorType.SINGLE_GAUGE_QUARTZ_PERMANENT_PRESSURE))
+                    continue;
                 switch (v)
                 {
                     // Units are written in the same order as the names from

@@ -186,10 +186,10 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
             }
             //Logger Sample rate
             //Sample in sec
-            if (GetInt32FromByte(modbusBytes[StartAddress + 129], modbusBytes[StartAddress + 128]) < 65536)
+            if (GetInt32FromByte(modbusBytes[StartAddress + 129], modbusBytes[StartAddress + 128]) < 65535)
             {
-                // The two bytes at 128 and 129 give seconds between samples. Results of 65536 or
-                // more are replaced with 1 second.
+                // The two bytes at 128 and 129 give seconds between samples. A result of 65535,
+                // with both bytes unset, is replaced with 1 second.
                 LoggingSamplePeriod = GetInt32FromByte(modbusBytes[StartAddress + 129], modbusBytes[StartAddress + 128]);
             }
             else
@@ -197,6 +197,7 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
                 LoggingSamplePeriod = 1;
             }
             int cardcount = 0;
+            Dictionary<TelemetryCard, int> cardSlots = new Dictionary<TelemetryCard, int>();
             int totalReadings = 0;
             //10 Card Slots
             for (int i = 0; i < 20; i += 2)
@@ -221,6 +222,7 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
                     if (card.isCalibrated)
                     {
                         TelemetryList.Add(card);
+                        cardSlots[card] = cardcount;
                     }
                     totalReadings += card.NoOfReadings;
                 }
@@ -235,10 +237,12 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
                 int cardposition = 0;
                 foreach (TelemetryCard card in TelemetryList)
                 {
-                    // The label position counts only calibrated cards in TelemetryList, not slots.
-                    // Each card owns 1280 bytes, which is 64 labels of 20 bytes. For example, the
-                    // second listed card's labels start at 8396 + 1280 = 9676.
-                    UInt16 add = (UInt16)(StartAddress + 8396 + (cardposition * 1280));
+                    // The label position follows the card's slot, like its card block.
+                    // Each slot owns 1280 bytes, which is 64 labels of 20 bytes. For example, the
+                    // labels of slot 1 start at 8396 + 1280 = 9676.
+                    int slot;
+                    if (!cardSlots.TryGetValue(card, out slot)) slot = cardposition;
+                    UInt16 add = (UInt16)(StartAddress + 8396 + (slot * 1280));
                     for (int i = 0; i < card.NoOfReadings; i++)
                     {
                         // Each reading gets one 20-byte label, in the same order as the card's

@@ -88,10 +88,10 @@ namespace Mercury.Lib.HighLevel.DepthTension
             // DTCantWriteHeaderException.
             try
             {
-                // The first writer is used without a null check, so a null file1 ends up as a
-                // header exception.
-                WriteHeaderHelper(_fileWriter1, startTime, dFormat, tColumn, timeUnit, isMetric, tensionUnit, sUnit, serialNo,
-                    maxTension, sheaveAngle);
+                // Each writer is skipped when its file name was null.
+                if (_fileWriter1 != null)
+                    WriteHeaderHelper(_fileWriter1, startTime, dFormat, tColumn, timeUnit, isMetric, tensionUnit, sUnit, serialNo,
+                        maxTension, sheaveAngle);
                 if (_fileWriter2 != null)
                     WriteHeaderHelper(_fileWriter2, startTime, dFormat, tColumn, timeUnit, isMetric, tensionUnit, sUnit, serialNo,
                         maxTension, sheaveAngle);

@@ -257,6 +257,10 @@ namespace Mercury.Lib.LowLevel.Communicator
             }
             catch (Exception)
             {
+                if (IsRTU && comm != null && comm.IsOpen)
+                    comm.Close();
+                else if (!IsRTU && tcp != null)
+                    tcp.Close();
                 return false;
             }
             return false;
@@ -419,14 +423,14 @@ namespace Mercury.Lib.LowLevel.Communicator
             {
                 UInt16[] dataStatusRegs = master.ReadHoldingRegisters(slaveAddress, 0xFFFF, 0x01);
                 byte[] data = BitConverter.GetBytes(dataStatusRegs[0]);
-                // Bit 0x10 is tested in both bytes of the status register, so the result does not
+                // Bit 0x02 is tested in both bytes of the status register, so the result does not
                 // depend on which half the gauge uses.
-                if (data[0] != 0 && (data[0] & 0x10) != 0)
+                if (data[0] != 0 && (data[0] & 0x02) != 0)
                 {
                     isPaused = true;
                 }
 
-                if (data[1] != 0 && (data[1] & 0x10) != 0)
+                if (data[1] != 0 && (data[1] & 0x02) != 0)
                 {
                     isPaused = true;
                 }

@@ -373,12 +373,12 @@ namespace Mercury.Lib.LowLevel.Communicator
 				if (!Comm.IsOpen)
 				{ throw new SerialPortClosedException(); }
 
-				Comm.Write(llcommand.CommandBuffer, 0, llcommand.CommandBuffer.Length);
-
 				SentATCommand = atCommand;
 				// The handle is reset before waiting so an earlier Set does not end this wait at
 				// once. It is auto-reset, so each Set releases one wait.
 				ATCommandWaitHandle.Reset();
+
+				Comm.Write(llcommand.CommandBuffer, 0, llcommand.CommandBuffer.Length);
 				// Waits up to AT_COMMAND_TIMEOUT_IN_MS (3 s) for HandleATCommandResponse to store
 				// the reply data and set the handle. On timeout, ReceiveTimeoutException is
 				// thrown.
@@ -706,7 +706,12 @@ namespace Mercury.Lib.LowLevel.Communicator
 				serial.Read(recBuf, 0, numOfReceivedBytes);
 				inData.AddRange(recBuf);
 
-				HandleDataReceived();
+				int previousIndex;
+				do
+				{
+					previousIndex = this.pindex;
+					HandleDataReceived();
+				} while (this.pindex != previousIndex && this.pindex != 0);
 			}
 			catch
 			{
@@ -977,6 +982,7 @@ namespace Mercury.Lib.LowLevel.Communicator
 						{
 							// clear the queued data
 							state = ZBPacketReceiveState.DELIMITER;
+							csCalc = 0x00;
 							processedData.Clear();
 						}
 						break;

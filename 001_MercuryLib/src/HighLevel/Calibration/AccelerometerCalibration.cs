@@ -252,7 +252,7 @@ namespace Mercury.Lib.HighLevel.Calibration
             {
                 string line;
 
-                using (FileStream file = new FileStream(filename, FileMode.Open))
+                using (FileStream file = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     using (StreamReader sr = new StreamReader(file))
                     {

@@ -450,7 +450,7 @@ namespace Mercury.Lib.HighLevel.Calibration
         {
             try
             {
-                using (FileStream file = new FileStream(filename, FileMode.Open))
+                using (FileStream file = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     using (StreamReader sr = new StreamReader(file))
                     {
@@ -498,7 +498,7 @@ namespace Mercury.Lib.HighLevel.Calibration
         {
             try
             {
-                using (FileStream file = new FileStream(filename, FileMode.Open))
+                using (FileStream file = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     using (StreamReader sr = new StreamReader(file))
                     {

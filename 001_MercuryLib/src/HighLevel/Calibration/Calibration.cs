@@ -479,7 +479,7 @@ namespace Mercury.Lib.HighLevel.Calibration
 		virtual protected bool CheckQuartz (string filename)
 		{
 			try {
-				using (FileStream fs = new FileStream (filename, FileMode.Open)) {
+				using (FileStream fs = new FileStream (filename, FileMode.Open, FileAccess.Read)) {
 					using (StreamReader sr = new StreamReader (fs)) {
 
 						string data = sr.ReadToEnd ().Trim ();
@@ -514,7 +514,7 @@ namespace Mercury.Lib.HighLevel.Calibration
 		virtual protected void ReadFromCFFFile (string filename)
 		{
 			try {
-				using (FileStream fs = new FileStream (filename, FileMode.Open)) {
+				using (FileStream fs = new FileStream (filename, FileMode.Open, FileAccess.Read)) {
 					using (StreamReader sr = new StreamReader (fs)) {
 						// The line order must match WriteToCFFFile exactly, and the .cff has no
 						// ntt or npt lines. ReadLine returns null past the end, and the Convert
@@ -557,7 +557,7 @@ namespace Mercury.Lib.HighLevel.Calibration
 		virtual protected void ReadFromCFTFile (string filename)
 		{
 			try {
-				using (FileStream fs = new FileStream (filename, FileMode.Open)) {
+				using (FileStream fs = new FileStream (filename, FileMode.Open, FileAccess.Read)) {
 					using (StreamReader sr = new StreamReader (fs)) {
 						sn = sr.ReadLine ();
 						ct = sr.ReadLine ();

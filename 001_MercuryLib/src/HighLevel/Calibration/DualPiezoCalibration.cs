@@ -671,7 +671,7 @@ namespace Mercury.Lib.HighLevel.Calibration
         {
             try
             {
-                using (FileStream stream = new FileStream(filename, FileMode.Open))
+                using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     using (StreamReader reader = new StreamReader(stream))
                     {
@@ -739,7 +739,7 @@ namespace Mercury.Lib.HighLevel.Calibration
         {
             try
             {
-                using (FileStream stream = new FileStream(filename, FileMode.Open))
+                using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     using (StreamReader reader = new StreamReader(stream))
                     {

@@ -410,7 +410,7 @@ namespace Mercury.Lib.HighLevel.Calibration
             {
                 this.deviceID = 0x01;
 
-                using (FileStream fs = new FileStream(filename, FileMode.Open))
+                using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     using (StreamReader sr = new StreamReader(fs))
                     {

@@ -91,7 +91,7 @@ namespace Mercury.Lib.HighLevel.Calibration
     protected virtual void ReadFromINCFile(string filename) {
       try {
         IFloatingPointConverter converter = new SingleFloatingPointConverter();
-        using (FileStream fs = new FileStream(filename, FileMode.Open))
+        using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
         using (StreamReader sr = new StreamReader(fs)) {
           m = converter.ConvertFromString(sr.ReadLine());
           b = converter.ConvertFromString(sr.ReadLine());

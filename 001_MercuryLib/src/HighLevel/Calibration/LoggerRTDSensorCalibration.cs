@@ -483,7 +483,7 @@ namespace Mercury.Lib.HighLevel.Calibration
                                 break;
                             }
 
-                            this.rtdarray[i].rtdr = Convert.ToSingle(columns[0].Trim());
+                            this.rtdarray[i].rtdr = Convert.ToSingle(columns[0].Trim(), CultureInfo.InvariantCulture);
                             this.rtdarray[i].rtdx = Convert.ToUInt32(columns[1].Trim());
 
                             // The limits start from the current tmin and tmax, so earlier values

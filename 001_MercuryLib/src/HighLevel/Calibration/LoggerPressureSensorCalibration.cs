@@ -137,6 +137,7 @@ namespace Mercury.Lib.HighLevel.Calibration
             }
             catch
             {
+                throw;
             }
 
             return buffer;

@@ -252,6 +252,7 @@ namespace Mercury.Lib.HighLevel.Calibration
             }
             catch
             {
+                throw;
             }
 
             return buffer;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -431,6 +432,37 @@ namespace Tests
             // fbp0 0, mp 2.25: abp0 + abp3 xbp = 7 + 2 * 1000 * 2.25.
             Assert.Equal(4507, calc.calcBurstPres(1000, 500), 6);
             Assert.Equal(double.NaN, calc.calcPres2(1, 1));
+        }
+
+        [Fact]
+        public void BurstAndRtdTablesKeepTheirDecimalsUnderACommaCulture()
+        {
+            CultureInfo before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                string burstPath = Path.Combine(dir, "burst.cal");
+                string rtdPath = Path.Combine(dir, "rtd.cal");
+                Filled("Burst").Write(burstPath);
+                Filled("RTD").Write(rtdPath);
+                File.WriteAllText(Path.Combine(dir, "burst.bdat"), "\"12345\",\nh\nh\nh\n0.5,1000\n100.5,2000\n");
+                File.WriteAllText(Path.Combine(dir, "rtd.rtd"), "h\nh\nh\nh\nh\nh\n20.5,1000\n80.5,3000\n");
+                BurstCalibration burst = (BurstCalibration)Makers["Burst"]();
+                RTDCalibration rtd = (RTDCalibration)Makers["RTD"]();
+                for (int pass = 0; pass < 2; pass++)
+                {
+                    burst.Read(burstPath);
+                    rtd.Read(rtdPath);
+                    Assert.Equal(50.5, burst.CalculateAbsolutePressure(1500), 3);
+                    Assert.Equal(50.5, rtd.CalculateRTDTemperature(2000), 3);
+                    burst.Write(burstPath);
+                    rtd.Write(rtdPath);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = before;
+            }
         }
 
         [Fact]

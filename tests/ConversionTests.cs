@@ -436,6 +436,11 @@ namespace Tests
 
             Assert.Equal(0xC2, log.ToolID);
             Assert.Equal(5, log.LoggingSamplePeriod);
+            byte[] unsetPeriod = CardMap();
+            Put(unsetPeriod, 120, 0xFF, 0xFF);
+            Logger unsetLog = new Logger();
+            unsetLog.parseModBusMap(Logger.CreateModbusLoggerMap(unsetPeriod).ToArray());
+            Assert.Equal(1, unsetLog.LoggingSamplePeriod);
             Assert.Equal(SBToolType.PERMANENT_TELEMETRY_CARD, (SBToolType)card.ToolID);
             Assert.Equal(new[]
             {
@@ -486,6 +491,9 @@ namespace Tests
             string[] sro = Written(sw => new SROHeaderWriter(193, 7, new TabDelimiter(), 0, new string[0], new string[0], sw,
                 new[] { "SN7" }, 0, 2, start, start, 1, "psia", "degC", true, 0, 0, 0, 0, 0, "seconds", false, "g", true, false,
                 false, start, "10000", "150", new[] { "" }, "", "", false, false, "", "").WriteHeader());
+            string[] sroCounts = Written(sw => new SROHeaderWriter(193, 7, new TabDelimiter(), 0, new string[0], new string[0], sw,
+                new[] { "SN7" }, 0, 2, start, start, 1, "psia", "degC", false, 0, 0, 0, 0, 0, "seconds", false, "g", false, true,
+                false, start, "10000", "150", new[] { "" }, "", "", false, false, "", "").WriteHeader());
             string[] burst = Written(sw => fc.WriteBurstHeader(sw, "SN7", 0, 2, start, start, 1, PressureUnit.PSIA, true, "seconds"));
             string[] summary = Written(sw => fc.WriteSummaryHeader(ref sw, "SN7", 0, 2, start, start, 1, "seconds"));
             string[] fft = Written(sw => fc.WriteFFTHeader(ref sw, "SN7", 0, 2, start, start, 1, "seconds"));
@@ -493,6 +501,7 @@ namespace Tests
             Assert.Equal(new[] { "Elapsed Time\tPressure\tTemperature", "(seconds)\t(psia)\t(degC)" }, gauge.Skip(7));
             Assert.Equal("Serial Number of Tool:\tSN7\tSN7\t\t\t\t", sro[0]);
             Assert.Equal(new[] { "Elapsed Time\tPressure\tTemperature\tPressure\tTemperature", "(seconds)\t(psia)\t(degC)\t(psia)\t(degC)" }, sro.Skip(7));
+            Assert.Equal("(seconds)\t(pCounts)\t(tCounts)\t(pCounts)\t(tCounts)", sroCounts.Last());
             Assert.Equal(new[] { "Max Cal Temp:\t\t\t\t", "", "Elapsed Time\tPressure", "(seconds)\t(psia)" }, burst.Skip(5));
             Assert.Equal(new[] { "", "Elapsed Time\tMagnitude\tFrequency\t", "(seconds)\t(kPaa/HZ)\t(HZ)\t" }, summary.Skip(4));
             Assert.Equal(new[] { "", "Elapsed Time\tPressure\t", "(seconds)\t(kPaa)\t" }, fft.Skip(4));

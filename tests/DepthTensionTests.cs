@@ -142,6 +142,13 @@ namespace Tests
                 Assert.Equal("(seconds)\t(ft)\t(kg)\t(ft/min)\t", lines[7]);
                 Assert.Equal(new[] { "2.0\t2.000\t0.000\t0.000\t" }, lines.Skip(8).ToArray());
                 Assert.Throws<DTCantOpenFileException>(() => new DepthWriter(Path.Combine(dir, "no", "c.txt"), null).Open());
+
+                DepthWriter onlySecond = new DepthWriter(null, Path.Combine(dir, "d.txt"));
+                onlySecond.Open();
+                onlySecond.WriteHeader(DateTime.Now, DateFormat.DDMMYYYY, TimeColumn.ElapsedTime, TimeUnit.SECOND, false,
+                    TensionUnit.KG, SpeedUnit.PERMINUTE, "S2", 2000, 0);
+                onlySecond.Close();
+                Assert.Equal("Serial Number of Tool:\tS2\t\t\t", File.ReadLines(Path.Combine(dir, "d.txt")).First());
             }
             finally
             {

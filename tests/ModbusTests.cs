@@ -115,7 +115,13 @@ namespace Tests
                 gauge.StartTcp(0);
                 Assert.False(new ModbusCommunicator(false).Open("127.0.0.1", gauge.TcpPort, (byte)1));
                 gauge.StartRtu();
-                Assert.False(new ModbusCommunicator(true).Open(new SerialPort(gauge.PortPath, 115200), (byte)1));
+                SerialPort port = new SerialPort(gauge.PortPath, 115200);
+                Assert.False(new ModbusCommunicator(true).Open(port, (byte)1));
+
+                // The failed probe lets go of the port, so it opens again with the right address.
+                ModbusCommunicator again = new ModbusCommunicator(true);
+                Assert.True(again.Open(port, (byte)9));
+                again.Close();
             }
         }
     }

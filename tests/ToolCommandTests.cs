@@ -65,10 +65,12 @@ namespace Tests
                 // IFlash tool: tags.
                 tool.Tags[1] = Encoding.ASCII.GetBytes("IF-1");
                 tool.Tags[0x20] = Encoding.ASCII.GetBytes("10000");
+                tool.Tags[0x1F] = Encoding.ASCII.GetBytes("31042020");
                 HLGetIFlashToolInformation iflash = Assert.IsType<HLGetIFlashToolInformation>(HLGetToolInformationFactory.GetHLCommand(0x1C, 0));
                 iflash.Execute(link);
                 Assert.Equal("IF-1", iflash.SerialNumber);
                 Assert.Equal("10000", iflash.MaximumCalibrationPressure);
+                Assert.Equal(new DateTime(2020, 4, 1), iflash.CalibrationDate);
 
                 // QSIT family: 32 blocks from PersistentParameters; Airflow shifted by EAParameters
                 // with its limit block appended at 2048.
@@ -98,6 +100,7 @@ namespace Tests
                 {
                     Tuple.Create<byte, byte, string, Action<byte[]>>(0x1C, 0, "IF-1", s => { }),
                     Tuple.Create<byte, byte, string, Action<byte[]>>(ToolType.FVTTool, 0, "QS-2", s => { }),
+                    Tuple.Create<byte, byte, string, Action<byte[]>>(ToolType.AirflowTool, 1, "EA-8", s => Put(tool, ea + QSITParentToolFRAMMemoryLocations.SerialNumber, s)),
                     Tuple.Create<byte, byte, string, Action<byte[]>>(ToolType.FRGaugeTool, 0, "FR-3", s => Put(tool, (Fuel_Rod_MemoryLocations.UserDataPage << 24) | 2, s)),
                     Tuple.Create<byte, byte, string, Action<byte[]>>(ToolType.GRT, 0, "GR-4", s => Put(tool, (Fuel_Rod_MemoryLocations.UserDataPage << 24) | 4, s)),
                     Tuple.Create<byte, byte, string, Action<byte[]>>(ToolType.DataLoggerTool, 0, "MG-5", s => { }),

@@ -277,10 +277,16 @@ namespace Tests
             return WithRawLine((pty, events) =>
             {
                 byte[] frame = SimulatedRadio.Frame(Hex("90 0013A20040000001 1001 01 40 0C0100190A"));
+                byte[] good = (byte[])frame.Clone();
                 frame[frame.Length - 1] ^= 0x01;
                 pty.Write(frame);
                 EventArgs e;
                 Assert.False(events.TryTake(out e, 300));
+
+                // Frames after a bad one, and several frames in one read, are each read.
+                pty.Write(frame.Concat(good).Concat(good).ToArray());
+                Next<ZBGetToolIDReceivedEventArgs>(events);
+                Next<ZBGetToolIDReceivedEventArgs>(events);
             });
         }
 

@@ -252,6 +252,7 @@ namespace Mercury.Lib.HighLevel.Calibration
             }
             catch
             {
+                throw;
             }
 
             return buffer;
@@ -410,7 +411,7 @@ namespace Mercury.Lib.HighLevel.Calibration
             {
                 this.deviceID = 0x01;
 
-                using (FileStream fs = new FileStream(filename, FileMode.Open))
+                using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     using (StreamReader sr = new StreamReader(fs))
                     {
@@ -483,7 +484,7 @@ namespace Mercury.Lib.HighLevel.Calibration
                                 break;
                             }
 
-                            this.rtdarray[i].rtdr = Convert.ToSingle(columns[0].Trim());
+                            this.rtdarray[i].rtdr = Convert.ToSingle(columns[0].Trim(), CultureInfo.InvariantCulture);
                             this.rtdarray[i].rtdx = Convert.ToUInt32(columns[1].Trim());
 
                             // The limits start from the current tmin and tmax, so earlier values

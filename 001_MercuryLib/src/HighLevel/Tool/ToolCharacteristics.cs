@@ -364,16 +364,16 @@ namespace Mercury.Lib.HighLevel.Tool
             }
             else if (sampleCapacity < 450000)
             {
-                // This rounds to the nearest step rather than down, whatever the variable name
-                // says. For example, 312 600 / 5000 = 62.52, which becomes 63 × 5000 = 315 000.
+                // This rounds to the nearest step rather than down. For example, 312 600 / 5000 =
+                // 62.52, which becomes 63 × 5000 = 315 000.
                 // Math.Round on a decimal uses banker's rounding at exact halves.
-                long roundedDown = (long)Math.Round((decimal)sampleCapacity / (decimal)5000, 0) * 5000;
-                return string.Format(numberFormat, "{0:N}", roundedDown);
+                long rounded = (long)Math.Round((decimal)sampleCapacity / (decimal)5000, 0) * 5000;
+                return string.Format(numberFormat, "{0:N}", rounded);
             }
             else if (sampleCapacity < 1000000)
             {
-                long roundedDown = (long)Math.Round((decimal)sampleCapacity / (decimal)50000, 0) * 50000;
-                return string.Format(numberFormat, "{0:N}", roundedDown);
+                long rounded = (long)Math.Round((decimal)sampleCapacity / (decimal)50000, 0) * 50000;
+                return string.Format(numberFormat, "{0:N}", rounded);
             }
             else if (sampleCapacity == 1651104)
             {
@@ -389,8 +389,8 @@ namespace Mercury.Lib.HighLevel.Tool
             }
             else
             {
-                long roundedDown = (long)Math.Round((decimal)sampleCapacity / (decimal)250000, 0) * 250000;
-                return string.Format(numberFormat, "{0:N}", roundedDown);
+                long rounded = (long)Math.Round((decimal)sampleCapacity / (decimal)250000, 0) * 250000;
+                return string.Format(numberFormat, "{0:N}", rounded);
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using Mercury.Lib.LowLevel.Command;
 using Mercury.Lib.LowLevel.Communicator;
 using SharedLibs;
 using SharedLibs.Conversions;
@@ -42,21 +43,21 @@ namespace Mercury.Lib.HighLevel.Command
 
                 // Each tag read is a separate round trip on the link, so the order here is the
                 // order of traffic.
-                hlReadTag = new HLReadTag(0x01);
+                hlReadTag = new HLReadTag(LLTag.SerialNumber);
                 hlReadTag.Execute(communicator);
                 if (hlReadTag.TagDefined == true)
                     SerialNumber = ByteUtilities.GetString(hlReadTag.TagData, 0, hlReadTag.TagData.Length);
                 else
                     SerialNumber = "";
 
-                hlReadTag = new HLReadTag(0x20);
+                hlReadTag = new HLReadTag(LLTag.MaxCalPressure);
                 hlReadTag.Execute(communicator);
                 if (hlReadTag.TagDefined == true)
                     MaximumCalibrationPressure = ByteUtilities.GetString(hlReadTag.TagData, 0, hlReadTag.TagData.Length);
                 else
                     MaximumCalibrationPressure = "";
 
-                hlReadTag = new HLReadTag(0x2b);
+                hlReadTag = new HLReadTag(LLTag.PressureUnits);
                 hlReadTag.Execute(communicator);
                 // Enum tags are accepted only when the first data byte is below that unit's count
                 // from UnitConverter; anything else falls back to a fixed default.
@@ -65,35 +66,35 @@ namespace Mercury.Lib.HighLevel.Command
                 else
                     PressureUnit = (PressureUnit)0x00;
 
-                hlReadTag = new HLReadTag(0x21);
+                hlReadTag = new HLReadTag(LLTag.MaxCalTemperature);
                 hlReadTag.Execute(communicator);
                 if (hlReadTag.TagDefined == true)
                     MaximumCalibrationTemperature = ByteUtilities.GetString(hlReadTag.TagData, 0, hlReadTag.TagData.Length);
                 else
                     MaximumCalibrationTemperature = "";
 
-                hlReadTag = new HLReadTag(0x28);
+                hlReadTag = new HLReadTag(LLTag.DateFormat);
                 hlReadTag.Execute(communicator);
                 if ((hlReadTag.TagDefined == true) && (hlReadTag.TagData[0] <= UnitConverter.TotalDateFormats - 1))
                     DateFormat = (DateFormat)hlReadTag.TagData[0];
                 else
                     DateFormat = (DateFormat)0x01;
 
-                hlReadTag = new HLReadTag(0x29);
+                hlReadTag = new HLReadTag(LLTag.TimeColumnUnits);
                 hlReadTag.Execute(communicator);
                 if ((hlReadTag.TagDefined == true) && (hlReadTag.TagData[0] <= UnitConverter.TotalTimeColumns - 1))
                     TimeColumn = (TimeColumn)hlReadTag.TagData[0];
                 else
                     TimeColumn = (TimeColumn)0x01;
 
-                hlReadTag = new HLReadTag(0x2a);
+                hlReadTag = new HLReadTag(LLTag.TimeUnits);
                 hlReadTag.Execute(communicator);
                 if ((hlReadTag.TagDefined == true) && (hlReadTag.TagData[0] <= UnitConverter.TotalTimeUnits - 1))
                     TimeUnit = (TimeUnit)hlReadTag.TagData[0];
                 else
                     TimeUnit = (TimeUnit)0x02;
 
-                hlReadTag = new HLReadTag(0x2c);
+                hlReadTag = new HLReadTag(LLTag.TemperatureUnits);
                 hlReadTag.Execute(communicator);
                 if ((hlReadTag.TagDefined == true) && (hlReadTag.TagData[0] <= UnitConverter.TotalTemperatureUnits - 1))
                     TemperatureUnit = (TemperatureUnit)hlReadTag.TagData[0];
@@ -104,7 +105,7 @@ namespace Mercury.Lib.HighLevel.Command
                 // default value.
                 if (toolID == 28)
                 {
-                    hlReadTag = new HLReadTag(0x2d);
+                    hlReadTag = new HLReadTag(LLTag.TensionUnits);
                     hlReadTag.Execute(communicator);
                     if ((hlReadTag.TagDefined == true) && (hlReadTag.TagData[0] <= UnitConverter.TotalTensionUnits - 1))
                         TensionUnit = (TensionUnit)hlReadTag.TagData[0];
@@ -112,7 +113,7 @@ namespace Mercury.Lib.HighLevel.Command
                         TensionUnit = (TensionUnit)0x00;
                 }
 
-                hlReadTag = new HLReadTag(0x64);
+                hlReadTag = new HLReadTag(LLTag.Notes);
                 hlReadTag.Execute(communicator);
                 if (hlReadTag.TagDefined == true)
                     Notes = ByteUtilities.GetString(hlReadTag.TagData, 0, hlReadTag.TagData.Length);
@@ -121,7 +122,7 @@ namespace Mercury.Lib.HighLevel.Command
 
                 // The date tag is ASCII text in DDMMYYYY form. For example, "15032019" gives 15
                 // March 2019.
-                hlReadTag = new HLReadTag(0x1f);
+                hlReadTag = new HLReadTag(LLTag.CalibrationDate);
                 hlReadTag.Execute(communicator);
                 if (hlReadTag.TagDefined == true)
                 {
@@ -163,7 +164,7 @@ namespace Mercury.Lib.HighLevel.Command
                     CalibrationDate = new DateTime(2001, 1, 1);
 
 
-                hlReadTag = new HLReadTag(0x15);
+                hlReadTag = new HLReadTag(LLTag.ProgramDate);
                 hlReadTag.Execute(communicator);
                 if (hlReadTag.TagDefined == true)
                 {

@@ -877,7 +877,7 @@ namespace Mercury.Lib.HighLevel.DepthTension
 
             try
             {
-                var cmd = new LLCommand(48);
+                var cmd = new LLCommand(LLCommandType.GetSample);
                 // Exceptions from Write propagate to the caller. Only parsing errors below are
                 // swallowed.
                 reply = Communicator.Write(cmd, 1000, 1);
@@ -971,7 +971,7 @@ namespace Mercury.Lib.HighLevel.DepthTension
 
             try
             {
-                var cmd = new LLCommand(52);
+                var cmd = new LLCommand(LLCommandType.GetDepth);
                 reply = Communicator.Write(cmd, 1000, 1);
             }
             catch (LibException ex)
@@ -1100,7 +1100,7 @@ namespace Mercury.Lib.HighLevel.DepthTension
 
             try
             {
-                var cmd = new LLCommand(53);
+                var cmd = new LLCommand(LLCommandType.ZeroDepth);
                 // The zero command is given a 5000 ms argument, compared with 1000 for sampling.
                 reply = Communicator.Write(cmd, 5000, 1);
 

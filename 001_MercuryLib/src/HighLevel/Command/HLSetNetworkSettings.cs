@@ -172,10 +172,9 @@ namespace Mercury.Lib.HighLevel.Command
                 }
                 // Only one try is made, because sending this command can switch the tool's boot
                 // mode.
-                byte[] o = communicator.Write(new LLGenericCommand((byte)LLCommandType.SetNetworkSettings, indata), 30000, 1);      // 30 second timeout, 1 try. A try can cause boot mode change.
-                int i2 = 6;
+                byte[] reply = communicator.Write(new LLGenericCommand((byte)LLCommandType.SetNetworkSettings, indata), 30000, 1);      // 30 second timeout, 1 try. A try can cause boot mode change.
                 // Success is reported only when the status byte at index 6 is exactly 0x01.
-                if (o[i2] == 0x01)
+                if (reply[6] == 0x01)
                     Success = true;
                 else
                     Success = false;

@@ -72,7 +72,7 @@ namespace Mercury.Lib.HighLevel.Command
                 // The request payload is just the adaptor index being queried.
                 byte[] indata = new byte[1];
                 indata[0] = Adaptor;
-                byte[] o = communicator.Write(new LLGenericCommand((byte)LLCommandType.GetNetworkSettings, indata));
+                byte[] o = communicator.Write(new LLGenericCommand(LLCommandType.GetNetworkSettings, indata));
                 // Reply data starts after a 5-byte header, so the first payload byte is at index
                 // 5.
                 int i = 5;

@@ -39,7 +39,7 @@ namespace Mercury.Lib.HighLevel.Command
 
                 // The tag length is big-endian in bytes 7 and 8, with the data following from byte
                 // 9. For example, 0x01 0x02 gives 258.
-                Length = (int)(outData[8] + outData[7] * 256);
+                Length = outData[8] + outData[7] * 256;
                 if (Length > 0)
                 {
                     TagData = new byte[Length];

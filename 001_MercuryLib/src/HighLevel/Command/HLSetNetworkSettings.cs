@@ -90,7 +90,7 @@ namespace Mercury.Lib.HighLevel.Command
         /// </summary>
         public HLSetNetworkSettings(ILLCommand command)
         {
-            if (command.CommandByte != (byte)LLCommandType.SetNetworkSettings)         // Command is not a Set Networking command.
+            if (command.CommandByte != LLCommandType.SetNetworkSettings)         // Command is not a Set Networking command.
                 throw new Exception("Command must be a Set Network Settings command");
 
             byte[] buffer = command.CommandBuffer;
@@ -172,7 +172,7 @@ namespace Mercury.Lib.HighLevel.Command
                 }
                 // Only one try is made, because sending this command can switch the tool's boot
                 // mode.
-                byte[] reply = communicator.Write(new LLGenericCommand((byte)LLCommandType.SetNetworkSettings, indata), 30000, 1);      // 30 second timeout, 1 try. A try can cause boot mode change.
+                byte[] reply = communicator.Write(new LLGenericCommand(LLCommandType.SetNetworkSettings, indata), 30000, 1);      // 30 second timeout, 1 try. A try can cause boot mode change.
                 // Success is reported only when the status byte at index 6 is exactly 0x01.
                 if (reply[6] == 0x01)
                     Success = true;

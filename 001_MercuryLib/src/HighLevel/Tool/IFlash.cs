@@ -129,7 +129,7 @@ namespace Mercury.Lib.HighLevel.Tool
                 if (tag.ID != 9999)
                 {
                     System.Array.Copy(System.BitConverter.GetBytes(bufferIndex), 0, buffer, index + 2, 2);
-                    System.Array.Copy(System.BitConverter.GetBytes((ushort)tag.ID), 0, buffer, index, 2);
+                    System.Array.Copy(System.BitConverter.GetBytes(tag.ID), 0, buffer, index, 2);
                     System.Array.Copy(System.BitConverter.GetBytes(tag.Length), 0, buffer, bufferIndex, 4);
                     System.Array.Copy(tag.data, 0, buffer, bufferIndex + 4, tag.Length);
 

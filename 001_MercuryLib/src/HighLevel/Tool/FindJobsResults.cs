@@ -41,14 +41,14 @@ namespace Mercury.Lib.HighLevel.Tool
         {
             get
             {
-                int temp = 0;
+                int total = 0;
 
                 foreach (JobContainer job in Jobs)
                 {
-                    temp += job.NumberOfSamples;
+                    total += job.NumberOfSamples;
                 }
 
-                return temp;
+                return total;
             }
         }
 

@@ -111,8 +111,7 @@ namespace Mercury.Lib.HighLevel.Tool
                 for (int i = 0; i < size; i += 4)
                 {
                     System.Array.Copy(_eepromBuffer, i, data, 0, 4);
-                    uint temp = System.BitConverter.ToUInt32(data, 0);
-                    this.Counter[i / 4] = temp;
+                    this.Counter[i / 4] = System.BitConverter.ToUInt32(data, 0);
                 }
 
                 // Fixed upper bin edges for the 13-bin layout; 500 is the catch-all top bin.

@@ -183,16 +183,16 @@ namespace Mercury.Lib.HighLevel.Calibration
                 // at 108.
                 idx = 508;
 
-                tmin = (int)BitConverter.ToInt32(buffer, idx);
+                tmin = BitConverter.ToInt32(buffer, idx);
                 idx += 4;
 
-                tmax = (int)BitConverter.ToInt32(buffer, idx);
+                tmax = BitConverter.ToInt32(buffer, idx);
                 idx += 4;
 
-                pmin = (int)BitConverter.ToInt32(buffer, idx);
+                pmin = BitConverter.ToInt32(buffer, idx);
                 idx += 4;
 
-                pmax = (int)BitConverter.ToInt32(buffer, idx);
+                pmax = BitConverter.ToInt32(buffer, idx);
                 idx += 4;
 
                 string strDate = ByteUtilities.GetString(buffer, idx, 20);

@@ -124,7 +124,7 @@ namespace Mercury.Lib.HighLevel.Calibration
             buffer[pos++] = (byte)npp;
             buffer[pos++] = (byte)ntp;
             // span is written big-endian by reversing BitConverter's little-endian bytes.
-            byteBuf = BitConverter.GetBytes((float)span);
+            byteBuf = BitConverter.GetBytes(span);
             for (int i = 3; i >= 0; i--)
             {
                 buffer[pos++] = byteBuf[i];
@@ -146,7 +146,7 @@ namespace Mercury.Lib.HighLevel.Calibration
             {
                 if (i < ap.Length)
                 {
-                    byteBuf = BitConverter.GetBytes((int)Convert.ToInt32(ap[i]));
+                    byteBuf = BitConverter.GetBytes(Convert.ToInt32(ap[i]));
                     for (int j = 3; j >= 0; j--)
                     {
                         buffer[pos++] = byteBuf[j];
@@ -164,7 +164,7 @@ namespace Mercury.Lib.HighLevel.Calibration
             buffer[pos++] = (byte)ntt;
             // The temperature block also writes span. Reading sets span twice, so the temperature
             // value wins.
-            byteBuf = BitConverter.GetBytes((float)span);
+            byteBuf = BitConverter.GetBytes(span);
             for (int i = 3; i >= 0; i--)
             {
                 buffer[pos++] = byteBuf[i];
@@ -185,7 +185,7 @@ namespace Mercury.Lib.HighLevel.Calibration
             {
                 if (i < at.Length)
                 {
-                    byteBuf = BitConverter.GetBytes((int)Convert.ToInt32(at[i]));
+                    byteBuf = BitConverter.GetBytes(Convert.ToInt32(at[i]));
                     for (int j = 3; j >= 0; j--)
                     {
                         buffer[pos++] = byteBuf[j];
@@ -437,7 +437,7 @@ namespace Mercury.Lib.HighLevel.Calibration
             }
             for (int i = 1; i < length - 1; i++)
             {
-                checksum = (byte)(checksum + (byte)buffer[i]);
+                checksum = (byte)(checksum + buffer[i]);
             }
             return (byte)(0 - checksum);
         }

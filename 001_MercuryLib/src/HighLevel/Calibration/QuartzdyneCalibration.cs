@@ -221,16 +221,16 @@ namespace Mercury.Lib.HighLevel.Calibration
                 i += 2;
 
 
-                string sn = "";
+                string digits = "";
                 // Reads the BCD bytes at 5..7 into 6 digits, then drops one leading zero. For
                 // example, 0x01 0x23 0x45 gives "012345", which becomes "12345".
                 for (int x = 1; x < 4; x++)
                 {
-                    sn += String.Format("{0}", (buffer[i + x] & 0xF0) >> 4);
-                    sn += String.Format("{0}", buffer[i + x] & 0x0F);
+                    digits += String.Format("{0}", (buffer[i + x] & 0xF0) >> 4);
+                    digits += String.Format("{0}", buffer[i + x] & 0x0F);
                 }
 
-                this.sn = sn;
+                this.sn = digits;
 
                 if (this.sn.StartsWith("0"))
                 {
@@ -247,15 +247,15 @@ namespace Mercury.Lib.HighLevel.Calibration
 
 
                 i += 8;
-                sn = "";
+                digits = "";
                 for (int j = 0; j < 4; j++)
                 {
-                    sn += String.Format("{0}", (buffer[i + j] & 0xF0) >> 4);
-                    sn += String.Format("{0}", buffer[i + j] & 0x0F);
+                    digits += String.Format("{0}", (buffer[i + j] & 0xF0) >> 4);
+                    digits += String.Format("{0}", buffer[i + j] & 0x0F);
                 }
-                string year = sn.Substring(0, 4);
-                string month = sn.Substring(4, 2);
-                string day = sn.Substring(6, 2);
+                string year = digits.Substring(0, 4);
+                string month = digits.Substring(4, 2);
+                string day = digits.Substring(6, 2);
                 this.date = new DateTime(Convert.ToInt32(year), Convert.ToInt32(month), Convert.ToInt32(day));
 
                 i += 4;
@@ -331,8 +331,7 @@ namespace Mercury.Lib.HighLevel.Calibration
                 i += 3; //trim coef
 
                 this.checksum = buffer[i];
-                byte checksum = QuartzdyneChecksum(buffer);
-                checksumMatch = (this.checksum == checksum);
+                checksumMatch = (this.checksum == QuartzdyneChecksum(buffer));
 
                 pp = 1; pt = 1;
 

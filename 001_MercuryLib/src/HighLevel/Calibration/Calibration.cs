@@ -118,8 +118,7 @@ namespace Mercury.Lib.HighLevel.Calibration
 				i += 4;
 				pmax = BitConverter.ToInt32 (buffer, i);
 				i += 4;
-				string s = ByteUtilities.GetString (buffer, i, 20);
-				date = ConvertToDateTime (s);
+				date = ConvertToDateTime (ByteUtilities.GetString (buffer, i, 20));
 				i += 20;
 				model = ByteUtilities.GetString (buffer, i, 20);
 				i += 20;

@@ -5,7 +5,7 @@ using SharedLibs;
 namespace Mercury.Lib.HighLevel.Tool
 {
     /// <summary>
-    /// Tags are keyed by their data address, not by ID.
+    /// Tags are keyed by their ID.
     /// </summary>
     public class IFlash
     {
@@ -40,15 +40,15 @@ namespace Mercury.Lib.HighLevel.Tool
             // Find all the tags first.
             while (!done)
             {
-                id = System.BitConverter.ToUInt16(iBytes, index - 2);
-                address = System.BitConverter.ToUInt16(iBytes, index - 4);
+                address = System.BitConverter.ToUInt16(iBytes, index - 2);
+                id = System.BitConverter.ToUInt16(iBytes, index - 4);
 
-                // An ID of 0xFFFF marks an empty slot and is skipped, but scanning goes on.
-                if (id != 0xFFFF)
+                // An address of 0xFFFF marks an empty slot and is skipped, but scanning goes on.
+                if (address != 0xFFFF)
                 {
-                    Tag tag = new Tag(address, id);
-                    // Two entries with the same address make Add throw.
-                    tags.Add(address, tag);
+                    Tag tag = new Tag(id, address);
+                    // Two entries with the same ID make Add throw.
+                    tags.Add(id, tag);
                 }
                 index -= 4;
 

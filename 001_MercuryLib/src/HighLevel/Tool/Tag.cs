@@ -8,8 +8,7 @@ namespace Mercury.Lib.HighLevel.Tool
         public byte[] data;
 
         /// <summary>
-        /// Argument order is ID then address, yet IFlash passes address first, so there the fields
-        /// come out swapped.
+        /// Argument order is ID then address.
         /// </summary>
         public Tag(ushort id, ushort address)
         {

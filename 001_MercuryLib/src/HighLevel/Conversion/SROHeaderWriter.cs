@@ -141,7 +141,7 @@ namespace Mercury.Lib.HighLevel.Conversion
 		{
 			// Running count of time columns written so far, used to set where pressure and
 			// temperature columns start.
-			int num = 0;
+			int curColumn = 0;
 			// Dual quartz output is always in real units, so this forces the units row off the
 			// counts branch.
 			if (isDualQuartz)
@@ -298,17 +298,17 @@ namespace Mercury.Lib.HighLevel.Conversion
 			}
 			sw.WriteLine("");
 			// timeColumns 0 gives date and real time, 1 gives elapsed time, 2 gives all three;
-			// e.g. 2 leaves num at 3.
+			// e.g. 2 leaves curColumn at 3.
 			if (timeColumns == 0 || timeColumns == 2)
 			{
 				sw.Write(GetDelimitedString("Date"));
 				sw.Write(GetDelimitedString("Real Time"));
-				num += 2;
+				curColumn += 2;
 			}
 			if (timeColumns == 1 || timeColumns == 2)
 			{
 				sw.Write(GetDelimitedString("Elapsed Time"));
-				num++;
+				curColumn++;
 			}
 			if (toolID == 193)
 			{
@@ -316,8 +316,8 @@ namespace Mercury.Lib.HighLevel.Conversion
 				{
 					// Column indexes are still set when downhole is disabled, though no downhole
 					// titles are written.
-					pressureColumn = num;
-					temperatureColumn = num + 1;
+					pressureColumn = curColumn;
+					temperatureColumn = curColumn + 1;
 				}
 				else
 				{
@@ -337,11 +337,11 @@ namespace Mercury.Lib.HighLevel.Conversion
 						// trailing tab or padding follows it.
 						sw.Write("Temperature");
 					}
-					pressureColumn = num;
-					temperatureColumn = num + 1;
+					pressureColumn = curColumn;
+					temperatureColumn = curColumn + 1;
 					// Dual quartz takes four columns (pressure, temperature, pressure,
-					// temperature); dual piezo writes four titles but advances num by only 2.
-					num += (isDualQuartz ? 4 : 2);
+					// temperature); dual piezo writes four titles but advances curColumn by only 2.
+					curColumn += (isDualQuartz ? 4 : 2);
 				}
 			}
 			// Unlike the label loops, this loop is not capped at six, so surfaceGaugeTypes needs
@@ -435,9 +435,9 @@ namespace Mercury.Lib.HighLevel.Conversion
 					}
 				}
 			}
-			for (int num2 = 0; num2 < surfaceNum; num2++)
+			for (int n = 0; n < surfaceNum; n++)
 			{
-				if (surfaceGaugeTypes[num2].Equals(MercuryHelper.SurfaceGaugeType(8)) || surfaceGaugeTypes[num2].Equals(MercuryHelper.SurfaceGaugeType(24)))
+				if (surfaceGaugeTypes[n].Equals(MercuryHelper.SurfaceGaugeType(8)) || surfaceGaugeTypes[n].Equals(MercuryHelper.SurfaceGaugeType(24)))
 				{
 					if (toolID == 12 && (subToolID == 2 || subToolID == 3) && !countsRealFlag)
 					{

@@ -262,18 +262,18 @@ namespace Mercury.Lib.HighLevel.Conversion
 			{
 				sw.WriteLine("Company Name:\t{0}\t\t\t\t", companyName);
 			}
-			bool flag = false;
+			bool anyGaugeLabel = false;
 			// Only the first six surface labels are checked; gaugeLabel must hold min(surfaceNum,
 			// 6) entries.
 			for (int l = 0; l < surfaceNum && l < 6; l++)
 			{
 				if (!string.IsNullOrEmpty(gaugeLabel[l]))
 				{
-					flag = true;
+					anyGaugeLabel = true;
 					break;
 				}
 			}
-			if (flag || !string.IsNullOrEmpty(downholeLabel))
+			if (anyGaugeLabel || !string.IsNullOrEmpty(downholeLabel))
 			{
 				// For tools other than 12 and 193 with downhole enabled, no "Label:" prefix is
 				// written, so the labels start the line.

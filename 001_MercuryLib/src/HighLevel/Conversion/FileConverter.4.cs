@@ -581,7 +581,7 @@ namespace Mercury.Lib.HighLevel.Conversion
             // Returns false to stop reading when either the file end is reached or, if
             // slowDataLength is non-zero, the fast-data section is used up. A slowDataLength of 0
             // turns off the second check.
-            if ((byteCount >= br.BaseStream.Length) || ((slowDataLength != (int)0) && (byteCount >= slowDataLength)))  // if at the end of the file or fast data crc...
+            if ((byteCount >= br.BaseStream.Length) || ((slowDataLength != 0) && (byteCount >= slowDataLength)))  // if at the end of the file or fast data crc...
             {
                 return false;
             }

@@ -198,7 +198,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                             if (packetSize > 0)
                             {
                                 // Integer division, so a trailing partial packet is not counted.
-                                long numberOfPackets = (long)fileSize / packetSize;
+                                long numberOfPackets = fileSize / packetSize;
                                 lwb = new OriginalLineWiseBox();
                                 lwb.Setup(fileID,
                                     numberOfPackets, packetSize,

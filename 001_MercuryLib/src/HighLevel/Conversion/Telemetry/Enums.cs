@@ -546,7 +546,7 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
                 // 0x42 gives "Multi-Gauge Piezo Permanent - Vibration X".
                 default:
                     byte sensorType = (byte)st;
-                    byte sensorTypeParent = (byte)((byte)sensorType & 0xF0);
+                    byte sensorTypeParent = (byte)(sensorType & 0xF0);
                     // High nibbles 0xE0 and 0xF0 match no case below, so they keep this prefix.
                     // For example, 0xF1 gives "Unknown Device - Temperature".
                     string sType = "Unknown Device";

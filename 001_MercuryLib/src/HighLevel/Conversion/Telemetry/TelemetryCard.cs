@@ -179,7 +179,7 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
             // Counts of 0xFF00 or 0xFFFF are treated as blank memory and give no readings.
             // NoOfGauges is still 0 at this point, because Gauges is filled only inside the loop
             // below.
-            if ((int)NoOfReadings == 0xFF00 || (int)NoOfReadings == 0xFFFF || NoOfGauges == 0xff00 || NoOfGauges == 0xff)
+            if (NoOfReadings == 0xFF00 || NoOfReadings == 0xFFFF || NoOfGauges == 0xff00 || NoOfGauges == 0xff)
                 NoOfReadings = 0;
             int offset = 0;
 
@@ -190,7 +190,7 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
                 ReadingInfo info = new ReadingInfo();
 
                 info.GaugeNo = teleBytes[128 + offset];
-                info.SensorType = (SBSensorType)(byte)teleBytes[129 + offset];
+                info.SensorType = (SBSensorType)teleBytes[129 + offset];
 
                 ReadingInfos.Add((byte)(i + 1), info);
 

@@ -285,8 +285,7 @@ namespace Mercury.Lib.HighLevel.Conversion
             {
                 get
                 {
-                    Channel[] output = _internalChannels;
-                    return output;
+                    return _internalChannels;
                 }
             }
 

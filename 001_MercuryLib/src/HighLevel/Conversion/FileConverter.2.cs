@@ -577,13 +577,13 @@ namespace Mercury.Lib.HighLevel.Conversion
                     bottom = i - nMEDIAN;
                     top = i + nMEDIAN;
                 }
-                double[] blah = inputData.GetRange(bottom, top - bottom + 1).ToArray();
-                Array.Sort(blah);
+                double[] window = inputData.GetRange(bottom, top - bottom + 1).ToArray();
+                Array.Sort(window);
 
                 // Calculate the median
-                median = ConversionMath.Median(blah);
+                median = ConversionMath.Median(window);
 
-                double[] absoluteDeviations = (double[])blah.Clone();
+                double[] absoluteDeviations = (double[])window.Clone();
 
                 for (int j = 0; j < absoluteDeviations.Length; j++)
                 {

@@ -248,14 +248,14 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
             // Gauge serials are packed in ascending gauge-number order, 10 bytes each and skipping
             // gauge 0. For example, gauges 1, 2 and 5 read 512, 522 and 532. This relies on
             // Dictionary enumeration following insertion order, which matches map order.
-            int i2 = 0;
+            int serialIndex = 0;
             foreach (var item in Gauges)
             {
                 if (item.Key > 0)
                 {
-                    string serialNo = ByteUtilities.GetString(teleBytes, 512 + 10 * i2, 10);
+                    string serialNo = ByteUtilities.GetString(teleBytes, 512 + 10 * serialIndex, 10);
                     GaugeSerialNumbers.Add(item.Key, serialNo);
-                    i2++;
+                    serialIndex++;
                 }
             }
 

@@ -802,7 +802,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                 _headerFileSize = buf[index++];
                 index = DecodeEncoderInfo(buf, index);
                 index = DecodeAuxInfo(buf, index);
-                byte foo = buf[index++];
+                byte unused = buf[index++];
                 index = DecodeAlarms(buf, index);
                 index = DecodeUnits(buf, index);
                 return index;

@@ -31,7 +31,7 @@ namespace Mercury.Lib.HighLevel.Conversion
             // Byte offset of the current record in the dump. The value 0 marks the job header, and
             // in the non-Zipper path a multiple of arraysize marks a continued header.
             int loc2 = 0;
-            int cnt1 = 0;
+            int programStep = 0;
             // Default temperature reading. A header overwrites it before data samples use it.
             int tempResult = 300;
             // Page size in bytes for non-Zipper tools. Each page begins with an 8-byte header
@@ -218,10 +218,10 @@ namespace Mercury.Lib.HighLevel.Conversion
                                         temperature =
                                             UnitConverter.ConvertTemperatureUnit(temperature,
                                                 qsitTemperatureUnit);
-                                        // Each header starts a new program step. cnt1 numbers the
+                                        // Each header starts a new program step. programStep numbers the
                                         // steps from 1, and the per-step valve state is reset so
                                         // the first following sample logs "Start of program step".
-                                        cnt1 = 1;
+                                        programStep = 1;
                                         lastRetryNumber = 0;
                                         correctValveRetryNumber = 0;
                                         valveMovementFound = true;
@@ -340,7 +340,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                                         temperature =
                                             UnitConverter.ConvertTemperatureUnit(temperature,
                                                 qsitTemperatureUnit);
-                                        cnt1 = cnt1 + 1;
+                                        programStep = programStep + 1;
                                         lastRetryNumber = 0;
                                         correctValveRetryNumber = 0;
                                         valveMovementFound = true;
@@ -448,7 +448,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                                                 saveFilestream.Write("\t");
                                             }
 
-                                            saveFilestream.Write(cnt1.ToString("#0"));
+                                            saveFilestream.Write(programStep.ToString("#0"));
                                             saveFilestream.Write("\t");
                                             saveFilestream.Write(valveStatusString);
                                             saveFilestream.Write("\t");
@@ -472,7 +472,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                                             // for the "Backing off valve" check.
                                             if (valveMovementFound == true)
                                             {
-                                                saveFilestream.Write("Start of program step " + cnt1.ToString() + ". ");
+                                                saveFilestream.Write("Start of program step " + programStep.ToString() + ". ");
                                                 valveStatus = valveStatusString;
                                                 movements++;
                                             }
@@ -603,7 +603,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                                             temp2[0] = bytes[7];
                                             tempResult =
                                                 findTemperatureQSIT(BitConverter.ToUInt16(temp2, 0));
-                                            cnt1 = 1;
+                                            programStep = 1;
                                             lastRetryNumber = 0;
                                             correctValveRetryNumber = 0;
                                             valveMovementFound = true;
@@ -643,7 +643,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                                         temp2[0] = bytes[7];
                                         tempResult =
                                             findTemperatureQSIT(BitConverter.ToUInt16(temp2, 0));
-                                        cnt1 = cnt1 + 1;
+                                        programStep = programStep + 1;
                                         lastRetryNumber = 0;
                                         correctValveRetryNumber = 0;
                                         valveMovementFound = true;
@@ -766,7 +766,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                                         saveFilestream.Write("\t");
                                     }
 
-                                    saveFilestream.Write(cnt1.ToString("#0"));
+                                    saveFilestream.Write(programStep.ToString("#0"));
                                     saveFilestream.Write("\t");
                                     saveFilestream.Write(valveStatusString);
                                     saveFilestream.Write("\t");
@@ -780,7 +780,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                                     saveFilestream.Write("\t");
                                     if (valveMovementFound == true)
                                     {
-                                        saveFilestream.Write("Start of program step " + cnt1.ToString() + ". ");
+                                        saveFilestream.Write("Start of program step " + programStep.ToString() + ". ");
                                         valveStatus = valveStatusString;
                                         movements++;
                                     }

@@ -106,12 +106,12 @@ namespace Mercury.Lib.HighLevel.Conversion
 
             // Without end points, the lowest and highest sorted values are dropped; with 10
             // samples the sum covers indices 1 to 8 and divides by 8.
-            bool includeEnd = !IncludeEndPoints; // index 0 is lowest, so skip lowest value
+            bool excludeEnds = !IncludeEndPoints; // index 0 is lowest, so skip lowest value
             int endloc = (DataSmoothingNumSamplesInBuffer);
             endloc -= (!IncludeEndPoints ? 1 : 0);
             int numSamples = DataSmoothingNumSamplesInBuffer;
             numSamples -= (IncludeEndPoints ? 0 : 2);
-            for (int j = (includeEnd ? 1 : 0); j < endloc; ++j)
+            for (int j = (excludeEnds ? 1 : 0); j < endloc; ++j)
             {
                 PressureSum += SortedPressureArray[j];
                 TempSum += SortedTemperatureArray[j];
@@ -147,11 +147,11 @@ namespace Mercury.Lib.HighLevel.Conversion
             double[] _list = list.ToArray();
             // reject endpoints
             Array.Sort(_list);
-            bool includeEnd = !IncludeEndPoints; // index 0 is lowest, so skip lowest value
+            bool excludeEnds = !IncludeEndPoints; // index 0 is lowest, so skip lowest value
             int endloc = IncludeEndPoints ? _list.Length : (_list.Length - 1);
             int i, numSamples = 0;
             sum = 0;
-            for (i = (includeEnd ? 1 : 0); i < endloc; i++)
+            for (i = (excludeEnds ? 1 : 0); i < endloc; i++)
             {
                 sum += _list[i];
                 numSamples++;

@@ -194,7 +194,7 @@ namespace Mercury.Lib.HighLevel.Conversion
 				{
 					// At most six surface serials are written; surSerialNums must hold at least
 					// min(surfaceNum, 6) entries.
-					for (int i = 0; i < surfaceNum && i < 6; i++)
+					for (int i = 0; i < surfaceNum && i < Constants.MaxSurfaceGaugeNum; i++)
 					{
 						sw.Write("{0}\t", surSerialNums[i]);
 					}
@@ -205,7 +205,7 @@ namespace Mercury.Lib.HighLevel.Conversion
 			else if (toolID == 12 && subToolID == 3)
 			{
 				sw.Write("Serial Number of Tool:\t");
-				for (int j = 0; j < surfaceNum && j < 6; j++)
+				for (int j = 0; j < surfaceNum && j < Constants.MaxSurfaceGaugeNum; j++)
 				{
 					sw.Write("{0}\t", surSerialNums[j]);
 				}
@@ -215,7 +215,7 @@ namespace Mercury.Lib.HighLevel.Conversion
 			else if (toolID == 12 || toolID == 24 || toolID == 26)
 			{
 				sw.Write("Serial Number of Tool:\t");
-				for (int k = 0; k < surfaceNum && k < 6; k++)
+				for (int k = 0; k < surfaceNum && k < Constants.MaxSurfaceGaugeNum; k++)
 				{
 					sw.Write("{0}\t", surSerialNums[k]);
 				}
@@ -265,7 +265,7 @@ namespace Mercury.Lib.HighLevel.Conversion
 			bool anyGaugeLabel = false;
 			// Only the first six surface labels are checked; gaugeLabel must hold min(surfaceNum,
 			// 6) entries.
-			for (int l = 0; l < surfaceNum && l < 6; l++)
+			for (int l = 0; l < surfaceNum && l < Constants.MaxSurfaceGaugeNum; l++)
 			{
 				if (!string.IsNullOrEmpty(gaugeLabel[l]))
 				{
@@ -289,7 +289,7 @@ namespace Mercury.Lib.HighLevel.Conversion
 				{
 					sw.Write("\t{0}", downhole2Label);
 				}
-				for (int m = 0; m < surfaceNum && m < 6; m++)
+				for (int m = 0; m < surfaceNum && m < Constants.MaxSurfaceGaugeNum; m++)
 				{
 					sw.Write("\t{0}", gaugeLabel[m]);
 				}

@@ -64,20 +64,20 @@ namespace Mercury.Lib.HighLevel.Conversion
                             // 320..575, and the rest at 576..1023 (64+256=320, 320+256=576,
                             // 576+448=1024).
                             byte[] trqBuffer = new byte[256];
-                            byte[] unused = new byte[448];
+                            byte[] infoBuffer = new byte[448];
                             Array.Copy(buffer, 64, cforceBuffer, 0, 256);
                             Array.Copy(buffer, 320, trqBuffer, 0, 256);
-                            Array.Copy(buffer, 576, unused, 0, 448);
+                            Array.Copy(buffer, 576, infoBuffer, 0, 448);
 
                             // Only the trailing 448 bytes are tested for blank data, not the two
                             // coefficient blocks.
-                            if (ByteUtilities.Is0xFFBytes(unused, 0, unused.Length))
+                            if (ByteUtilities.Is0xFFBytes(infoBuffer, 0, infoBuffer.Length))
                             {
                                 return false;
                             }
 
                             OldCoilForceCalibration calTemp = new OldCoilForceCalibration();
-                            calTemp.Read(unused);
+                            calTemp.Read(infoBuffer);
                             calTemp.Read(cforceBuffer, trqBuffer);
                             cal = calTemp;
                             return true;

@@ -285,8 +285,7 @@ namespace Mercury.Lib.HighLevel.Conversion
             {
                 get
                 {
-                    Channel[] output = _internalChannels;
-                    return output;
+                    return _internalChannels;
                 }
             }
 
@@ -803,7 +802,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                 _headerFileSize = buf[index++];
                 index = DecodeEncoderInfo(buf, index);
                 index = DecodeAuxInfo(buf, index);
-                byte foo = buf[index++];
+                byte unused = buf[index++];
                 index = DecodeAlarms(buf, index);
                 index = DecodeUnits(buf, index);
                 return index;

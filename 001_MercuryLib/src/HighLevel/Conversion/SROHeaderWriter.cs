@@ -141,7 +141,7 @@ namespace Mercury.Lib.HighLevel.Conversion
 		{
 			// Running count of time columns written so far, used to set where pressure and
 			// temperature columns start.
-			int num = 0;
+			int curColumn = 0;
 			// Dual quartz output is always in real units, so this forces the units row off the
 			// counts branch.
 			if (isDualQuartz)
@@ -194,7 +194,7 @@ namespace Mercury.Lib.HighLevel.Conversion
 				{
 					// At most six surface serials are written; surSerialNums must hold at least
 					// min(surfaceNum, 6) entries.
-					for (int i = 0; i < surfaceNum && i < 6; i++)
+					for (int i = 0; i < surfaceNum && i < Constants.MaxSurfaceGaugeNum; i++)
 					{
 						sw.Write("{0}\t", surSerialNums[i]);
 					}
@@ -205,7 +205,7 @@ namespace Mercury.Lib.HighLevel.Conversion
 			else if (toolID == 12 && subToolID == 3)
 			{
 				sw.Write("Serial Number of Tool:\t");
-				for (int j = 0; j < surfaceNum && j < 6; j++)
+				for (int j = 0; j < surfaceNum && j < Constants.MaxSurfaceGaugeNum; j++)
 				{
 					sw.Write("{0}\t", surSerialNums[j]);
 				}
@@ -215,7 +215,7 @@ namespace Mercury.Lib.HighLevel.Conversion
 			else if (toolID == 12 || toolID == 24 || toolID == 26)
 			{
 				sw.Write("Serial Number of Tool:\t");
-				for (int k = 0; k < surfaceNum && k < 6; k++)
+				for (int k = 0; k < surfaceNum && k < Constants.MaxSurfaceGaugeNum; k++)
 				{
 					sw.Write("{0}\t", surSerialNums[k]);
 				}
@@ -262,18 +262,18 @@ namespace Mercury.Lib.HighLevel.Conversion
 			{
 				sw.WriteLine("Company Name:\t{0}\t\t\t\t", companyName);
 			}
-			bool flag = false;
+			bool anyGaugeLabel = false;
 			// Only the first six surface labels are checked; gaugeLabel must hold min(surfaceNum,
 			// 6) entries.
-			for (int l = 0; l < surfaceNum && l < 6; l++)
+			for (int l = 0; l < surfaceNum && l < Constants.MaxSurfaceGaugeNum; l++)
 			{
 				if (!string.IsNullOrEmpty(gaugeLabel[l]))
 				{
-					flag = true;
+					anyGaugeLabel = true;
 					break;
 				}
 			}
-			if (flag || !string.IsNullOrEmpty(downholeLabel))
+			if (anyGaugeLabel || !string.IsNullOrEmpty(downholeLabel))
 			{
 				// For tools other than 12 and 193 with downhole enabled, no "Label:" prefix is
 				// written, so the labels start the line.
@@ -289,7 +289,7 @@ namespace Mercury.Lib.HighLevel.Conversion
 				{
 					sw.Write("\t{0}", downhole2Label);
 				}
-				for (int m = 0; m < surfaceNum && m < 6; m++)
+				for (int m = 0; m < surfaceNum && m < Constants.MaxSurfaceGaugeNum; m++)
 				{
 					sw.Write("\t{0}", gaugeLabel[m]);
 				}
@@ -298,17 +298,17 @@ namespace Mercury.Lib.HighLevel.Conversion
 			}
 			sw.WriteLine("");
 			// timeColumns 0 gives date and real time, 1 gives elapsed time, 2 gives all three;
-			// e.g. 2 leaves num at 3.
+			// e.g. 2 leaves curColumn at 3.
 			if (timeColumns == 0 || timeColumns == 2)
 			{
 				sw.Write(GetDelimitedString("Date"));
 				sw.Write(GetDelimitedString("Real Time"));
-				num += 2;
+				curColumn += 2;
 			}
 			if (timeColumns == 1 || timeColumns == 2)
 			{
 				sw.Write(GetDelimitedString("Elapsed Time"));
-				num++;
+				curColumn++;
 			}
 			if (toolID == 193)
 			{
@@ -316,8 +316,8 @@ namespace Mercury.Lib.HighLevel.Conversion
 				{
 					// Column indexes are still set when downhole is disabled, though no downhole
 					// titles are written.
-					pressureColumn = num;
-					temperatureColumn = num + 1;
+					pressureColumn = curColumn;
+					temperatureColumn = curColumn + 1;
 				}
 				else
 				{
@@ -337,11 +337,11 @@ namespace Mercury.Lib.HighLevel.Conversion
 						// trailing tab or padding follows it.
 						sw.Write("Temperature");
 					}
-					pressureColumn = num;
-					temperatureColumn = num + 1;
+					pressureColumn = curColumn;
+					temperatureColumn = curColumn + 1;
 					// Dual quartz takes four columns (pressure, temperature, pressure,
-					// temperature); dual piezo writes four titles but advances num by only 2.
-					num += (isDualQuartz ? 4 : 2);
+					// temperature); dual piezo writes four titles but advances curColumn by only 2.
+					curColumn += (isDualQuartz ? 4 : 2);
 				}
 			}
 			// Unlike the label loops, this loop is not capped at six, so surfaceGaugeTypes needs
@@ -435,9 +435,9 @@ namespace Mercury.Lib.HighLevel.Conversion
 					}
 				}
 			}
-			for (int num2 = 0; num2 < surfaceNum; num2++)
+			for (int n = 0; n < surfaceNum; n++)
 			{
-				if (surfaceGaugeTypes[num2].Equals(MercuryHelper.SurfaceGaugeType(8)) || surfaceGaugeTypes[num2].Equals(MercuryHelper.SurfaceGaugeType(24)))
+				if (surfaceGaugeTypes[n].Equals(MercuryHelper.SurfaceGaugeType(8)) || surfaceGaugeTypes[n].Equals(MercuryHelper.SurfaceGaugeType(24)))
 				{
 					if (toolID == 12 && (subToolID == 2 || subToolID == 3) && !countsRealFlag)
 					{

@@ -179,7 +179,7 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
             // Counts of 0xFF00 or 0xFFFF are treated as blank memory and give no readings.
             // NoOfGauges is still 0 at this point, because Gauges is filled only inside the loop
             // below.
-            if ((int)NoOfReadings == 0xFF00 || (int)NoOfReadings == 0xFFFF || NoOfGauges == 0xff00 || NoOfGauges == 0xff)
+            if (NoOfReadings == 0xFF00 || NoOfReadings == 0xFFFF || NoOfGauges == 0xff00 || NoOfGauges == 0xff)
                 NoOfReadings = 0;
             int offset = 0;
 
@@ -190,7 +190,7 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
                 ReadingInfo info = new ReadingInfo();
 
                 info.GaugeNo = teleBytes[128 + offset];
-                info.SensorType = (SBSensorType)(byte)teleBytes[129 + offset];
+                info.SensorType = (SBSensorType)teleBytes[129 + offset];
 
                 ReadingInfos.Add((byte)(i + 1), info);
 
@@ -248,14 +248,14 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
             // Gauge serials are packed in ascending gauge-number order, 10 bytes each and skipping
             // gauge 0. For example, gauges 1, 2 and 5 read 512, 522 and 532. This relies on
             // Dictionary enumeration following insertion order, which matches map order.
-            int i2 = 0;
+            int serialIndex = 0;
             foreach (var item in Gauges)
             {
                 if (item.Key > 0)
                 {
-                    string serialNo = ByteUtilities.GetString(teleBytes, 512 + 10 * i2, 10);
+                    string serialNo = ByteUtilities.GetString(teleBytes, 512 + 10 * serialIndex, 10);
                     GaugeSerialNumbers.Add(item.Key, serialNo);
-                    i2++;
+                    serialIndex++;
                 }
             }
 

@@ -926,7 +926,7 @@ namespace Mercury.Lib.LowLevel.Communicator
 						if (inByte == 0x7E)
 						{
 							// next state
-							state = (ZBPacketReceiveState)state + 1;
+							state = state + 1;
 							// queue data
 							processedData.Add(inByte);
 						}
@@ -935,7 +935,7 @@ namespace Mercury.Lib.LowLevel.Communicator
 					case ZBPacketReceiveState.LENGTH_HI:
 						numOfFrameData += (inByte << 8);
 						// next state
-						state = (ZBPacketReceiveState)state + 1;
+						state = state + 1;
 						// queue data
 						processedData.Add(inByte);
 						break;
@@ -943,7 +943,7 @@ namespace Mercury.Lib.LowLevel.Communicator
 					case ZBPacketReceiveState.LENGTH_LO:
 						numOfFrameData += inByte;
 						// next state
-						state = (ZBPacketReceiveState)state + 1;
+						state = state + 1;
 						// queue data
 						processedData.Add(inByte);
 						break;
@@ -959,7 +959,7 @@ namespace Mercury.Lib.LowLevel.Communicator
 						if (numOfFrameData == 0)
 						{
 							// next state
-							state = (ZBPacketReceiveState)state + 1;
+							state = state + 1;
 						}
 						// queue data
 						processedData.Add(inByte);
@@ -974,7 +974,7 @@ namespace Mercury.Lib.LowLevel.Communicator
 						if (csCalc == inByte)
 						{
 							// next state
-							state = (ZBPacketReceiveState)state + 1;
+							state = state + 1;
 							// queue data
 							processedData.Add(inByte);
 						}

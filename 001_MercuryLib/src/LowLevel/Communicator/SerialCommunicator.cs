@@ -743,7 +743,7 @@ namespace Mercury.Lib.LowLevel.Communicator
             {
                 try
                 {
-                    bool dsrholding = Comm.CDHolding;
+                    bool cdHolding = Comm.CDHolding;
                 }
                 catch
                 {

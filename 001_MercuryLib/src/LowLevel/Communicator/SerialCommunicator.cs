@@ -771,9 +771,7 @@ namespace Mercury.Lib.LowLevel.Communicator
                         throw new Exceptions.SerialPortClosedException();
                     }
 
-                    byte[] data = llcommand.CommandBuffer;
-
-                    commWriter.Write(Comm, data);
+                    commWriter.Write(Comm, llcommand.CommandBuffer);
 
                     if (this._isPmr)
                     {

@@ -183,11 +183,11 @@ namespace Mercury.Lib.LowLevel.Communicator
                 buffer[3] = ByteUtilities.GetSingleByteFromInt32(length, 2);
                 buffer[4] = ByteUtilities.GetSingleByteFromInt32(length, 1);
 
-                long bufferLen = this.BinaryReader.BaseStream.Length;
+                long fileLength = this.BinaryReader.BaseStream.Length;
                 // Three cases: the range lies wholly inside the file, it runs past the end (only
                 // the remaining bytes are copied), or it starts past the end (the reply is all
                 // padding).
-                if (address + length <= bufferLen)
+                if (address + length <= fileLength)
                 {
                     // Normal
                     long pos = address;
@@ -195,11 +195,11 @@ namespace Mercury.Lib.LowLevel.Communicator
                     this.BinaryReader.Read(buffer, 5, length);
                     return buffer;
                 }
-                else if (address < bufferLen)
+                else if (address < fileLength)
                 {
                     // Not as much as the length expected
                     // Padding will be done by the system
-                    int left = (int)(bufferLen - address);
+                    int left = (int)(fileLength - address);
                     this.BinaryReader.BaseStream.Seek(address, SeekOrigin.Begin);
                     this.BinaryReader.Read(buffer, 5, left);
                     return buffer;

@@ -190,8 +190,7 @@ namespace Mercury.Lib.LowLevel.Communicator
                 if (address + length <= fileLength)
                 {
                     // Normal
-                    long pos = address;
-                    this.BinaryReader.BaseStream.Seek(pos, SeekOrigin.Begin);
+                    this.BinaryReader.BaseStream.Seek(address, SeekOrigin.Begin);
                     this.BinaryReader.Read(buffer, 5, length);
                     return buffer;
                 }

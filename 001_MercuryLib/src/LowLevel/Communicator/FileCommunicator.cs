@@ -342,7 +342,7 @@ namespace Mercury.Lib.LowLevel.Communicator
         /// </summary>
         public byte[] Write(ILLCommand llcommand)
         {
-            if (llcommand.CommandByte == 64)
+            if (llcommand.CommandByte == LLCommandType.GetToolID)
             {
                 return this.HandleGetToolIDCommand();
             }

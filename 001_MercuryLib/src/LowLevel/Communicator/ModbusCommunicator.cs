@@ -127,7 +127,7 @@ namespace Mercury.Lib.LowLevel.Communicator
         /// </summary>
         public byte[] Write(ILLCommand llcommand)
         {
-            if (llcommand.CommandByte == 0x40) // GetToolID
+            if (llcommand.CommandByte == LLCommandType.GetToolID)
             {
                 return HandleGetToolIDCommand();
             }
@@ -135,11 +135,11 @@ namespace Mercury.Lib.LowLevel.Communicator
             {
                 return HandleReadCommand(llcommand);
             }
-            else if (llcommand.CommandByte == 0xF1) // Pause Datalogging
+            else if (llcommand.CommandByte == LLCommandType.PauseLoggerLogging)
             {
                 return HandlePauseLogging(llcommand);
             }
-            else if (llcommand.CommandByte == 0xF3) // Check Logging Status
+            else if (llcommand.CommandByte == LLCommandType.CheckLoggerLoggingStatus)
             {
                 return HandleCheckLogging(llcommand);
             }

@@ -145,7 +145,7 @@ namespace Mercury.Lib.LowLevel.Communicator
 
         public byte[] Write(ILLCommand llcommand)
         {
-            if (llcommand.CommandByte == 0x40) // GetToolID
+            if (llcommand.CommandByte == LLCommandType.GetToolID)
             {
                 return HandleGetToolIDCommand();
             }

@@ -934,7 +934,7 @@ namespace Mercury.Lib.LowLevel.Communicator
                                     length += rchar;
                                     // For command 0x06, a length of zero stands for 65536 data
                                     // bytes, giving a 65541-byte rtnData.
-                                    if(length == 5 && command == 0x06)
+                                    if(length == 5 && command == Mercury.Lib.LowLevel.Command.LLCommandType.Read65536Bytes)
                                     {
                                         length += 65536;
                                     }

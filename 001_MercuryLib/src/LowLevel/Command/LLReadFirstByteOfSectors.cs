@@ -18,7 +18,7 @@ namespace Mercury.Lib.LowLevel.Command
         /// <summary>
         /// Base command byte
         /// </summary>
-        public byte CommandByte { get; protected set; } = 0xA0;
+        public byte CommandByte { get; protected set; } = LLCommandType.ReadFirstByteOfSectors;
 
         /// <summary>
         /// Search ID

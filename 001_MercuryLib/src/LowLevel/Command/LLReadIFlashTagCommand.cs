@@ -14,7 +14,7 @@ namespace Mercury.Lib.LowLevel.Command
         /// <summary>
         /// Base command byte
         /// </summary>
-        public byte CommandByte { get; protected set; } = 0x99;
+        public byte CommandByte { get; protected set; } = LLCommandType.ReadTag;
 
         /// <summary>
         /// IFlashTagID

@@ -17,7 +17,7 @@ namespace Mercury.Lib.LowLevel.Command
         /// <summary>
         /// Base command byte
         /// </summary>
-        public byte CommandByte { get; protected set; } = 0x29;
+        public byte CommandByte { get; protected set; } = LLCommandType.SetTime;
 
         #endregion Public Properties
 

@@ -15,7 +15,7 @@ namespace Mercury.Lib.LowLevel.Command
         /// <summary>
         /// Base command byte
         /// </summary>
-        public byte CommandByte { get; protected set; } = 0xFF;
+        public byte CommandByte { get; protected set; } = LLCommandType.TestingInterface;
 
         #endregion Public Properties
 

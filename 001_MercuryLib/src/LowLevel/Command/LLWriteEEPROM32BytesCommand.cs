@@ -57,7 +57,7 @@ namespace Mercury.Lib.LowLevel.Command
             CommandBuffer[3] = 0x55;
             // This overload always sends 0x13; the overload that takes a command byte sends the
             // caller's value in this slot.
-            CommandBuffer[4] = this.CommandByte = 0x13; //D7 = 0 (configuration)
+            CommandBuffer[4] = this.CommandByte = LLCommandType.WriteEEPROM32Bytes; //D7 = 0 (configuration)
             CommandBuffer[5] = 0x00; //length- high
             // 0x22 = 34: two address bytes plus 32 data bytes.
             CommandBuffer[6] = 0x22; //length- low

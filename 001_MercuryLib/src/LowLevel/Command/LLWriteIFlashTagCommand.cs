@@ -33,7 +33,7 @@ namespace Mercury.Lib.LowLevel.Command
             CommandBuffer[1] = 0xaa;
             CommandBuffer[2] = 0xaa;
             CommandBuffer[3] = 0x55;
-            CommandBuffer[4] = CommandByte = 0x9a;
+            CommandBuffer[4] = CommandByte = LLCommandType.WriteTag;
 
             // Length field counts the 2-byte tag and 2-byte data length plus data.
             CommandBuffer[5] = ByteUtilities.GetSingleByteFromInt32(dataLen + 4, 2);

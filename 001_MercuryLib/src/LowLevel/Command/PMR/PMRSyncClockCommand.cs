@@ -34,7 +34,7 @@ namespace Mercury.Lib.LowLevel.Command.PMR
             CommandBuffer[6] = (byte)0x00;
             CommandBuffer[7] = (byte)0x07;
             // CommandByte is set here so it always matches the byte actually sent.
-            CommandBuffer[8] = CommandByte = (byte)0x8a;
+            CommandBuffer[8] = CommandByte = PMRCommandType.SyncClock;
             // The year is sent as an offset from 2000, so 2024 goes out as 24; years outside 2000
             // to 2255 wrap when cast to a byte.
             CommandBuffer[9] = (byte)(time.Year - 2000);

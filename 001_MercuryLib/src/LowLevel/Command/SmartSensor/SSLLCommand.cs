@@ -49,7 +49,7 @@ namespace Mercury.Lib.LowLevel.Command.SmartSensor
             CommandBuffer[9] = 0;
 
             // GetSampleCoilForce (0x01) is the one command sent with a last argument byte of 1.
-            if (commandByte == 1)
+            if (commandByte == Command.SmartSensor.SSLLCommandType.GetSampleCoilForce)
                 CommandBuffer[10] = 1;
             else
                 CommandBuffer[10] = 0;

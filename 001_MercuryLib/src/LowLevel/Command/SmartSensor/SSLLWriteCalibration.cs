@@ -33,7 +33,7 @@ namespace Mercury.Lib.LowLevel.Command.SmartSensor
             CommandBuffer[1] = 0xaa;
             CommandBuffer[2] = 0xaa;
             CommandBuffer[3] = 0x55;
-            CommandBuffer[4] = CommandByte = 0x95;
+            CommandBuffer[4] = CommandByte = SSLLCommandType.WriteCalibration;
 
             CommandBuffer[5] = ByteUtilities.GetSingleByteFromInt32(dataLen, 2);
             CommandBuffer[6] = ByteUtilities.GetSingleByteFromInt32(dataLen, 1);

@@ -207,9 +207,9 @@ namespace Mercury.Lib.LowLevel.Communicator
             {
                 // The third '-'/'.'-separated part of the name is parsed as hex. Bytes 2 and 1 of
                 // that value become the product ID and serial number in the tool ID response.
-                string[] t = Path.GetFileNameWithoutExtension(filenames[0]).Split('-', '.');
+                string[] nameParts = Path.GetFileNameWithoutExtension(filenames[0]).Split('-', '.');
 
-                int productID = this.GetIntFromHexString(t[2]);
+                int productID = this.GetIntFromHexString(nameParts[2]);
                 product_id_alt = ByteUtilities.GetSingleByteFromInt32(productID, 2);
                 serial_number_alt = ByteUtilities.GetSingleByteFromInt32(productID, 1);
             }
@@ -222,9 +222,9 @@ namespace Mercury.Lib.LowLevel.Communicator
             // different tools cannot be mixed.
             for (int i = 1; i < filenames.Length; i++)
             {
-                string[] t = Path.GetFileNameWithoutExtension(filenames[i]).Split('-', '.');
+                string[] nameParts = Path.GetFileNameWithoutExtension(filenames[i]).Split('-', '.');
 
-                int productID = this.GetIntFromHexString(t[2]);
+                int productID = this.GetIntFromHexString(nameParts[2]);
                 byte new_product_id_alt = ByteUtilities.GetSingleByteFromInt32(productID, 2);
                 byte new_serial_number_alt = ByteUtilities.GetSingleByteFromInt32(productID, 1);
 

@@ -51,8 +51,7 @@ namespace SharedLibs.ErrorHandlers
                 // Centres the pair of buttons: the span from OKButton's left edge to
                 // openFolderButton's right edge is subtracted from the new form width and the rest
                 // is halved, e.g. (532 - 170) / 2 = 181.
-                var width = (this.Width - (this.openFolderButton.Right - this.OKButton.Left)) / 2;
-                this.OKButton.Left = width;
+                this.OKButton.Left = (this.Width - (this.openFolderButton.Right - this.OKButton.Left)) / 2;
                 // Places the second button after the first with both margins as the gap, so the
                 // pair keeps its designer spacing.
                 this.openFolderButton.Left = this.OKButton.Left + this.OKButton.Width + this.OKButton.Margin.Right + this.openFolderButton.Margin.Left;

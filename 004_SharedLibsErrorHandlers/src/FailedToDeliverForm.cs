@@ -56,7 +56,7 @@ namespace SharedLibs.ErrorHandlers
                 // pair keeps its designer spacing.
                 this.openFolderButton.Left = this.OKButton.Left + this.OKButton.Width + this.OKButton.Margin.Right + this.openFolderButton.Margin.Left;
             }
-            this.warningIcon.Image = (Image)Bitmap.FromHicon(SystemIcons.Warning.Handle);
+            this.warningIcon.Image = Bitmap.FromHicon(SystemIcons.Warning.Handle);
         }
 
         private void openFolderButton_Click(object sender, System.EventArgs e)

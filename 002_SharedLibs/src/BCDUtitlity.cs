@@ -14,10 +14,10 @@ namespace SharedLibs
         {
             List<byte> buffer = new List<byte>();
             string year = d.ToString("yyyy");
-            string year1 = year.Substring(0, 2);
-            string year2 = year.Substring(2, 2);
-            buffer.Add(byte.Parse(year1));
-            buffer.Add(byte.Parse(year2));
+            string century = year.Substring(0, 2);
+            string twoDigitYear = year.Substring(2, 2);
+            buffer.Add(byte.Parse(century));
+            buffer.Add(byte.Parse(twoDigitYear));
             buffer.Add((byte)d.Month);
             buffer.Add((byte)d.Day);
 

@@ -923,7 +923,7 @@ namespace Mercury.Lib.LowLevel.Communicator
 				{
 					case ZBPacketReceiveState.DELIMITER:
 						// token0: 0x7E
-						if (inByte == 0x7E)
+						if (inByte == ZBAPIFrameBase.DELIMITER)
 						{
 							// next state
 							state = state + 1;

@@ -743,7 +743,7 @@ namespace Mercury.Lib.LowLevel.Communicator
             {
                 try
                 {
-                    bool dsrholding = Comm.CDHolding;
+                    bool cdHolding = Comm.CDHolding;
                 }
                 catch
                 {
@@ -771,9 +771,7 @@ namespace Mercury.Lib.LowLevel.Communicator
                         throw new Exceptions.SerialPortClosedException();
                     }
 
-                    byte[] data = llcommand.CommandBuffer;
-
-                    commWriter.Write(Comm, data);
+                    commWriter.Write(Comm, llcommand.CommandBuffer);
 
                     if (this._isPmr)
                     {
@@ -936,7 +934,7 @@ namespace Mercury.Lib.LowLevel.Communicator
                                     length += rchar;
                                     // For command 0x06, a length of zero stands for 65536 data
                                     // bytes, giving a 65541-byte rtnData.
-                                    if(length == 5 && command == 0x06)
+                                    if(length == 5 && command == Mercury.Lib.LowLevel.Command.LLCommandType.Read65536Bytes)
                                     {
                                         length += 65536;
                                     }

@@ -27,10 +27,10 @@ namespace Mercury.Lib.HighLevel.Conversion
             // adds 10, then it is divided by 10 to give seconds. For example, a header value of
             // 1200 makes the next sample 1210, or 121.0 s.
             ulong usec1m = 0;
-            int loc1;
+            int sampleInRecord;
             // Byte offset of the current record in the dump. The value 0 marks the job header, and
             // in the non-Zipper path a multiple of arraysize marks a continued header.
-            int loc2 = 0;
+            int recordOffset = 0;
             int programStep = 0;
             // Default temperature reading. A header overwrites it before data samples use it.
             int tempResult = 300;
@@ -57,7 +57,7 @@ namespace Mercury.Lib.HighLevel.Conversion
             if (toolID == (byte)ToolID.ToolEProToolIDSMART_QSIT)
                 if (subToolID == (byte)PressureSubToolType.ToolEProPressureSubToolType1 || subToolID == (byte)PressureSubToolType.ToolEProPressureSubToolType1VAR)
                     arraysize = 1024;
-            // Zipper dumps take their own branch, which does not test loc2 % arraysize. This value
+            // Zipper dumps take their own branch, which does not test recordOffset % arraysize. This value
             // has no effect there.
             if (toolID == (byte)ToolID.ToolEProToolIDZipper_SIT)
                 arraysize = 65536;
@@ -189,7 +189,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                         if (toolID == (byte)ToolID.ToolEProToolIDZipper_SIT)
                         {
                             // Zipper job header: a single 192-byte block at the start of the dump.
-                            if (loc2 == 0) //Job Header
+                            if (recordOffset == 0) //Job Header
                             {
                                 try
                                 {
@@ -226,9 +226,9 @@ namespace Mercury.Lib.HighLevel.Conversion
                                         correctValveRetryNumber = 0;
                                         valveMovementFound = true;
                                         currentValveRunTime = 0;
-                                        // loc2 leaves 0 after the header, so all later records go
+                                        // recordOffset leaves 0 after the header, so all later records go
                                         // through the 8-byte branch.
-                                        loc2 += 192;
+                                        recordOffset += 192;
                                     }
                                     else
                                     {
@@ -282,7 +282,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                                     }
 
                                     // An all-zero record is treated as padding. The next record is
-                                    // checked for a continued header. loc2 does not advance here,
+                                    // checked for a continued header. recordOffset does not advance here,
                                     // and in the Zipper path it is only compared against 0.
                                     if (bytes[0] == (byte)MemoryDataIdentifiers.Data00 &&
                                         bytes[1] == (byte)MemoryDataIdentifiers.Data00 &&
@@ -303,7 +303,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                                         bytes[0] != (byte)MemoryDataIdentifiers.DataJobContinuedHeader) //Garbage Data
                                     {
                                         startOfFile = false;
-                                        loc2 += 8;
+                                        recordOffset += 8;
                                         continue;
                                     }
                                     else if (bytes[0] == (byte)MemoryDataIdentifiers.DataJobContinuedHeader)
@@ -354,35 +354,35 @@ namespace Mercury.Lib.HighLevel.Conversion
                                         // A Zipper data record holds two 4-byte samples. The first
                                         // byte of each sample holds the flags and bytes 1 to 3
                                         // hold a 24-bit current count.
-                                        for (loc1 = 0; loc1 < 2; loc1++)
+                                        for (sampleInRecord = 0; sampleInRecord < 2; sampleInRecord++)
                                         {
                                             // The top two bits give valve motion: 01 is opening,
                                             // 10 is closing, and 00 or 11 is stopped.
-                                            if ((bytes[4 * loc1] & 192) == 0)
+                                            if ((bytes[4 * sampleInRecord] & 192) == 0)
                                             {
                                                 valveStatusString = "Stopped";
                                             }
-                                            else if ((bytes[4 * loc1] & 192) == 192)
+                                            else if ((bytes[4 * sampleInRecord] & 192) == 192)
                                             {
                                                 valveStatusString = "Stopped";
                                             }
-                                            else if ((bytes[4 * loc1] & 192) == 128)
+                                            else if ((bytes[4 * sampleInRecord] & 192) == 128)
                                             {
                                                 valveStatusString = "Closing";
                                             }
-                                            else if ((bytes[4 * loc1] & 192) == 64)
+                                            else if ((bytes[4 * sampleInRecord] & 192) == 64)
                                             {
                                                 valveStatusString = "Opening";
                                             }
 
                                             // Bits 2 to 5 hold the retry count, 0 to 15.
-                                            retryNumber = (bytes[4 * loc1] & 60) / 4;
+                                            retryNumber = (bytes[4 * sampleInRecord] & 60) / 4;
 
 
                                             temp4[3] = (byte)0;
-                                            temp4[2] = bytes[4 * loc1 + 1];
-                                            temp4[1] = bytes[4 * loc1 + 2];
-                                            temp4[0] = bytes[4 * loc1 + 3];
+                                            temp4[2] = bytes[4 * sampleInRecord + 1];
+                                            temp4[1] = bytes[4 * sampleInRecord + 2];
+                                            temp4[0] = bytes[4 * sampleInRecord + 3];
                                             // The 24-bit count is scaled to a 5 V full scale and
                                             // then multiplied by 1000. For example, a count of
                                             // 0x800000 gives 8388608/16777216*5*1000 = 2500.
@@ -538,8 +538,8 @@ namespace Mercury.Lib.HighLevel.Conversion
                                             currentValveRunTime++;
                                         }
                                     }
-                                    // loc2 advances once per 8-byte record, not once per sample.
-                                    loc2 = loc2 + 8;
+                                    // recordOffset advances once per 8-byte record, not once per sample.
+                                    recordOffset = recordOffset + 8;
                                 }
                             }
                         }
@@ -581,9 +581,9 @@ namespace Mercury.Lib.HighLevel.Conversion
 
                                 // A header sits at each page boundary. Every one is skipped before
                                 // it reaches the data decoding.
-                                if (loc2 % arraysize == 0)
+                                if (recordOffset % arraysize == 0)
                                 {
-                                    if (loc2 == 0)
+                                    if (recordOffset == 0)
                                     {
                                         if (bytes[0] == (byte)MemoryDataIdentifiers.DataJobHeader)
                                         {
@@ -658,7 +658,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                                     }
                                     // The header record is consumed here, and data decoding starts
                                     // with the next 8 bytes.
-                                    loc2 = loc2 + 8;
+                                    recordOffset = recordOffset + 8;
                                     continue;
                                 }
 
@@ -669,21 +669,21 @@ namespace Mercury.Lib.HighLevel.Conversion
                                 // A paged data record holds four 2-byte samples. The first byte
                                 // carries 2 motion bits, 4 retry bits and the top 2 bits of a
                                 // 10-bit current.
-                                for (loc1 = 0; loc1 < 4; loc1++)
+                                for (sampleInRecord = 0; sampleInRecord < 4; sampleInRecord++)
                                 {
-                                    if ((bytes[2 * loc1] & 192) == 0)                        
+                                    if ((bytes[2 * sampleInRecord] & 192) == 0)                        
                                     {
                                         valveStatusString = "Stopped";
                                     }
-                                    else if ((bytes[2 * loc1] & 192) == 192)                       
+                                    else if ((bytes[2 * sampleInRecord] & 192) == 192)                       
                                     {
                                         valveStatusString = "Stopped";
                                     }
-                                    else if ((bytes[2 * loc1] & 192) == 128)                        
+                                    else if ((bytes[2 * sampleInRecord] & 192) == 128)                        
                                     {
                                         valveStatusString = "Closing";
                                     }
-                                    else if ((bytes[2 * loc1] & 192) == 64)                        
+                                    else if ((bytes[2 * sampleInRecord] & 192) == 64)                        
                                     {
                                         valveStatusString = "Opening";
                                     }
@@ -696,14 +696,14 @@ namespace Mercury.Lib.HighLevel.Conversion
                                     }
                                         
 
-                                    retryNumber = (bytes[2 * loc1] & 60) / 4;
+                                    retryNumber = (bytes[2 * sampleInRecord] & 60) / 4;
 
                                     // Builds the 10-bit current from the low 2 bits of the flag
                                     // byte and the full second byte, then scales it to a 5 V full
                                     // scale. For example, 0x200 (512) gives 512/1024*5*1000 =
                                     // 2500.
-                                    temp2[1] = Convert.ToByte((bytes[2 * loc1] & 3));
-                                    temp2[0] = bytes[2 * loc1 + 1];
+                                    temp2[1] = Convert.ToByte((bytes[2 * sampleInRecord] & 3));
+                                    temp2[0] = bytes[2 * sampleInRecord + 1];
                                     valveCurrent = Convert.ToDouble(BitConverter.ToUInt16(temp2, 0)) /
                                         1024 * 5 * 1000;
 
@@ -833,18 +833,18 @@ namespace Mercury.Lib.HighLevel.Conversion
                                     currentValveMaxCurrent = Convert.ToInt32(valveCurrent);
                                     currentValveRunTime++;
 
-                                    // After the "Done" sample is written, both loops end. The loc1
+                                    // After the "Done" sample is written, both loops end. The sampleInRecord
                                     // assignment is overridden by the break.
                                     if (toolID == (byte)ToolID.ToolEProToolIDSMART_QSIT && subToolID == 2 && valveStatusString == "Done") //Protrend
                                     {
                                         EOF = true;
-                                        loc1 = 4;
+                                        sampleInRecord = 4;
                                         break;
                                     }
                                 }
                                 // Skipped when "Done" breaks out of the sample loop, but EOF is
                                 // already set by then.
-                                loc2 = loc2 + 8;
+                                recordOffset = recordOffset + 8;
 
                             }
                         }

@@ -62,10 +62,10 @@ namespace Mercury.Lib.LowLevel.Command
             // Only 0x01 (64 bytes) and 0x04 (8192 bytes) are accepted here; all others throw.
             switch (commandByte)
             {
-                case 0x01: //L8
+                case LLCommandType.Read64Bytes: //L8
                     Length = 64;
                     break;
-                case 0x04: //4G  [for 64 mbit flash memory: numonyx]
+                case LLCommandType.Read8192Bytes: //4G  [for 64 mbit flash memory: numonyx]
                     Length = 8192;
                     break;
                 default:

@@ -43,7 +43,7 @@ namespace Mercury.Lib.LowLevel.Command
         {
             //currently only 4G options here are supported
             //for the others, use 3 bytes version below
-            if (commandByte == 0x04) //4G  option
+            if (commandByte == LLCommandType.Read8192Bytes) //4G  option
                 Length = 8192;
             else
                 throw new ArgumentException($"ERROR: Command byte 0x{commandByte:X2} isn't supported by {GetType().Name}.");
@@ -137,16 +137,16 @@ namespace Mercury.Lib.LowLevel.Command
             // command; any other command byte throws before a buffer is allocated.
             switch (commandByte)
             {
-                case 0x01: //L8
+                case LLCommandType.Read64Bytes: //L8
                     Length = 64;
                     break;
-                case 0x04: //4G  [for 64 mbit flash memory: numonyx]
+                case LLCommandType.Read8192Bytes: //4G  [for 64 mbit flash memory: numonyx]
                     Length = 8192;
                     break;
-                case 0x07: //L32
+                case LLCommandType.Read1024Bytes: //L32
                     Length = 1024;
                     break;
-                case 0x06: //L128 [for 4 mbit flash memory: stmicroelectronics]
+                case LLCommandType.Read65536Bytes: //L128 [for 4 mbit flash memory: stmicroelectronics]
                     // 65536 does not fit in the 2-byte length field, but Length is not written
                     // into the frame, so the frame is unaffected.
                     Length = 65536;

@@ -101,19 +101,19 @@ namespace Mercury.Lib.LowLevel.Command
             // address bytes.
             switch (commandByte)
             {
-                case 0x10: //write 64 bytes
+                case LLCommandType.Write64Bytes: //write 64 bytes
                     if (data.Length != 64)
                         throw new ArgumentOutOfRangeException("ERROR: Data length must be 64 to write 64 bytes.");
                     Length = 64;
                     break;
 
-                case 0x11: //write 256 bytes
+                case LLCommandType.Write256Bytes: //write 256 bytes
                     if (data.Length != 256)
                         throw new ArgumentOutOfRangeException("ERROR: Data length must be 256 to write 256 bytes.");
                     Length = 256;
                     break;
 
-                case 0x12: //write 512 bytes
+                case LLCommandType.Write512Bytes: //write 512 bytes
                     if (data.Length != 512)
                         throw new ArgumentOutOfRangeException("ERROR: Data length must be 512 to write 512 bytes.");
                     Length = 512;

@@ -86,13 +86,13 @@ namespace Mercury.Lib.LowLevel.Command
             // 0x11 (256 bytes) is not accepted by this 3-byte-address variant.
             switch (commandByte)
             {
-                case 0x10: //L8, 64 byte write
+                case LLCommandType.Write64Bytes: //L8, 64 byte write
                     if (data.Length != 64)
                         throw new ArgumentOutOfRangeException("ERROR: Data length must be 64 to write 64 bytes.");
                     Length = 64;
                     break;
 
-                case 0x12: //L128, 512 byte write
+                case LLCommandType.Write512Bytes: //L128, 512 byte write
                     if (data.Length != 512)
                         throw new ArgumentOutOfRangeException("ERROR: Data length must be 512 to write 512 bytes.");
                     Length = 512;

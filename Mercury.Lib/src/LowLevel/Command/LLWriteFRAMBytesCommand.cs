@@ -41,13 +41,13 @@ namespace Mercury.Lib.LowLevel.Command
             // byte throws before a buffer is built.
             switch (commandByte)
             {
-                case 0x12:
+                case LLCommandType.Write512Bytes:
                     if (data.Length != 512)
                         throw new ArgumentOutOfRangeException("ERROR: Data length must be 512 to write 512 bytes.");
 
                     Length = 512;
                     break;
-                case 0x1A:
+                case LLCommandType.Write4Bytes:
                     if (data.Length != 4)
                         throw new ArgumentOutOfRangeException("ERROR: Data length must be 4 to write 4 bytes.");
                     Length = 4;

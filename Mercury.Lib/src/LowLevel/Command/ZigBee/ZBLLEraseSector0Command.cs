@@ -11,7 +11,7 @@ namespace Mercury.Lib.LowLevel.Command.ZigBee
         /// Shared static array; the base copies it into the frame, but altering it would change
         /// every later erase frame.
         /// </summary>
-        protected static byte[] args = new byte[] { 0x20, 0x00, 0x00, 0x00 };
+        protected static byte[] args = new byte[] { ZBLLCommandType.EraseSector, 0x00, 0x00, 0x00 };
 
         public ZBLLEraseSector0Command(ZBLoggerNode node)
             : base(node, args)

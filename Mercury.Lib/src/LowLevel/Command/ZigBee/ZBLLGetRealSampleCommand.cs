@@ -9,11 +9,11 @@ namespace Mercury.Lib.LowLevel.Command.ZigBee
     public class ZBLLGetRealSampleCommand : ZBLLTransmitRequest
     {
         public ZBLLGetRealSampleCommand(ZBLoggerNode node)
-            : base(node, 0xa0)
+            : base(node, ZBLLCommandType.GetRealSample)
         { }
 
         public ZBLLGetRealSampleCommand(ZBLoggerNode node, byte refreshRate)
-            : base(node, new byte[] { 0xa1, refreshRate })
+            : base(node, new byte[] { ZBLLCommandType.GetRealSampleWithRate, refreshRate })
         { }
     }
 }

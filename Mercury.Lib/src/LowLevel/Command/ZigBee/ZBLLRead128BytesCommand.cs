@@ -14,7 +14,7 @@ namespace Mercury.Lib.LowLevel.Command.ZigBee
 
         protected static byte[] GetArgument(byte memAdd1, byte memAdd0)
         {
-            return new byte[] { 0x0a, 0x00, memAdd1, memAdd0 };
+            return new byte[] { ZBLLCommandType.Read128Bytes, 0x00, memAdd1, memAdd0 };
         }
 
         public ZBLLRead128BytesCommand(ZBLoggerNode node, byte memAdd1, byte memAdd0)

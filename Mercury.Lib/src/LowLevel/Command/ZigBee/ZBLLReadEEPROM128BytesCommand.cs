@@ -12,7 +12,7 @@ namespace Mercury.Lib.LowLevel.Command.ZigBee
 
         protected static byte[] GetArgument(byte startingAddress)
         {
-            return new byte[] { 0x90, startingAddress };
+            return new byte[] { ZBLLCommandType.ReadEEPROM, startingAddress };
         }
 
         public ZBLLReadEEPROM128BytesCommand(ZBLoggerNode node, byte startingAddress)

@@ -14,7 +14,7 @@ namespace Mercury.Lib.LowLevel.Command.ZigBee
         { }
 
         public ZBLLStartContinuousSamplingWithRate(ZBLoggerNode node, byte refreshRate, byte sampleRateInSecond)
-            : base(node, new byte[] { 0x80, refreshRate, sampleRateInSecond })
+            : base(node, new byte[] { ZBLLCommandType.StartContinousSamplingWithRate, refreshRate, sampleRateInSecond })
         {
             // Range is checked only after the base has built the frame, yet a bad rate still
             // throws so no command object is returned.

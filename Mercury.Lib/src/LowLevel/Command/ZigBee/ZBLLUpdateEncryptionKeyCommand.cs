@@ -12,7 +12,7 @@ namespace Mercury.Lib.LowLevel.Command.ZigBee
     {
         protected static byte[] GetArgument(string encryptionKey)
         {
-            List<byte> args = new List<byte>() { 0xb1 };
+            List<byte> args = new List<byte>() { ZBLLCommandType.UpdateEndDeviceEncryptionKey };
             args.AddRange(ByteUtilities.ConvertStringToByteArray(encryptionKey, 8));
             return args.ToArray();
         }

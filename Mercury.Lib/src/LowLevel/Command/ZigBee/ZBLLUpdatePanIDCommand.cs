@@ -12,7 +12,7 @@ namespace Mercury.Lib.LowLevel.Command.ZigBee
     {
         protected static byte[] GetArgument(string panID)
         {
-            List<byte> args = new List<byte>() { 0xb0 };
+            List<byte> args = new List<byte>() { ZBLLCommandType.UpdateEndDevicePanID };
             args.AddRange(ByteUtilities.ConvertStringToByteArray(panID, 8));
             return args.ToArray();
         }

@@ -12,7 +12,7 @@ namespace Mercury.Lib.LowLevel.Command.ZigBee
     {
         protected static byte[] GetArgument(string panID, string encryptionKey)
         {
-            List<byte> args = new List<byte>() { 0xb4 };
+            List<byte> args = new List<byte>() { ZBLLCommandType.UpdateEndDevicePanIDEncryptionKey };
             args.AddRange(ByteUtilities.ConvertStringToByteArray(panID, 8));
             args.AddRange(ByteUtilities.ConvertStringToByteArray(encryptionKey, 8));
             return args.ToArray();

@@ -10,7 +10,7 @@ namespace Mercury.Lib.LowLevel.Command.ZigBee
     public class ZBLLUpdateRate : ZBLLTransmitRequest, ILLCommand
     {
         public ZBLLUpdateRate(ZBLoggerNode node, byte sampleRateInSecond)
-            : base(node, new byte[] { 0x83, sampleRateInSecond })
+            : base(node, new byte[] { ZBLLCommandType.UpdateRate, sampleRateInSecond })
         {
             if (sampleRateInSecond < 1 || sampleRateInSecond > 60)
                 throw new ArgumentException("Sample rate must be between 1 and 60 seconds inclusive.");

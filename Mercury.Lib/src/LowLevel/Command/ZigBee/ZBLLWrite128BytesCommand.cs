@@ -32,7 +32,7 @@ namespace Mercury.Lib.LowLevel.Command.ZigBee
             byte[] args = new byte[4 + data.Length];
 
             // 128-byte write for 4k FRAM
-            args[0] = 0x1a;
+            args[0] = ZBLLCommandType.Write128Bytes;
             args[1] = 0x00;
             args[2] = memAdd1;
             args[3] = memAdd0;

@@ -26,7 +26,7 @@ namespace Mercury.Lib.LowLevel.Command.ZigBee
                 throw new ArgumentException("Invalid length: EEPROM bytes must be 128 bytes.");
 
             byte[] args = new byte[2 + eepromBytes.Length];
-            args[0] = 0x91;
+            args[0] = ZBLLCommandType.WriteEEPROM;
             args[1] = startingAddress;
             Array.Copy(eepromBytes, 0, args, 2, eepromBytes.Length);
 

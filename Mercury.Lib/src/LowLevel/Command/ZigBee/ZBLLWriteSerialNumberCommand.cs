@@ -12,7 +12,7 @@ namespace Mercury.Lib.LowLevel.Command.ZigBee
     {
         protected static byte[] GetArgument(string serialNumber)
         {
-            List<byte> args = new List<byte>() { 0x93 };
+            List<byte> args = new List<byte>() { ZBLLCommandType.WriteSerialNumber };
             args.AddRange(ByteUtilities.ConvertStringToByteArray(serialNumber, 8));
             return args.ToArray();
         }

@@ -1,4 +1,5 @@
 using System;
+using Mercury.Lib.LowLevel.ZigBee;
 
 namespace Mercury.Lib.LowLevel.Command.ZigBee
 {
@@ -45,7 +46,7 @@ namespace Mercury.Lib.LowLevel.Command.ZigBee
         { }
 
         public ZBLLATCommand(string command, byte[] args)
-            : base(0x8, 0x52)
+            : base(ZBFrameType.AT_COMMAND, 0x52)
         {
             // Only the listed commands are accepted; any other string throws before a frame is
             // built.

@@ -14,7 +14,7 @@ namespace Mercury.Lib.LowLevel.Command.ZigBee
         { }
 
         public ZBLLTransmitRequest(ZBLoggerNode node, byte[] args)
-            : base(0x10, 0x01)
+            : base(ZBFrameType.TRANSMIT_REQUEST, 0x01)
         {
             // Node must have both addresses at their exact sizes or the fixed offsets below would
             // misplace bytes.

@@ -161,6 +161,13 @@ namespace Tests
             fromImage.Read(image);
             Assert.Equal(image, fromImage.GetBytes());
             Assert.Equal("12345", fromImage.sn);
+
+            CalibrationBase copy = c.Clone();
+            copy.ap[0] = c.ap[0] + 1;
+            copy.at[0] = c.at[0] + 1;
+            Assert.Equal(image, c.GetBytes());
+            Assert.NotEqual(copy.ap[0], c.ap[0]);
+            Assert.NotEqual(copy.at[0], c.at[0]);
         }
 
         [Fact]

@@ -253,6 +253,40 @@ namespace Tests
             Assert.Equal("1677721.19050000\t" + first, lines[9]);
             Assert.Equal("1677721.19053125\t" + second, lines[10]);
             Assert.Equal(units ? 2007 : double.MinValue, max);
+            Assert.Equal(double.NaN, fc.convertBurstFile(units, Burst(), Path.Combine(dir, "missing", "burst.txt"), start, start, 0, 0, PressureUnit.PSIA, "0.0"));
+        }
+
+        /// <summary>
+        /// A trace of alternating noise whose sign changes, once a period of 126 samples, skip the
+        /// last 26 steps, so every 126-sample window holds exactly 50; two swapped changes leave
+        /// two quiet spots two samples apart. Then noise that runs into a long steady rise, with a
+        /// pressure jump shortly before the quiet stretch begins, far from the start and near it.
+        /// </summary>
+        [Fact]
+        public void BurstFilterHandlesLoneQuietSpotsAndKeepsTheLeadInToAQuietStretch()
+        {
+            bool[] change = Enumerable.Range(0, 503).Select(j => j % 126 < 100 && j % 2 == 0).ToArray();
+            change[252] = change[254] = false;
+            change[253] = change[255] = true;
+            List<double> trace = new List<double> { 0, 1 };
+            double step = 1;
+            for (int j = 1; j < 503; j++)
+            {
+                step = change[j] ? -step : step;
+                trace.Add(trace[j] + step);
+            }
+            int progress = 0;
+            Assert.Equal(504, FileConverter.FilterBurstData(trace, false, ref progress).Count);
+
+            List<double> rise = Enumerable.Range(0, 1200).Select(i => i < 600 ? (i % 2) * 10.0 + i * 37 % 5 : 1000.0 + i).ToList();
+            rise[595] = 5000;
+            List<double> filtered = FileConverter.FilterBurstData(rise, false, ref progress);
+            Assert.Equal(5000, filtered[595]);
+            Assert.Equal(rise.Take(560), filtered.Take(560));
+
+            List<double> early = Enumerable.Range(0, 600).Select(i => i < 57 ? (i % 2) * 10.0 + i * 37 % 5 : 1000.0 + i).ToList();
+            early[31] = 5000;
+            Assert.Equal(5000, FileConverter.FilterBurstData(early, false, ref progress)[31]);
         }
 
         #endregion
@@ -463,6 +497,14 @@ namespace Tests
             Assert.Equal(SBPressureUnits.PSIG, card.PressureUnit);
             Assert.Equal(SBAccelerationUnits.G, card.AccelerationUnit);
             Assert.Equal(new byte[] { 1 }, card.Gauges.Keys);
+
+            byte[] counted = CardMap();
+            Put(counted, 16, 3, 0);
+            Put(counted, 132, 1, (byte)SBSensorType.SUCCESS_FAILURE_COUNTER);
+            TelemetryCard countedCard = new TelemetryCard();
+            countedCard.parseModBusMap(counted);
+            Assert.Equal(3, countedCard.ReadingInfos.Count);
+            Assert.Equal(new byte[] { 1 }, countedCard.Gauges.Keys);
         }
 
         #endregion

@@ -188,6 +188,43 @@ namespace Tests
         }
 
         [Fact]
+        public void ShownDialogSendsByItselfOnItsOwnThread()
+        {
+            UiThread.Run(() =>
+            {
+                DateTime start = DateTime.Now.AddSeconds(-1);
+                bool? onDialogThread = null;
+                using (var box = new EMessageBox("Logger", false))
+                using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+                {
+                    timer.Tick += (s, e) =>
+                    {
+                        var failForm = Application.OpenForms.OfType<FailedToDeliverForm>().FirstOrDefault();
+                        if (failForm == null || onDialogThread != null)
+                            return;
+                        onDialogThread = !failForm.InvokeRequired;
+                        failForm.BeginInvoke(new MethodInvoker(failForm.Close));
+                    };
+                    timer.Start();
+                    box.Show();
+                    box.CreateSystemReport(Thrown("x"));
+                    var clock = Stopwatch.StartNew();
+                    while (onDialogThread == null && clock.ElapsedMilliseconds < 30000)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(20);
+                    }
+
+                    foreach (string file in new[] { Field<string>(box, "errorReportFilename"), Field<string>(box, "systemReportFilename") })
+                        File.Delete(file);
+                    foreach (string eml in Directory.GetFiles(Path.GetTempPath(), "ErrorReport-*.eml").Where(f => File.GetLastWriteTime(f) >= start))
+                        File.Delete(eml);
+                    Assert.True(onDialogThread);
+                }
+            });
+        }
+
+        [Fact]
         public void FailedToDeliverFormWidensToThePaths()
         {
             UiThread.Run(() =>

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Mercury.Lib;
 using Mercury.Lib.HighLevel.Export;
 using Mercury.Lib.HighLevel.Tool;
@@ -16,10 +18,15 @@ namespace Tests
     {
         private static string[] WriteLas(LASWellInformation well, params object[] readings)
         {
+            return WriteLas(well, DelimitedChar.SPACE, readings);
+        }
+
+        private static string[] WriteLas(LASWellInformation well, DelimitedChar delimiter, params object[] readings)
+        {
             string path = Path.GetTempFileName();
             try
             {
-                using (LASWriter las = new LASWriter(path, well))
+                using (LASWriter las = new LASWriter(path, well, delimiter))
                 {
                     las.writeReadings(readings);
                 }
@@ -76,6 +83,22 @@ namespace Tests
             Assert.Contains(lines, l => l.StartsWith(" PROV ."));
             Assert.Contains(" GDAT . ", lines.Single(l => l.Contains("NAD83")));
             Assert.EndsWith(":Geodetic Datum", lines.Single(l => l.Contains("NAD83")));
+
+            // A comma delimiter is declared in the header, and numbers keep their '.' under a comma culture.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                lines = WriteLas(well, DelimitedChar.COMMA, 2.5, new DateTime(2026, 12, 17));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            Assert.Equal(" DLM .    COMMA  ,: DELIMITING CHARACTER (SPACE TAB OR COMMA)", lines[3]);
+            Assert.StartsWith(" STRT .S   ,       1.000 ", lines[7]);
+            Assert.Equal(" 2.500,12/17/2026,", lines[lines.Length - 1]);
         }
 
         [Theory]

@@ -81,6 +81,7 @@ namespace Tests
         {
             return WithLink((tool, link) =>
             {
+                Assert.Equal(new byte[] { 0x81 }, link.Write(new PMRCommand(PMRCommandType.GetFileList)));
                 tool.RecorderFiles["REC00001"] = Pattern(300, 5);
                 Assert.True(link.IsPMR);
                 Assert.Equal("recorder", link.Description);
@@ -140,6 +141,35 @@ namespace Tests
                 Assert.False(string.IsNullOrEmpty(e.Message));
                 Assert.Equal(3, tool.Received.Count(c => c == LLCommandType.GetTime));
             });
+        }
+
+        /// <summary>
+        /// A recorder that answers every request with a file block.
+        /// </summary>
+        private class MisansweringRecorder : SimulatedTool
+        {
+            public MisansweringRecorder() : base(true)
+            {
+            }
+
+            protected override byte[] AnswerRecorder(byte cmd, byte[] payload)
+            {
+                return new byte[] { 0x84, 0xFF };
+            }
+        }
+
+        [Fact(Timeout = 60000)]
+        public async Task ReplyToAnotherCommandOnEveryRetryThrowsTheMismatch()
+        {
+            await Task.Yield();
+            using (SimulatedTool tool = new MisansweringRecorder())
+            {
+                tool.Start();
+                SerialCommunicator link = new SerialCommunicator(2000, 2);
+                Assert.True(link.Open(tool.PortPath + " PMR recorder", 'H'));
+                Assert.Throws<CommandMismatchException>(() => link.Write(new PMRCommand(PMRCommandType.GetFileList), 1000, 2));
+                link.Close();
+            }
         }
 
         [Fact]

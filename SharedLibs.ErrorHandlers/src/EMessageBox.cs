@@ -341,7 +341,7 @@ namespace SharedLibs.ErrorHandlers
         private void createSystemReport()
         {
             // This runs on a worker thread, so it touches only fields and static system APIs and
-            // no dialog controls, except through sendReport's failure form.
+            // no dialog controls; sendReport goes to the dialog's thread once it is shown.
             DateTime reportTime = System.DateTime.Now;
 
             // generate report file name
@@ -468,9 +468,15 @@ namespace SharedLibs.ErrorHandlers
                 }
             }
 
-            // Only send with Error Handler
+            // Only send with Error Handler; a shown dialog sends on its own thread, which owns its
+            // text boxes and the failure form.
             if (!this.SendReportOnButtonPress)
-                sendReport();
+            {
+                if (this.IsHandleCreated)
+                    this.BeginInvoke(new MethodInvoker(sendReport));
+                else
+                    sendReport();
+            }
         }
         /// <summary>
         /// Retrieves the current CPU utilization in percent.

@@ -196,10 +196,9 @@ namespace Mercury.Lib.HighLevel.Calibration
             this.pp = rhs.pp;
             this.mp = rhs.mp;
             this.fp0 = rhs.fp0;
-            // The coefficient arrays are shared, not copied; writing ap[i] on a clone also changes
-            // the source, and the same holds for at.
-            this.ap = rhs.ap;
-            this.at = rhs.at;
+            // The coefficient arrays are copied, so a clone's coefficients change apart from the source's.
+            this.ap = (double[])rhs.ap.Clone();
+            this.at = (double[])rhs.at.Clone();
             this.tmin = rhs.tmin;
             this.tmax = rhs.tmax;
             this.pmin = rhs.pmin;
@@ -245,7 +244,7 @@ namespace Mercury.Lib.HighLevel.Calibration
         /// <summary>
         /// Converts the date string into a DateTime object.
         /// </summary>
-        /// <param name="dateString">Format: MM/dd/yyyy, dd MM yyyy or yyyyMMdd</param>
+        /// <param name="dateString">Format: d/M/yyyy (M/d/yyyy when the middle field is over 12), dd MMM yyyy or yyyyMMdd</param>
         /// <returns>Returns the equivalent DateTime object for the dataString</returns>
         protected virtual DateTime ConvertToDateTime(string dateString)
         {

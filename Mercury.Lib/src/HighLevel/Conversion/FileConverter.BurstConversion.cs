@@ -303,7 +303,7 @@ namespace Mercury.Lib.HighLevel.Conversion
         /// <summary>
         /// A burst file is handled only when it is exactly 1048576 bytes: 1039360 data bytes, then
         /// 8192 pretrigger bytes, then 1024 settings bytes. Returns the highest pressure written,
-        /// Double.MinValue if none, and NaN if the input file does not exist.
+        /// Double.MinValue if none, and NaN if the input file does not exist or the conversion fails.
         /// </summary>
         public double convertBurstFile(bool countsRealFlag,
             string openFilename, string saveFilename,
@@ -502,7 +502,10 @@ namespace Mercury.Lib.HighLevel.Conversion
                     }
                 }
             }
-            catch { }
+            catch
+            {
+                return double.NaN;
+            }
 
             // convertBurst is never set to true in this method, so the processed file is not
             // written from here.
@@ -676,16 +679,17 @@ namespace Mercury.Lib.HighLevel.Conversion
                 // Anything more than 300 apart we will treat individually
                 int THRESH_MERGE = 300;
                 // The first merged start depends on whether the first two spike indices are
-                // adjacent; the else branch reads spikes[2], which needs at least three spikes.
+                // adjacent: if so the run starts at the first, else the first stands alone and the
+                // run starts at the second.
                 if (spikes.Count > 1)
                 {
                     if (spikes[1] - spikes[0] == 1)
                     {
-                        mergedspikes[spikeIdx, 0] = spikes[1];
+                        mergedspikes[spikeIdx, 0] = spikes[0];
                     }
                     else
                     {
-                        mergedspikes[spikeIdx, 0] = spikes[2];
+                        mergedspikes[spikeIdx, 0] = spikes[1];
                     }
                 }
                 for (int i = 2; i < spikes.Count; i++)
@@ -746,11 +750,11 @@ namespace Mercury.Lib.HighLevel.Conversion
                     if (spikes[0] - BEFORESPIKESEARCH > 1)
                     {
                         List<int> spikeSearch = new List<int>();
-                        for (int i = spikes[0] - BEFORESPIKESEARCH; i <= BEFORESPIKESEARCH; i++)
+                        for (int i = spikes[0] - BEFORESPIKESEARCH; i < spikes[0]; i++)
                         {
                             if (averagedDiffs[i] < THRESHFROMSPIKE)
                             {
-                                spikeSearch.Add(averagedDiffs[i] + spikes[0] - (BEFORESPIKESEARCH + 2));
+                                spikeSearch.Add(i);
                             }
                         }
                         spikeSearch.AddRange(spikes);
@@ -763,7 +767,7 @@ namespace Mercury.Lib.HighLevel.Conversion
                         {
                             if (averagedDiffs[i] < THRESHFROMSPIKE)
                             {
-                                spikeSearch.Add(averagedDiffs[i]);
+                                spikeSearch.Add(i);
                             }
                         }
                         spikeSearch.AddRange(spikes);

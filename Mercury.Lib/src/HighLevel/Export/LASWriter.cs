@@ -32,7 +32,7 @@ namespace Mercury.Lib.HighLevel.Export
             }
         }
 
-        public LASWriter(string filePath, LASWellInformation wellInfo)
+        public LASWriter(string filePath, LASWellInformation wellInfo, DelimitedChar delimitedCharacter = DelimitedChar.SPACE)
         {
             this.DecimalPoints = 3;
             this.wellInfo = wellInfo;
@@ -40,11 +40,11 @@ namespace Mercury.Lib.HighLevel.Export
             Stream innerStream = new FileStream(filePath, FileMode.Create);
             Stream outputStream = new BufferedStream(innerStream);
             this.writer = new StreamWriter(outputStream);
-            this.DelimitedCharacter = DelimitedChar.SPACE;
+            this.DelimitedCharacter = delimitedCharacter;
             this.IsTimeBased = wellInfo.IsTimeBased;
-            // The whole header (version, well and curve sections) is written here, so
-            // DecimalPoints and DelimitedCharacter must be set before construction to affect it.
-            // Later changes only affect rows from writeReadings.
+            // The whole header (version, well and curve sections) is written here, so the
+            // delimiter is given to the constructor; later changes to DecimalPoints and
+            // DelimitedCharacter only affect rows from writeReadings.
             writeVersionInformation();
         }
 
@@ -61,8 +61,7 @@ namespace Mercury.Lib.HighLevel.Export
                 writer.WriteLine(" WRAP.    NO      : ONE LINE PER DEPTH STEP");
             }
             // The DLM value is the enum name right-aligned in five characters, then the character
-            // itself in three. The separator comes from DelimitedCharacter as it stands now, which
-            // is SPACE while the constructor runs.
+            // itself in three. The separator comes from DelimitedCharacter as the constructor set it.
             writer.WriteLine($" DLM .    {DelimitedCharacter.ToString(),5}{getDelimitedString,3}: DELIMITING CHARACTER (SPACE TAB OR COMMA)");
             this.writeWellInformation(wellInfo);
         }
@@ -91,22 +90,22 @@ namespace Mercury.Lib.HighLevel.Export
             }
             var cont_formTest =  "#0.";
             // Builds a custom numeric format with one zero per decimal: with DecimalPoints 3 this
-            // gives "#0.000", so 1234.5 prints as "1234.500". Output uses the current culture's
-            // decimal separator.
+            // gives "#0.000", so 1234.5 prints as "1234.500". Numbers are written in the invariant
+            // culture, with a '.' decimal point, as LAS requires.
             cont_formTest = cont_formTest.PadRight(3 + DecimalPoints, '0');
-            string wellLine = $" STRT .{unit,-4}{getDelimitedString,-8}{start.ToString(cont_formTest),-19}{getDelimitedString,-6} :First Index Value";
+            string wellLine = $" STRT .{unit,-4}{getDelimitedString,-8}{start.ToString(cont_formTest, CultureInfo.InvariantCulture),-19}{getDelimitedString,-6} :First Index Value";
 
             writer.WriteLine(wellLine);
 
-            wellLine = $" STOP .{unit,-4}{getDelimitedString,-8}{stop.ToString(cont_formTest),-19}{getDelimitedString,-6} :Last Index Value";
+            wellLine = $" STOP .{unit,-4}{getDelimitedString,-8}{stop.ToString(cont_formTest, CultureInfo.InvariantCulture),-19}{getDelimitedString,-6} :Last Index Value";
 
             wellLine = string.Format(wellLine, wellInfo.Stop);
             writer.WriteLine(wellLine);
 
-            wellLine = $" STEP .{unit,-4}{getDelimitedString,-8}{step.ToString(cont_formTest),-19}{getDelimitedString,-6} :Step";
+            wellLine = $" STEP .{unit,-4}{getDelimitedString,-8}{step.ToString(cont_formTest, CultureInfo.InvariantCulture),-19}{getDelimitedString,-6} :Step";
             wellLine = string.Format(wellLine, wellInfo.Step);
             writer.WriteLine(wellLine);
-            writer.WriteLine($" {"NULL".PadRight(5),4}.{getDelimitedString,-12}{wellInfo.NullValue,-19}{getDelimitedString,-6} :Null Value");
+            writer.WriteLine($" {"NULL".PadRight(5),4}.{getDelimitedString,-12}{wellInfo.NullValue.ToString(CultureInfo.InvariantCulture),-19}{getDelimitedString,-6} :Null Value");
             writer.WriteLine($" {"COMP".PadRight(5),4}.{getDelimitedString,-12}{wellInfo.Company,-19}{getDelimitedString,-6} :Company");
             writer.WriteLine($" {"WELL".PadRight(5),4}.{getDelimitedString,-12}{wellInfo.Well,-19}{getDelimitedString,-6} :Well");
             writer.WriteLine($" {"FLD".PadRight(5),4}.{getDelimitedString,-12}{wellInfo.Field,-19}{getDelimitedString,-6} :Field");
@@ -183,14 +182,12 @@ namespace Mercury.Lib.HighLevel.Export
                 {
                     var cont_formTest = "#0.";
                     cont_formTest = cont_formTest.PadRight(3 + DecimalPoints, '0');
-                    writer.Write(Convert.ToDouble(item).ToString(cont_formTest) + getDelimitedString.ToString());
+                    writer.Write(Convert.ToDouble(item).ToString(cont_formTest, CultureInfo.InvariantCulture) + getDelimitedString.ToString());
 
                 }
                 else if (item is DateTime)
                 {
-                    // The format string is used without an explicit culture, so the current
-                    // culture's date separator replaces '/'.
-                    writer.Write(((DateTime)item).ToString("MM/dd/yyyy") + getDelimitedString.ToString());
+                    writer.Write(((DateTime)item).ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + getDelimitedString.ToString());
                 }
                 else
                 {

@@ -161,9 +161,9 @@ namespace Mercury.Lib.LowLevel.Communicator
             string rValue = portName;
             string[] portInfo;
 
-            // Only the first WMI match is used. A query for "COM1" with '%' also matches COM10,
-            // COM11 and so on, so the first result may be another port.
-            if (RunQuery("Select * from Win32_PnPEntity WHERE Name like '%(" + EscapeWql(portName) + "%'", out portInfo))
+            // Only the first WMI match is used. The closing parenthesis keeps a query for "COM1"
+            // from matching COM10, COM11 and so on.
+            if (RunQuery("Select * from Win32_PnPEntity WHERE Name like '%(" + EscapeWql(portName) + ")%'", out portInfo))
             {
                 rValue = portInfo[0];
             }
@@ -375,8 +375,13 @@ namespace Mercury.Lib.LowLevel.Communicator
                 }
 
                 // Connected means some probe signalled within 5 s. Probes still running afterwards
-                // can keep going, but they find Comm already set and do not claim it.
+                // can keep going, but they find Comm already set and do not claim it: without a
+                // claim, an unopened port is put there; a probe that claimed it just now counts.
                 _IsConnected = (WaitHandle.WaitTimeout != WaitHandle.WaitAny(resetEvents, 5000));
+                if (!_IsConnected)
+                {
+                    _IsConnected = Interlocked.CompareExchange(ref Comm, new SerialPort(), null) != null;
+                }
                 foreach (ManualResetEvent manualResetEvent in resetEvents)
                 {
                     // Sets every event so nothing waits on handles left unsignalled. The events
@@ -794,6 +799,7 @@ namespace Mercury.Lib.LowLevel.Communicator
                 }
                 catch (Exceptions.CommandMismatchException ex)
                 {
+                    latestException = ex;
                     if (TryReopeningPort(1500))
                     {
                         continue;
@@ -1105,6 +1111,9 @@ namespace Mercury.Lib.LowLevel.Communicator
                                         throw new Exceptions.NotSupportedCommandException();
                                     }
 
+                                    // A command-only reply (length 1) has no DATA bytes and is done.
+                                    if (dataCounter == length)
+                                        state++;
                                     break;
 
                                 case PMRReceiveState.DATA:
@@ -1114,10 +1123,6 @@ namespace Mercury.Lib.LowLevel.Communicator
                                     }
                                     received.Add(rchar);
                                     dataCounter++;
-                                    // When the length is 1 (command only), the frame would need a
-                                    // DATA byte that does not count toward the length, and that
-                                    // data byte then throws. So a command-only frame cannot
-                                    // complete.
                                     if (dataCounter < length)
                                         continue;
                                     break;

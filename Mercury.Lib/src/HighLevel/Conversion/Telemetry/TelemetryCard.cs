@@ -198,9 +198,11 @@ namespace Mercury.Lib.HighLevel.Conversion.Telemetry
                     Gauges.Add(info.GaugeNo, new List<SBSensorType>());
 
                 // Success/failure counters always go under gauge 0, whatever gauge byte they
-                // carry. This needs a gauge 0 entry to exist already, or the lookup throws.
+                // carry; gauge 0 is added for them if no reading has made it yet.
                 if (info.SensorType == SBSensorType.SUCCESS_FAILURE_COUNTER)
                 {
+                    if (!Gauges.ContainsKey(0))
+                        Gauges.Add(0, new List<SBSensorType>());
                     Gauges[0].Add(info.SensorType);
                 }
                 else

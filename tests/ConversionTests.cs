@@ -278,13 +278,15 @@ namespace Tests
             int progress = 0;
             Assert.Equal(504, FileConverter.FilterBurstData(trace, false, ref progress).Count);
 
-            List<double> rise = Enumerable.Range(0, 1200).Select(i => i < 600 ? (i % 2) * 10.0 + i * 37 % 5 : 1000.0 + i).ToList();
+            Func<int, int, List<double>> noiseThenRise = (count, riseAt) =>
+                Enumerable.Range(0, count).Select(i => i < riseAt ? (i % 2) * 10.0 + i * 37 % 5 : 1000.0 + i).ToList();
+            List<double> rise = noiseThenRise(1200, 600);
             rise[595] = 5000;
             List<double> filtered = FileConverter.FilterBurstData(rise, false, ref progress);
             Assert.Equal(5000, filtered[595]);
             Assert.Equal(rise.Take(560), filtered.Take(560));
 
-            List<double> early = Enumerable.Range(0, 600).Select(i => i < 57 ? (i % 2) * 10.0 + i * 37 % 5 : 1000.0 + i).ToList();
+            List<double> early = noiseThenRise(600, 57);
             early[31] = 5000;
             Assert.Equal(5000, FileConverter.FilterBurstData(early, false, ref progress)[31]);
         }

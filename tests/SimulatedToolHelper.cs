@@ -11,7 +11,7 @@ namespace Tests
     /// </summary>
     public static class SimulatedToolHelper
     {
-        public static SimulatedTool Start(bool recorderMode = false)
+        public static SimulatedTool Start(bool recorderMode = false, SimulatedTool tool = null)
         {
             string preload = Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "";
             if (!preload.Contains("libptyshim.so") || !File.Exists(preload))
@@ -19,7 +19,7 @@ namespace Tests
                 throw new InvalidOperationException("LD_PRELOAD must name stubs/ptyshim/bin/libptyshim.so; got '" + preload + "'");
             }
 
-            SimulatedTool tool = new SimulatedTool(recorderMode);
+            tool = tool ?? new SimulatedTool(recorderMode);
             tool.Start();
             return tool;
         }

@@ -25,12 +25,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs body against a started simulator and a SerialCommunicator opened on its port.
+        /// Runs body against a started simulator (a new one, or the given one) and a SerialCommunicator
+        /// opened on its port.
         /// </summary>
-        internal static async Task WithLink(Action<SimulatedTool, SerialCommunicator> body, bool recorderMode = false, string portSuffix = "")
+        internal static async Task WithLink(Action<SimulatedTool, SerialCommunicator> body, bool recorderMode = false, string portSuffix = "", SimulatedTool simulator = null)
         {
             await Task.Yield();
-            using (SimulatedTool tool = SimulatedToolHelper.Start(recorderMode))
+            using (SimulatedTool tool = SimulatedToolHelper.Start(recorderMode, simulator))
             {
                 SerialCommunicator link = new SerialCommunicator(2000, 3);
                 Assert.True(link.Open(tool.PortPath + portSuffix, 'H'));
@@ -159,17 +160,12 @@ namespace Tests
         }
 
         [Fact(Timeout = 60000)]
-        public async Task ReplyToAnotherCommandOnEveryRetryThrowsTheMismatch()
+        public Task ReplyToAnotherCommandOnEveryRetryThrowsTheMismatch()
         {
-            await Task.Yield();
-            using (SimulatedTool tool = new MisansweringRecorder())
+            return WithLink((tool, link) =>
             {
-                tool.Start();
-                SerialCommunicator link = new SerialCommunicator(2000, 2);
-                Assert.True(link.Open(tool.PortPath + " PMR recorder", 'H'));
                 Assert.Throws<CommandMismatchException>(() => link.Write(new PMRCommand(PMRCommandType.GetFileList), 1000, 2));
-                link.Close();
-            }
+            }, true, " PMR recorder", new MisansweringRecorder());
         }
 
         [Fact]
